@@ -1,0 +1,8 @@
+/*
+ * Subclasses SFRTT without adding members, exposing it under this name.
+ */
+using Scaleform;
+
+public class ScaleformRTT : SFRTT
+{
+}
