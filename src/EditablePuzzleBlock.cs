@@ -7,7 +7,6 @@
  * item model, so LoadItemMesh has to come after it.
  */
 using UnityEngine;
-using CielaSpike;
 using System.Collections.Generic;
 using System;
 

@@ -1054,7 +1054,7 @@ public class GameData : MonoBehaviour
 
         if (uploadSave)
         {
-            socialManager.uploadSave(serverSync);
+            socialManager.uploadSave(serverSync, null, null);
         }
         Debug.LogError("EXITED SAVE");
     }
@@ -1875,7 +1875,7 @@ public class GameData : MonoBehaviour
 
             Save(true, true, false);
 
-            AudioClips.PlaySound(((int)purchase.packIDs[0] <= (int)IAPInfo.IAPPacks.Stars5 ? EAudioClips.Audio_PurchasePack : EAudioClips.Audio_PurchaseCoins));
+            AudioClips.PlaySound(((int)purchase.packIDs[0] <= (int)IAPInfo.IAPPacks.Stars5 ? EAudioClips.Audio_PurchaseStars : EAudioClips.Audio_PurchaseCoins));
         }
     }
 

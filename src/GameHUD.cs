@@ -106,7 +106,7 @@ public class GameHUD : Scaleform.Movie, IScaleformCallInvoker
 
 	public void ObjectiveCompleteSound(int param)
 	{
-		Lorvalor.Audio.AudioClips clips = GameData.Instance.AudioClips;
+		AudioData clips = GameData.Instance.AudioClips;
 		clips.PlaySound(EAudioClips.Audio_BloomTime1);
 	}
 	

@@ -61,7 +61,7 @@ public class LevelMarker : MonoBehaviour
 		}
 	}
 	
-	private EMarkerState _MState = EMarkerState.Disable;
+	private EMarkerState _MState = EMarkerState.Blank;
 	public EMarkerState MState
 	{
 		get

@@ -21,7 +21,8 @@ public class LevelWindows : Scaleform.Movie, IScaleformCallInvoker
 		LevelComplete,
 		FailedObjective,
 		FailedQuit,
-		KeepPlaying
+		KeepPlaying,
+		ReturnToWorldMap
 	}
 	/// <summary>
 	/// Raised by the end-game and continue buttons; nothing in this class lowers them again.
@@ -94,7 +95,7 @@ public class LevelWindows : Scaleform.Movie, IScaleformCallInvoker
 	
 	public void OnShowStars(int numStars)
 	{
-		Lorvalor.Audio.AudioClips clips = GameData.Instance.AudioClips;
+		AudioData clips = GameData.Instance.AudioClips;
 		// The star count is handed to PlaySound together with the clip.
 		clips.PlaySound(EAudioClips.Audio_FlowerSound, numStars);
 	}

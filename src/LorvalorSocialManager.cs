@@ -118,7 +118,7 @@ public class LorvalorSocialManager : SocialManager
     {
         LorvalorSocialManager socialManager = (LorvalorSocialManager) pUserData;
 
-        if (eventType == LoginEventType.LoginEventType_LoggedIn)
+        if (eventType == LoginEventType.LoginEventType_Login)
         {            
             //record login event in game analytics
             GameAnalytics.GetInstance().RecordSocialLogin(socialServiceType.ToString());
@@ -174,7 +174,7 @@ public class LorvalorSocialManager : SocialManager
 
     public void triggerInviteFriendDialog()
     {
-        SocialFacebook SF = (SocialFacebook) this.getSocialService(SocialServiceType.SocialServiceType_Facebook);
+        SocialFacebook SF = (SocialFacebook) this.getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
         SF.sendAppRequest(Strings.facebookInviteBody, Strings.facebookInviteTitle, string.Empty, new Facebook.FacebookDelegate(this.inviteFriendsCallback));
         this.showingFriendInvitePrompt = false;
         GameAnalytics.GetInstance().RecordSocialInviteStarted(SF.getType().ToString());
@@ -304,7 +304,7 @@ public class LorvalorSocialManager : SocialManager
         this.requestLifeUserCallback = callback;
         this.pRequestLifeUserData = userData;
 
-        SocialFacebook SF = (SocialFacebook)getSocialService(SocialServiceType.SocialServiceType_Facebook);
+        SocialFacebook SF = (SocialFacebook)getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
         SF.sendAppRequest(Strings.facebookRequestLivesBody, Strings.facebookRequestLivesTitle, string.Empty, new Facebook.FacebookDelegate(this.requestLivesFacebookCallback));
 
         GameAnalytics.GetInstance().RecordSocialLifeRequestStart(SF.getType().ToString());
@@ -355,7 +355,7 @@ public class LorvalorSocialManager : SocialManager
         this.requestItemUserCallback = callback;
         this.pRequestItemUserData = userData;
 
-        SocialFacebook SF = (SocialFacebook)getSocialService(SocialServiceType.SocialServiceType_Facebook);
+        SocialFacebook SF = (SocialFacebook)getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
         this.lastRequestedEpisodeIndex = episodeIndex;
 
         SF.sendAppRequest(Strings.facebookRequestItemBody, Strings.facebookRequestItemTitle, string.Empty, new Facebook.FacebookDelegate(this.requestItemFacebookCallback));
@@ -407,13 +407,13 @@ public class LorvalorSocialManager : SocialManager
         this.giftLifeToFriendUserCallback = callback;
         this.pGiftLifeToFriendUserData = userData;
 
-        SocialFacebook SF = (SocialFacebook)getSocialService(SocialServiceType.SocialServiceType_Facebook);
+        SocialFacebook SF = (SocialFacebook)getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
         SF.sendAppRequestToFriend(socialFriends, Strings.facebookGiveLifeBody, Strings.facebookGiveLifeTitle, string.Empty, new Facebook.FacebookDelegate(this.giftLifeFacebookCallback));
 
         GameAnalytics gameAnalytics = GameAnalytics.GetInstance();
         if (gameAnalytics != null)
         {
-            gameAnalytics.GiftSent("Lives");
+            gameAnalytics.GiftSent("Lives", -1);
             gameAnalytics.RecordSocialLifeGiftStart(SF.getType().ToString());
         }
         return true;
@@ -486,7 +486,7 @@ public class LorvalorSocialManager : SocialManager
 
         if (GameData.Instance.GetSocialData().CanGiftItemToFriend(socialFriend))
         {
-            SocialFacebook SF = (SocialFacebook)getSocialService(SocialServiceType.SocialServiceType_Facebook);
+            SocialFacebook SF = (SocialFacebook)getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
             this.lastGiftedEpisodeIndex = episodeIndex;
 
             List<SocialFriend> friends = new List<SocialFriend>();
@@ -608,7 +608,7 @@ public class LorvalorSocialManager : SocialManager
 
         if (GameData.Instance.GetSocialData().CanGiftItemToFriend(socialFriend))
         {
-            SocialFacebook SF = (SocialFacebook)getSocialService(SocialServiceType.SocialServiceType_Facebook);
+            SocialFacebook SF = (SocialFacebook)getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
             this.lastSpawnedEpisodeIndex = episodeIndex;
 
             List<SocialFriend> friends = new List<SocialFriend>();
@@ -1184,14 +1184,14 @@ public class LorvalorSocialManager : SocialManager
     // =============================================================================================
     public bool postScoreBragMessageToFriend(SocialFriend socialFriend, int levelIndex, int score)
     {
-        SocialFacebook SF = (SocialFacebook)getSocialService(SocialServiceType.SocialServiceType_Facebook);
+        SocialFacebook SF = (SocialFacebook)getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
         SF.postMessageToFriend(socialFriend, string.Format(Strings.facebookBeatScore, levelIndex + 1, score), Strings.facebookBeatScoreLink, Strings.facebookBeatScoreLinkName, Strings.facebookBeatScoreLinkCaption, Strings.facebookBeatScoreImageUrl, null, null);
         return true;
     }
 
     public bool postProgressBragMessageToFriend(SocialFriend socialFriend, int levelIndex)
     {
-        SocialFacebook SF = (SocialFacebook)getSocialService(SocialServiceType.SocialServiceType_Facebook);
+        SocialFacebook SF = (SocialFacebook)getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
         SF.postMessageToFriend(socialFriend, string.Format(Strings.facebookBeatProgress, levelIndex + 1), Strings.facebookBeatProgressLink, Strings.facebookBeatProgressLinkName, Strings.facebookBeatProgressLinkCaption, Strings.facebookBeatProgressImageUrl, null, null);
         return true;
     }

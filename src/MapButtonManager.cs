@@ -225,14 +225,14 @@ public class MapButtonManager : SpriteButtonManager {
 	private void ApplyMarkerToMapButton(MapButton mapBtn, LevelMarker marker){
 		// None and any unlisted state hide the button. Inactive shows it disabled with its stars
 		// hidden.
-		if (marker.MState == EMarkerState.None) {
+		if (marker.MState == EMarkerState.Blank) {
 				mapBtn.gameObject.SetActive (false);
 		} else if (marker.MState == EMarkerState.Active) {
 			mapBtn.gameObject.SetActive(true);
-			mapBtn.State = EButtonState.Up;
+			mapBtn.State = SpriteButton.EButtonState.Up;
 		} else if (marker.MState == EMarkerState.Inactive) {
 			mapBtn.gameObject.SetActive(true);
-			mapBtn.State = EButtonState.Disabled;
+			mapBtn.State = SpriteButton.EButtonState.Disabled;
 			mapBtn.StarNumber = -1;
 		} else {
 			mapBtn.gameObject.SetActive (false);
@@ -295,7 +295,7 @@ public class MapButtonManager : SpriteButtonManager {
 					Animators[blockerId].SetTrigger("Idle");
 				}
 				if (Blockers [blockerId].StayOnClear){
-					Blockers[blockerId].State = EButtonState.Selected;
+					Blockers[blockerId].State = SpriteButton.EButtonState.Selected;
 				}else{
 					Blockers [blockerId].gameObject.SetActive (false);
 					DestroyImmediate (Blockers [blockerId].gameObject);

@@ -658,7 +658,7 @@ public class MatchThreeBlock : MonoBehaviour {
   #region Matchgame touch
   public void OnTouchDown ()
   {
-    if (matchGame.moveState == MatchThreeGameState.Idle && matchGame.endGameState == MatchThreeEndGameType.None)
+    if (matchGame.moveState == MatchThreeGameState.None && matchGame.endGameState == EndGameState.None)
     {
       if (!IsBlockStuck() && matchGame.CanUseTile((int)position.x, (int)position.y))
       {
@@ -704,8 +704,8 @@ public class MatchThreeBlock : MonoBehaviour {
 
     selected = false;
 
-    if (matchGame.moveState == MatchThreeGameState.Idle && matchGame.dragCount > 1
-      && matchGame.endGameState == MatchThreeEndGameType.None) 
+    if (matchGame.moveState == MatchThreeGameState.None && matchGame.dragCount > 1
+      && matchGame.endGameState == EndGameState.None) 
     {
     if (!IsBlockStuck() && matchGame.CanUseTile((int)position.x, (int)position.y)) {
       matchGame.StartResolveMoves();
@@ -714,8 +714,8 @@ public class MatchThreeBlock : MonoBehaviour {
       #endif
       }
     }
-    else if (matchGame.moveState == MatchThreeGameState.Idle 
-              && matchGame.endGameState == MatchThreeEndGameType.None) 
+    else if (matchGame.moveState == MatchThreeGameState.None 
+              && matchGame.endGameState == EndGameState.None) 
     {
       mouseOver = false;
       matchGame.dragCount = 0;
@@ -739,8 +739,8 @@ public class MatchThreeBlock : MonoBehaviour {
   }
   
   public void OnTouchEnter () {
-    if (matchGame.moveState == MatchThreeGameState.Idle 
-      && matchGame.endGameState == MatchThreeEndGameType.None 
+    if (matchGame.moveState == MatchThreeGameState.None 
+      && matchGame.endGameState == EndGameState.None 
       && !IsBlockStuck() && matchGame.CanUseTile((int)position.x, (int)position.y)) 
     {
       if (mouseOver) 
@@ -768,7 +768,7 @@ public class MatchThreeBlock : MonoBehaviour {
             matchGame.dragCount++;
           }
         }
-        if (matchGame.moveState == MatchThreeGameState.Idle && matchGame.dragCount > 1 && !IsBlockStuck()) 
+        if (matchGame.moveState == MatchThreeGameState.None && matchGame.dragCount > 1 && !IsBlockStuck()) 
         {
           matchGame.StartResolveMoves();
           #if UNITY_IPHONE

@@ -166,7 +166,7 @@ public partial class MatchThreeGame : MonoBehaviour
 		else
 		{
 			//ignore the booster button input if the popup is loaded 
-			if(sfUI.BoosterIndexClicked > -1 && sfUI.BoosterIndexClicked < (int)BoosterInfo.BoosterType._BarBooster)
+			if(sfUI.BoosterIndexClicked > -1 && sfUI.BoosterIndexClicked < boosts.Length)
 			{
 				//make sure the previously selected bosst button clicked is this one
 				if(BoosterClickType == BoosterInfo.BoosterType._Count || BoosterClickType == boosts[sfUI.BoosterIndexClicked] )
@@ -225,7 +225,7 @@ public partial class MatchThreeGame : MonoBehaviour
 			}
 			else if(BoosterClickType != BoosterInfo.BoosterType._Count)
 			{
-				// With a booster selected, an index outside the range 0 up to _BarBooster (for
+				// With a booster selected, an index outside the range 0 up to boosts.Length (for
 				// example -1) is reset to -1.
 				sfUI.BoosterIndexClicked = -1;	//clear the hover if the current hover does not match the selection
 			}

@@ -25,7 +25,7 @@ public partial class MatchThreeGame : MonoBehaviour {
     // callback runs. The four booster cases and ExtraLives only redraw the level select window
     // with the stars already earned on the selected level; a failed purchase changes nothing.
     switch(GameData.Instance.PendingPurchaseID) {
-    case (int)PurchaseInfo.BoosterType.ExtraRainbow:
+    case (int)PurchaseInfo.BoosterType.Papa:
       Debug.Log("Rainbow");
       if(successful) {
         sfUI.DisplayLevelMenu(LevelWindows.LevelMenu.LevelSelect, GameData.Instance.GetLevelInfo().GetLevelNumOfStarsEarned(GameData.Instance.GetLevelInfo().SelectedIndex));
@@ -33,7 +33,7 @@ public partial class MatchThreeGame : MonoBehaviour {
       }
       break;
 
-    case (int)PurchaseInfo.BoosterType.ExtraPower:
+    case (int)PurchaseInfo.BoosterType.Miner:
       Debug.Log("Power");
       if(successful) {
         sfUI.DisplayLevelMenu(LevelWindows.LevelMenu.LevelSelect, GameData.Instance.GetLevelInfo().GetLevelNumOfStarsEarned(GameData.Instance.GetLevelInfo().SelectedIndex));
@@ -41,7 +41,7 @@ public partial class MatchThreeGame : MonoBehaviour {
       }
       break;
 
-    case (int)PurchaseInfo.BoosterType.ExtraMorningSun:
+    case (int)PurchaseInfo.BoosterType.Jokey:
       Debug.Log("Morning Sun");
       if(successful) {
         sfUI.DisplayLevelMenu(LevelWindows.LevelMenu.LevelSelect, GameData.Instance.GetLevelInfo().GetLevelNumOfStarsEarned(GameData.Instance.GetLevelInfo().SelectedIndex));
@@ -49,7 +49,7 @@ public partial class MatchThreeGame : MonoBehaviour {
       }
       break;
 
-    case (int)PurchaseInfo.BoosterType.ExtraDandelion:
+    case (int)PurchaseInfo.BoosterType.Farmer:
       Debug.Log("Dandelion");
       if(successful) {
         sfUI.DisplayLevelMenu(LevelWindows.LevelMenu.LevelSelect, GameData.Instance.GetLevelInfo().GetLevelNumOfStarsEarned(GameData.Instance.GetLevelInfo().SelectedIndex));
@@ -71,7 +71,7 @@ public partial class MatchThreeGame : MonoBehaviour {
             }
             break;
 
-        case (int)PurchaseInfo.BoosterType.ExtraMoves:
+        case (int)PurchaseInfo.BoosterType.Greedy:
             if (successful) {
       // Bought moves resume play only if the level was in the Fail state. The state is set to None
       // before the board is checked, so the level can carry on.
@@ -109,7 +109,7 @@ public partial class MatchThreeGame : MonoBehaviour {
       }
       break;
 
-    case (int)PurchaseInfo.BoosterType.ExtraTime:
+    case (int)PurchaseInfo.BoosterType.Timber:
       if(successful) {
         // This is the same resume path as ExtraMoves, but a time purchase is always recorded as
         // time.
@@ -135,15 +135,13 @@ public partial class MatchThreeGame : MonoBehaviour {
       }
       break;
 
-    // Store pack IDs map onto differently named booster types: HighRowPack grants Handy and
-    // BombBooster grants Hefty.
-    case (int)PurchaseInfo.BoosterType.HighRowPack:
+    case (int)PurchaseInfo.BoosterType.Handy:
       if(successful) {
         handlePurchase ( BoosterInfo.BoosterType.Handy );
       }
       break;
 
-    case (int)PurchaseInfo.BoosterType.BombBooster:
+    case (int)PurchaseInfo.BoosterType.Hefty:
       if(successful) {
         handlePurchase ( BoosterInfo.BoosterType.Hefty );
       }
@@ -355,7 +353,7 @@ public partial class MatchThreeGame : MonoBehaviour {
     CreateTimedAudioClip(gameLostSound, 0.0f);
     // A quit the player chose opens the paused-fail window, and any other loss opens the
     // level-fail window, both with 0 stars.
-    sfUI.DisplayLevelMenu(playerTriggeredQuitScreen ? LevelWindows.LevelMenu.PausedFail : LevelWindows.LevelMenu.LevelFail, 0);
+    sfUI.DisplayLevelMenu(playerTriggeredQuitScreen ? LevelWindows.LevelMenu.FailedQuit : LevelWindows.LevelMenu.FailedObjective, 0);
 
   }
 

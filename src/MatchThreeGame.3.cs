@@ -11,21 +11,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using RogueGemServer;
 
 public partial class MatchThreeGame : MonoBehaviour {
 
-	/// <summary>
-	/// Holds a special tile whose trigger is postponed. Entries in powerTilesPendingRemoval hand
-	/// these coordinates, colour and delay to TriggerSpecialTile later in CheckMatches, after all
-	/// row and column matches have been cleared.
-	/// </summary>
-	struct pendingPowerTile {
-		public tileCoordinate coords;
-		public EColorType colorType;
-		public float delayTime;
-	}
-	
 	/// <summary>
 	/// Runs one match pass over the whole grid. Every source of clearing sets found. The end of the
 	/// method then uses found, prevState and revertBadMoves to choose the next moveState.
@@ -341,7 +329,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 						{
 							if (IsBlockDestroyable (gridX, gridY - index))
 							{
-								ClearBlock (gridX, gridY - index, 0.0f, RogueGemServer.EBlockType.RegularTile, EColorType.None);
+								ClearBlock (gridX, gridY - index, 0.0f, EBlockType.RegularTile, EColorType.None);
 								AttemptToChangeLeechedTiles(gridX, gridY - index, numMatchingBlocks, gemColor);
 							}
 						}
@@ -385,7 +373,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 				{
 					if (IsBlockDestroyable (gridX, this.gridY - index))
 					{
-						ClearBlock (gridX, this.gridY - index, 0.0f, RogueGemServer.EBlockType.RegularTile, EColorType.None);
+						ClearBlock (gridX, this.gridY - index, 0.0f, EBlockType.RegularTile, EColorType.None);
 						AttemptToChangeLeechedTiles(gridX, gridY - index, numMatchingBlocks, gemColor);
 					}
 				}
@@ -432,7 +420,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 							if (IsBlockDestroyable (gridX - index, gridY))
 							{
 								chainScore += numMatchingBlocks * scoreData_.baseTileValue * this.chainNumber;
-								ClearBlock (gridX - index, gridY, 0.0f, RogueGemServer.EBlockType.RegularTile, EColorType.None);
+								ClearBlock (gridX - index, gridY, 0.0f, EBlockType.RegularTile, EColorType.None);
 								chainScore += scoreGrid[gridX - index, gridY];
 								scoreGrid[gridX - index, gridY] = 0;
 								AttemptToChangeLeechedTiles(gridX - index, gridY, numMatchingBlocks, gemType);
@@ -478,7 +466,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 					if (IsBlockDestroyable (this.gridX - index, gridY))
 					{
 						chainScore += numMatchingBlocks * scoreData_.baseTileValue * this.chainNumber;
-						ClearBlock (this.gridX - index, gridY, 0.0f, RogueGemServer.EBlockType.RegularTile, EColorType.None);
+						ClearBlock (this.gridX - index, gridY, 0.0f, EBlockType.RegularTile, EColorType.None);
 						chainScore += scoreGrid[this.gridX - index, gridY];
 						scoreGrid[this.gridX - index, gridY] = 0;
 						AttemptToChangeLeechedTiles(this.gridX - index, gridY, numMatchingBlocks, gemType);
@@ -516,7 +504,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 				    BlockGrid [gridX, gridY].BlockType == EBlockType.PowerTileSpellbookDelay)
 				{
 					found = true;
-					ClearBlock (gridX, gridY, 0.0f, RogueGemServer.EBlockType.RegularTile, EColorType.None);
+					ClearBlock (gridX, gridY, 0.0f, EBlockType.RegularTile, EColorType.None);
 				}
 			}
 		}
@@ -837,39 +825,39 @@ public partial class MatchThreeGame : MonoBehaviour {
 			}
 			if (GUI.Button(new Rect(200, 25, 125, 25), "(Un)Lock Boosters"))
 			{
-				// The lock state of Rainbow decides the direction. If it is locked, all eight
+				// The lock state of Papa decides the direction. If it is locked, all eight
 				// boosters are unlocked. If not, all eight are zeroed and locked, and then
 				// UnlockBoosters runs before the booster UI is rebuilt.
-				if (GameData.Instance.Boosters[(int)EPowerupFunction.Rainbow].isLocked)
+				if (GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Papa].isLocked)
 				{
-					GameData.Instance.Boosters[(int)EPowerupFunction.Rainbow].isLocked = false; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.TNT].isLocked = false; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.FallingTile].isLocked = false; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.PowerHammer].isLocked = false; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.PowerSeed].isLocked = false; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.Restock].isLocked = false; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.Hourglass].isLocked = false; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.Hefty].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Papa].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Miner].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Jokey].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Farmer].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Handy].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Hefty].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Timber].isLocked = false; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Greedy].isLocked = false; 
 					SetupBoosterUI();
 				}
 				else
 				{
-					GameData.Instance.Boosters[(int)EPowerupFunction.Rainbow].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.TNT].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.FallingTile].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.PowerHammer].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.PowerSeed].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.Restock].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.Hourglass].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.Hefty].boosterCount = 0;
-					GameData.Instance.Boosters[(int)EPowerupFunction.Rainbow].isLocked = true; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.TNT].isLocked = true; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.FallingTile].isLocked = true; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.PowerHammer].isLocked = true; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.PowerSeed].isLocked = true; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.Restock].isLocked = true; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.Hourglass].isLocked = true; 
-					GameData.Instance.Boosters[(int)EPowerupFunction.Hefty].isLocked = true;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Papa].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Miner].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Jokey].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Farmer].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Handy].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Hefty].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Timber].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Greedy].boosterCount = 0;
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Papa].isLocked = true; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Miner].isLocked = true; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Jokey].isLocked = true; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Farmer].isLocked = true; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Handy].isLocked = true; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Hefty].isLocked = true; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Timber].isLocked = true; 
+					GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Greedy].isLocked = true;
 					UnlockBoosters();
 					SetupBoosterUI();
 				}
@@ -892,7 +880,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 				pointsTotal += 50;
 				if (sfUI)
 				{
-					sfUI.UpdateHUDScore( (uint)pointsTotal );
+					sfUI.UpdateHUDScore( pointsTotal );
 				}
 			}
 			if (GUI.Button(new Rect(250, 75, 75, 25), "1000 Points"))
@@ -900,7 +888,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 				pointsTotal += 1000;
 				if (sfUI)
 				{
-					sfUI.UpdateHUDScore( (uint)pointsTotal );
+					sfUI.UpdateHUDScore( pointsTotal );
 				}
 			}
 			if (GUI.Button (new Rect (200, 100, 125, 25), "Win"))
@@ -912,7 +900,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 					pointsTotal = activeLevel.setting.score1Star + 1;
 					if (sfUI)
 					{
-						sfUI.UpdateHUDScore( (uint)pointsTotal );
+						sfUI.UpdateHUDScore( pointsTotal );
 					}
 				}
 				moveState = MatchThreeGameState.PlayingWinAnimation;

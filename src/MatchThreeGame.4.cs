@@ -618,7 +618,7 @@ public partial class MatchThreeGame : MonoBehaviour
 		{
 			return;
 		}
-		BlockGrid[x,y].SetFadeValue();
+		BlockGrid[x,y].SetFadeValue(1f);
 		BlockGridHitRecord[x,y] = true;
 		// Points are booked before damage is applied, so even a hit that does not destroy the tile
 		// scores its special points. The back layer's points are added only when the front block
@@ -902,7 +902,7 @@ public partial class MatchThreeGame : MonoBehaviour
 					}
 					if (effectType != ParticleEffectType.ParticleEffect_Destroyed)
 					{
-						AddPowerMoveEffect(effectType, x, y);
+						AddPowerMoveEffect(effectType, x, y, delayTime);
 					}
 					break;
 				default:
@@ -915,7 +915,7 @@ public partial class MatchThreeGame : MonoBehaviour
 				{
 					CreateTimedAudioClip(flytrapClosing, delayTime);
 				}
-				AddPowerMoveEffect(effectType, x, y);
+				AddPowerMoveEffect(effectType, x, y, delayTime);
 			}
 			// This early return skips the pending-power-tile step, so only destroyed power tiles
 			// are queued.

@@ -437,7 +437,7 @@ public partial class MatchThreeGame : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Returns whether the level's target is met. A Score victory on a Regular or TimeAttack level
+	/// Returns whether the level's target is met. A Score victory on a ScoreAttack or TimeAttack level
 	/// counts only after remainingLimit has reached zero. For any other level type, a Score victory
 	/// leaves the switch and returns true.
 	/// </summary>
@@ -446,7 +446,7 @@ public partial class MatchThreeGame : MonoBehaviour
 		switch(activeLevel.setting.victoryType)
 		{
 			case EVictoryType.Score:
-				if(activeLevel.setting.levelType == ELevelType.Regular 
+				if(activeLevel.setting.levelType == ELevelType.ScoreAttack 
 					|| activeLevel.setting.levelType == ELevelType.TimeAttack) //Some levels can have Clear/Score ready tasks.
 				{
 					if (remainingLimit > 0)
@@ -676,8 +676,8 @@ public partial class MatchThreeGame : MonoBehaviour
 				dropList.Add(EBlockType.Hammer);
 				// Hammers use a fixed limit of one. Once a Hammer is on the board or has been
 				// cleared, a Hammer piece with colour None goes through the same removal.
-				if((blockTypeColorCount[(int)EBlockType.Hammer , (int)EColorType.Hammer] + 
-					ClearedBlocks[(int)EBlockType.Hammer , (int)EColorType.Hammer]) >= 1)
+				if((blockTypeColorCount[(int)EBlockType.Hammer , (int)EColorType.None] + 
+					ClearedBlocks[(int)EBlockType.Hammer , (int)EColorType.None]) >= 1)
 				{				
 					PuzzlePiece hammerDrop = new PuzzlePiece(EBlockType.Hammer, 0, EColorType.None);
 					availableDropPieces.Remove(hammerDrop);
@@ -755,9 +755,9 @@ public partial class MatchThreeGame : MonoBehaviour
 					}
 				}
 			}
-			else if (moveState == MatchThreeGameState.NoMove)
+			else if (moveState == MatchThreeGameState.None)
 			{
-				// Once time is out, the result is decided only when the state is NoMove and no
+				// Once time is out, the result is decided only when the state is None and no
 				// boost time remains, so any moves still under way finish first.
 				if (boostLimit <= 0)
 				{

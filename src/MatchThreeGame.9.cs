@@ -360,7 +360,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 		// On move-limited levels with fewer than 6 moves left, the anxious animation plays unless
 		// this is a score level whose score target is already met.
 		if (activeLevel.setting.limitType == ELimitType.MoveLimit && remainingLimit < 6 && moveState != MatchThreeGameState.Fail) {
-			if (activeLevel.setting.victoryType != VictoryType.Score || ( activeLevel.setting.victoryType == VictoryType.Score && !checkVictoryScore() )) {
+			if (activeLevel.setting.victoryType != EVictoryType.Score || ( activeLevel.setting.victoryType == EVictoryType.Score && !checkVictoryScore() )) {
 				animHelper.Trigger(EGalsafenAnimTriggers.Anxious);
 			}
 		}
@@ -401,7 +401,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 		case ELevelType.Feed:
 			{
 				endGameState = EndGameState.PowerBlockClear;
-				endGameMode = MatchThreeGame.EndGameMode.FireworkNumBlocksMode;
+				endGameMode = EndGameMode.FireworkNumBlocksMode;
 				moveState = MatchThreeGameState.None;
 				lastCheckAfterFirework = false;
 			}

@@ -366,7 +366,7 @@ public class MessageCenterData {
 			MessageCenterMessage message = messages[index];
 			// The Facebook service is looked up and cast before the id check, so this runs for
 			// every valid index.
-			SocialFacebook service = (SocialFacebook)GameData.Instance.GetSocialManager().getSocialService((int)LorvalorSocialManager.SocialServiceTypes.Facebook);
+			SocialFacebook service = (SocialFacebook)GameData.Instance.GetSocialManager().getSocialServiceWithType(SocialServiceType.SocialServiceType_Facebook);
 			if(message.facebookAppRequestId != string.Empty) {
 				service.deleteAppRequest(message.facebookAppRequestId);
 			}

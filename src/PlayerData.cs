@@ -8,7 +8,6 @@
  * markers.
  */
 using UnityEngine;
-using JsonExtensions;
 using System.Collections.Generic;
 
 public class PlayerData {

@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Scaleform;
-using fennefen;
 
 /// <summary>
 /// Implements IScaleformCallInvoker so the parent can record which screen a touch came from; the
@@ -36,11 +35,12 @@ public class PopUps : Movie, IScaleformCallInvoker
         Retry,
         Replay,
         Record,
-        Skip
+        Skip,
+        NA = -1
     }
 
     /// <summary>
-    /// Values 0 to 18 run in order, then the list jumps to 25 to 28, so 19 to 24 are unused; None
+    /// Values 0 to 19 run in order, then the list jumps to 25 to 28, so 20 to 24 are unused; None
     /// is 99 rather than the next number and marks "no popup" for the displayed and hidden fields.
     /// </summary>
     public enum Popup
@@ -64,11 +64,13 @@ public class PopUps : Movie, IScaleformCallInvoker
         UnlockBoosters,
         TutorialMessage,
         HelpMenu,
+        AboutMenu,
         EULA = 25,
 		WhatsNew = 26,
 		OutOfMoves = 27,
 		EndGame = 28,
         None = 99,
+        NA = -1,
     }
 
     public enum CurrencyType

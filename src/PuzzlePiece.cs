@@ -10,7 +10,7 @@ public struct PuzzlePiece
     public int number;
     public EColorType colorType;
 
-    public PuzzlePiece(EBlockType block, int num, EColorType color)
+    public PuzzlePiece(EBlockType block, int num, EColorType color = EColorType.None)
     {
         blockType = block;
         number = num;

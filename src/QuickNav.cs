@@ -200,9 +200,9 @@ public class QuickNav : Movie, IScaleformCallInvoker
         }
 
 
-        // The tutorial-start event is sent only while level 0 is below Unlocked, and only if an
+        // The tutorial-start event is sent only while level 0 is below Complete, and only if an
         // analytics instance exists.
-        bool levelComplete = (data.GetLevelInfo().GetLevelState(0) >= LevelInfo.LevelState.Unlocked);
+        bool levelComplete = (data.GetLevelInfo().GetLevelState(0) >= LevelInfo.LevelState.Complete);
 
         if (!levelComplete)
         {

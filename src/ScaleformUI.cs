@@ -1759,7 +1759,7 @@ public class ScaleformUI : SFCamera
 		activeUI |= (int)screenToShow;
 	}
 	
-	public void ShowPopup(PopUps.Popup popupType, int analyticsLevel)
+	public void ShowPopup(PopUps.Popup popupType, int analyticsLevel = 0)
 	{
 		ShowPopup(popupType, null, analyticsLevel);
 	}
@@ -1769,7 +1769,7 @@ public class ScaleformUI : SFCamera
 	/// displayMenu. displayMenu is always queued, never sent directly, so it and every call made
 	/// after it wait for the next Update or a FlushCallQueue.
 	/// </summary>
-	public void ShowPopup(PopUps.Popup popupType, object owner, int analyticsLevel)
+	public void ShowPopup(PopUps.Popup popupType, object owner, int analyticsLevel = 0)
 	{
 		BlockBackButtonTimer = 0.5f;
 		// The analytics level is kept in GameData.purchaseLevel and reused when
@@ -2068,7 +2068,7 @@ public class ScaleformUI : SFCamera
 		}
 		
 		SetLevelWindowsVariableText();
-		if (levelMenu==LevelWindows.LevelMenu.LevelStart) {
+		if (levelMenu==LevelWindows.LevelMenu.LevelSelect) {
 			ReturnToLevelSelect = false;
 			ReturnToLevelSelectFromPurchase = false;
 			
@@ -2102,7 +2102,7 @@ public class ScaleformUI : SFCamera
 		else
 			levelWindows.CallScaleformMethod(ScaleformCall.MethodType.displayMenu.ToString(), (int)levelMenu, numberOfStars, facebookLoggedIn);
 		// The selection sound plays only for a LevelStart opened from the WorldMap scene.
-		if (levelMenu==LevelWindows.LevelMenu.LevelStart && Application.loadedLevelName=="WorldMap") {
+		if (levelMenu==LevelWindows.LevelMenu.LevelSelect && Application.loadedLevelName=="WorldMap") {
 			GameData.Instance.AudioClips.PlaySound(EAudioClips.Audio_LevelSelected);
 		}
 		// The bit is set after displayMenu is issued; a queued displayMenu waits until the movie
@@ -2350,9 +2350,9 @@ public class ScaleformUI : SFCamera
 	public void DisplaySettingsMenu()
 	{
 		if (popUps == null || queuedCalls.Count > 0 || !popUps.isReady)
-			queuedCalls.Add(new ScaleformCall(UIScreen.PopUps, ScaleformCall.MethodType.displayMenu, (int)PopUps.Popup.SettingsMenu));
+			queuedCalls.Add(new ScaleformCall(UIScreen.PopUps, ScaleformCall.MethodType.displayMenu, (int)PopUps.Popup.Settings));
 		else
-			popUps.CallScaleformMethod(ScaleformCall.MethodType.displayMenu.ToString(), (int)PopUps.Popup.SettingsMenu);
+			popUps.CallScaleformMethod(ScaleformCall.MethodType.displayMenu.ToString(), (int)PopUps.Popup.Settings);
 		
 		SetSettingsSocialLoginState(GameData.Instance.GetSocialManager().isLoggedIn(SocialServiceType.SocialServiceType_Facebook));
 		SetSettingsNotificationState(GameData.Instance.Prefs.NotificationsEnabled);
@@ -2799,7 +2799,7 @@ public class ScaleformUI : SFCamera
 	        levelWindows.CallScaleformMethod(ScaleformCall.MethodType.setNumberOfCoins.ToString(), numCoins);
 	}
 	
-	public void ShowDressHudPurchaseBar(int itemCost, bool premiumItem)
+	public void ShowDressHudPurchaseBar(int itemCost, bool premiumItem = false)
 	{
 		if(dressHud == null || queuedCalls.Count > 0 || !dressHud.isReady)
 			queuedCalls.Add(new ScaleformCall(UIScreen.DressHud, ScaleformCall.MethodType.showBuyInfo, itemCost, premiumItem));

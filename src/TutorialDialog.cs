@@ -396,10 +396,10 @@ public class TutorialDialog : MonoBehaviour
 					}
 					break;
 				default:
-					// Only button-dismissed steps show the button; captainBeardText goes at the
+					// Only button-dismissed steps show the button; instructionTop goes at the
 					// top and the other types at the bottom.
 					bool showButton = (tutorialData.dismiss == TutorialData.DismissType.button);
-					ScaleformUI.TutorialAlignment align = (tutorialData.dialogType == TutorialData.DialogType.captainBeardText) 
+					ScaleformUI.TutorialAlignment align = (tutorialData.dialogType == TutorialData.DialogType.instructionTop) 
 						? ScaleformUI.TutorialAlignment.Top 
 						: ScaleformUI.TutorialAlignment.Bottom;
 					Show (tutorialData.text, showButton, (tutorialData.isDimmed != 0), align, tutorialData.highlightUI, 

@@ -21,6 +21,7 @@ public class WardrobeData
 		AccHead,
 		AccWings,
 		_Count,
+		Null = 255,
 	}
 	
 	public class Data
