@@ -41,7 +41,6 @@ public static class AndroidPlugin
 	public static readonly List<string> AnalyticsEvents = new List<string>();
 	/// <summary>What haveInternet answers.</summary>
 	public static bool Online = true;
-	public static string Clipboard;
 	public const string DeviceId = "local-device-0001", ProductId = "local-product-0001";
 	static StringBuilder analyticsEvent;
 	static int orders;
@@ -49,7 +48,7 @@ public static class AndroidPlugin
 	public static void Reset()
 	{
 		PaidProducts = new HashSet<string>(); Calls.Clear(); AnalyticsEvents.Clear();
-		Online = true; Clipboard = null; analyticsEvent = null; orders = 0;
+		Online = true; analyticsEvent = null; orders = 0;
 	}
 
 	internal static object Call(string method, object[] args)
@@ -66,7 +65,7 @@ public static class AndroidPlugin
 			case "getProductID": return ProductId;
 			case "clearNotifications": Print("[Notifications] cleared"); break;
 			case "sendNotification": Print("[Notifications] #" + args[2] + " in " + args[3] + " s: " + args[1]); break;
-			case "CopyToClipboard": Clipboard = a0; Print("[Clipboard] " + a0); break;
+			case "CopyToClipboard": UnityEngine.EngineHost.Clipboard = a0; Print("[Clipboard] " + a0); break;
 			case "showIAP": Print("[Dialog] " + a0 + ": " + args[1] + " [" + args[2] + "]"); break;
 			case "BeginTrackEvent": analyticsEvent = new StringBuilder(a0 + " {"); break;
 			case "AddEventString":

@@ -14,6 +14,7 @@ namespace UnityEngine
         string _name = "";
         public virtual string name { get => _name; set => _name = value; }
         public int GetInstanceID() => id;
+        internal Object CloneAsset() { var o = (Object)MemberwiseClone(); o.id = ++nextId; o.name = name + "(Clone)"; return o; }
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object o) => o is Object x ? this == x : o == null && destroyed;
         public override int GetHashCode() => id;
@@ -37,7 +38,7 @@ namespace UnityEngine
         }
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static Object[] FindObjectsOfType(Type type) => Engine.objects.Where(g => !g.destroyed && g.activeInHierarchy)
-            .SelectMany(g => type.IsAssignableFrom(typeof(GameObject)) ? new Object[] { g } : g.comps.Where(type.IsInstanceOfType)).ToArray();
+            .SelectMany(g => type.IsAssignableFrom(typeof(GameObject)) ? new Object[] { g } : g.comps.Where(type.IsInstanceOfType).Cast<Object>()).ToArray();
         public static Object Instantiate(Object original) => Engine.Clone(original, null, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, position, rotation);
     }
@@ -67,7 +68,6 @@ namespace UnityEngine
             bool was = activeInHierarchy; active = value;
             Engine.Refresh(this, was);
         }
-        public bool CompareTag(string t) => tag == t;
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type t)
         {
@@ -155,6 +155,7 @@ namespace UnityEngine
             get => on;
             set { if (on == value) return; on = value; if (value) Engine.Woken(this); else Sleep(); }
         }
+        internal virtual void Enabled() { }
         internal override void Sleep() { if (!enabledState) return; enabledState = false; Engine.Send(this, "OnDisable"); }
     }
 
@@ -187,11 +188,11 @@ namespace UnityEngine
             }
         }
         internal void SetParentLocal(Transform p) { up = p; p.kids.Add(this); }
-        public Transform root => up == null ? this : up.root;
-        public Vector3 lossyScale => up == null ? localScale : Vector3.Scale(up.lossyScale, localScale);
+        internal Transform root => up == null ? this : up.root;
+        internal Vector3 lossyScale => up == null ? localScale : Vector3.Scale(up.lossyScale, localScale);
         public Vector3 position
         {
-            get => up == null ? localPosition : up.localToWorldMatrix.MultiplyPoint(localPosition);
+            get => up == null ? localPosition : up.rotation * Vector3.Scale(up.lossyScale, localPosition) + up.position;
             set
             {
                 if (up == null) { localPosition = value; return; }
@@ -218,6 +219,8 @@ namespace UnityEngine
         }
         public Transform FindChild(string name) => Find(name);
     }
+
+    public class ScriptableObject : Object { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute { internal Type type; public RequireComponent(Type requiredComponent) { type = requiredComponent; } }
