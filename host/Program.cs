@@ -3,7 +3,7 @@
  * input commands, one a line, from standard input or a file:
  *   frames N | wait SECONDS | touch X Y | drag X Y | release X Y | click X Y | key NAME
  *   sf MOVIE METHOD [ARGS...] | plugin METHOD [ARG] | gui LABEL | gui-text [LABEL =] TEXT
- *   pause on|off | quit
+ *   pause on|off | quit (the app goes to the background, then quits)
  * Usage: Host [SCENE] [--saves DIR] [--resources DIR] [--input FILE]
  */
 using System;
@@ -87,7 +87,7 @@ public static class Program
                 else EngineHost.TypeGuiText(rest);
                 break;
             case "pause": EngineHost.Pause(words[1] == "on"); break;
-            case "quit": return false;
+            case "quit": EngineHost.Pause(true); Application.Quit(); EngineHost.Frame(); return false;
             default: EngineHost.Output.WriteLine("[Host] unknown command: " + words[0]); return true;
         }
         EngineHost.RunFrames(2);

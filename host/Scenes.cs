@@ -5,7 +5,7 @@
 using System;
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
     public static readonly string[] Names = { "MainMenu", "WorldMap", "MatchThree", "CustomizationShop", "EmptyScene", "Cinematic01", "Cinematic02" };
 
@@ -22,12 +22,15 @@ public static class Scenes
             EngineHost.Scenes[name] = () => Camera();
         }
         EngineHost.Scenes["MainMenu"] = MainMenu;
+        RegisterMatchThree();
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
         EngineHost.Prefabs["Prefabs/Finger"] = () => Make("Finger", typeof(FloatingSprite));
         EngineHost.Prefabs["Prefabs/MenuMusic"] = () => Track("MenuMusic", "Music");
         EngineHost.Prefabs["Prefabs/MenuAmbience"] = () => Track("MenuAmbience", "SoundFX");
     }
+
+    static partial void RegisterMatchThree();
 
     static GameObject Make(string name, params Type[] components)
     {

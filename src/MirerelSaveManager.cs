@@ -560,7 +560,7 @@ public class MirerelSaveManager
 		byte[] decryptBytes = null;
 
 		using (Rijndael rjndl = Rijndael.Create ()) {
-			rjndl.Padding = PaddingMode.Zeros;
+			rjndl.Padding = PaddingMode.PKCS7;
 			rjndl.Key = Key;
 			rjndl.IV = IV;
 

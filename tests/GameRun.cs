@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the program as the host does, with a fresh save folder, and records what it prints.</summary>
+public sealed class GameRun
+{
+    public readonly string Saves = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+    public readonly StringWriter Output = new StringWriter();
+
+    public GameRun Start(string scene = "MainMenu")
+    {
+        Directory.CreateDirectory(Saves);
+        Scaleform.ScaleformRuntime.Reset(); FB.Reset(); SwrveSDK.Reset(); AndroidPlugin.Reset(); GameServers.Reset();
+        EngineHost.Reset();
+        Scenes.Register(Program.FindResources(), Saves);
+        EngineHost.Output = Output;
+        EngineHost.LoadScene(scene);
+        EngineHost.RunFrames(10);
+        return this;
+    }
+
+    /// <summary>Leaves the program as a user does, then starts it again on the same saves.</summary>
+    public GameRun Restart()
+    {
+        Program.Run("quit");
+        Output.GetStringBuilder().Clear();
+        return Start();
+    }
+
+    public void Do(params string[] commands)
+    {
+        foreach (string command in commands) Program.Run(command);
+    }
+
+    public string Text => Output.ToString();
+}
