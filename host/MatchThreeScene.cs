@@ -121,10 +121,14 @@ public static partial class Scenes
         return go;
     }
 
+    // Placed as the game fits the 9x9 board to the screen when no HUD covers it (FitBoardToScreen).
     static GameObject Cam(string name, int mask)
     {
         GameObject go = Make(name, typeof(Camera));
-        go.GetComponent<Camera>().cullingMask = mask;
+        Camera cam = go.GetComponent<Camera>();
+        cam.cullingMask = mask;
+        cam.orthographicSize = Mathf.Max(9f, 9f / cam.aspect) / 0.95f * 0.5f;
+        go.transform.position = new Vector3(3, 3.25f, 0);
         return go;
     }
 

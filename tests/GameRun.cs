@@ -15,6 +15,8 @@ public sealed class GameRun
         Directory.CreateDirectory(Saves);
         Scaleform.ScaleformRuntime.Reset(); FB.Reset(); SwrveSDK.Reset(); AndroidPlugin.Reset(); GameServers.Reset();
         EngineHost.Reset();
+        // A new process starts with no purchase under way.
+        IAPUnityShell.IAPPending = IAPUnityShell.restoringPurchases = false;
         Scenes.Register(Program.FindResources(), Saves);
         EngineHost.Output = Output;
         EngineHost.LoadScene(scene);
@@ -26,6 +28,12 @@ public sealed class GameRun
     public GameRun Restart()
     {
         Program.Run("quit");
+        // The save is written asynchronously: wait until its file is closed.
+        for (int i = 0; i < 100; i++)
+        {
+            try { File.Open(Path.Combine(Saves, "save.dat"), FileMode.Open, FileAccess.Read, FileShare.None).Dispose(); break; }
+            catch (IOException) { System.Threading.Thread.Sleep(50); }
+        }
         Output.GetStringBuilder().Clear();
         return Start();
     }

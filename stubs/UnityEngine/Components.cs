@@ -185,7 +185,7 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         internal byte[] data = new byte[0];
-        public byte[] bytes => data;
+        public byte[] bytes => (byte[])data.Clone();
         public string text { get { var s = System.Text.Encoding.UTF8.GetString(data); return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s; } }
     }
 
