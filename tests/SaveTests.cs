@@ -1,14 +1,26 @@
 using Xunit;
 
+/// <summary>Save and load (J12): what a session leaves comes back on the next start.</summary>
 public class SaveTests
 {
     [Fact]
-    public void SaveIsLoadedOnTheNextStart()
+    public void ProgressAndOutfitComeBackOnTheNextStart()
     {
         var run = new GameRun().Start();
+        // Leaving the app saves only once the purchase notice was read.
         run.Do("sf PopUps ShowDeviceCompatibilityMessage 0");
-        GameData.Instance.GetPlayerData().numHammers = 3;
-        var run2 = run.Restart();
-        Assert.Equal(3, GameData.Instance.GetPlayerData().numHammers);
+        GameData data = GameData.Instance;
+        data.GetPlayerData().numHammers = 3;
+        data.GetLevelInfo().SetSelectLevel(1);
+        data.GetLevelInfo().SetLevelState(LevelInfo.LevelState.Attempted);
+        data.GetGalsafenData().Clothes = new[] { 6, 2, 3, 4, 5 };
+        data.GetGalsafenData().Purchased.AddRange(new[] { true, false, true });
+
+        run.Restart();
+        data = GameData.Instance;
+        Assert.Equal(3, data.GetPlayerData().numHammers);
+        Assert.Equal(LevelInfo.LevelState.Attempted, data.GetLevelInfo().GetLevelState(1));
+        Assert.Equal(new[] { 6, 2, 3, 4, 5 }, data.GetGalsafenData().Clothes);
+        Assert.Equal(new[] { true, false, true }, data.GetGalsafenData().Purchased);
     }
 }
