@@ -29,7 +29,8 @@ public static class Program
         Directory.CreateDirectory(saves);
         Scenes.Register(resources ?? FindResources(), Path.GetFullPath(saves));
         EngineHost.LoadScene(scene);
-        EngineHost.Frame();
+        // The first frames run before any input, as the splash screen plays on a device.
+        EngineHost.RunFrames(10);
         TextReader reader = input == null ? Console.In : new StreamReader(input);
         string line;
         while (!EngineHost.QuitRequested && (line = reader.ReadLine()) != null)
