@@ -92,10 +92,19 @@ public class MenuTests
     }
 
     [Fact]
-    public void SettingsRestoreCopyAndLinks()
+    public void SettingsFacebookRestoreCopyLinksAndInvite()
     {
         var run = Launched();
-        run.Do("sf GameQuickNav OnSettingsClicked 0", "sf PopUps RestorePurchases 0", "frames 5");
+        LorvalorSocialManager social = GameData.Instance.GetSocialManager();
+        run.Do("sf GameQuickNav OnSettingsClicked 0", "sf PopUps LaunchFacebook 0");
+        Assert.True(social.isLoggedIn(SocialServiceType.SocialServiceType_Facebook));
+        Assert.Contains("[PopUps] setSocialLoginState(true)", run.Text);
+        run.Do("sf PopUps InviteFriends 0");
+        Assert.Contains("[Facebook] request \"facebookInviteTitle\"", run.Text);
+        run.Do("sf PopUps LaunchFacebook 0");
+        Assert.False(social.isLoggedIn(SocialServiceType.SocialServiceType_Facebook));
+
+        run.Do("sf PopUps RestorePurchases 0", "frames 5");
         Assert.Contains("[PopUps] setPopupDetails(12, \"pleaseWait\"", run.Text);
         run.Do("wait 1", "key Escape", "sf PopUps CloseMenu 0");
         Assert.False(GameData.Instance.GetComponent<ScaleformUI>().IsPopupActive());
@@ -131,12 +140,14 @@ public class MenuTests
         { RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(host) };
         using (Process process = Process.Start(start))
         {
-            process.StandardInput.Write("sf Loading HideSplashScreen 0\nframes 40\n" + CloseNotice + "\nwait 1.5\nkey Escape\nframes 5\nsf PopUps OnOKBtnClicked 0\nframes 5\nframes 5\n");
+            process.StandardInput.Write("sf Loading HideSplashScreen 0\nframes 40\n" + CloseNotice + "\nsf PopUps CloseMenu 0\nwait 1.5\nkey Escape\nframes 5\nsf PopUps OnOKBtnClicked 0\nframes 5\n");
+            process.StandardInput.Close();
             string text = process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(60000));
             Assert.Contains("setPopupDetails(14, \"exitGameTitle\", \"exitGame\")", text);
             Assert.Contains("--- Session Ended ---", text);
-            Assert.DoesNotContain("Returned?", text);
+            // The game ends its own process; at the end of the input the host would end with 0.
+            Assert.NotEqual(0, process.ExitCode);
         }
     }
 }
