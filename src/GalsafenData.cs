@@ -16,7 +16,8 @@ public class GalsafenData {
 	//	Null until an outfit is saved; the heroine then wears her default pieces.
 	public int[] Clothes;
 	public List<bool> Unlocked = new List<bool>();
-	public List<bool> Purchased = new List<bool>();
+	//	The six default pieces (wardrobe 0 to 5) are owned from the start; the shop unlocks from 6 on.
+	public List<bool> Purchased = new List<bool>(new bool[] { true, true, true, true, true, true });
 
 	//	Save
 	public JSONObject Save()
