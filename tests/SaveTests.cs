@@ -14,13 +14,14 @@ public class SaveTests
         data.GetLevelInfo().SetSelectLevel(1);
         data.GetLevelInfo().SetLevelState(LevelInfo.LevelState.Attempted);
         data.GetGalsafenData().Clothes = new[] { 6, 2, 3, 4, 5 };
-        data.GetGalsafenData().Purchased.AddRange(new[] { true, false, true });
+        data.GetGalsafenData().Purchased.AddRange(new[] { false, true });
+        bool[] purchased = data.GetGalsafenData().Purchased.ToArray();
 
         run.Restart();
         data = GameData.Instance;
         Assert.Equal(3, data.GetPlayerData().numHammers);
         Assert.Equal(LevelInfo.LevelState.Attempted, data.GetLevelInfo().GetLevelState(1));
         Assert.Equal(new[] { 6, 2, 3, 4, 5 }, data.GetGalsafenData().Clothes);
-        Assert.Equal(new[] { true, false, true }, data.GetGalsafenData().Purchased);
+        Assert.Equal(purchased, data.GetGalsafenData().Purchased);
     }
 }
