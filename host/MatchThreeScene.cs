@@ -212,5 +212,7 @@ public static partial class Scenes
         m.tutorialDialog = Make("TutorialDialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
         m.tutorialDialog.gameBoard = m;
         m.tutorialDialog.punctuationObjects = new GameObject[0];
+
+        Character(ortho.GetComponent<Camera>(), new Vector3(3, 10.5f, 0));
     }
 }

@@ -25,9 +25,12 @@ public static partial class Scenes
         RegisterMatchThree();
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
-        EngineHost.Prefabs["Prefabs/Finger"] = () => Make("Finger", typeof(FloatingSprite));
+        EngineHost.Prefabs["Prefabs/Finger"] = Finger;
+        EngineHost.Prefabs["Prefabs/Finger Sprite"] = () => Make("Finger Sprite", typeof(SpriteRenderer));
         EngineHost.Prefabs["Prefabs/MenuMusic"] = () => Track("MenuMusic", "Music");
         EngineHost.Prefabs["Prefabs/MenuAmbience"] = () => Track("MenuAmbience", "SoundFX");
+        EngineHost.Prefabs["Prefabs/Character Model"] = CharacterModel;
+        EngineHost.Prefabs["Prefabs/Character Touch"] = () => Make("Character Touch", typeof(BoxCollider));
     }
 
     static partial void RegisterMatchThree();
@@ -40,6 +43,14 @@ public static partial class Scenes
             go.AddComponent(type);
         }
         return go;
+    }
+
+    /// <summary>The tutorial's finger: FloatingSprite moves a copy of the finger sprite along a path.</summary>
+    static GameObject Finger()
+    {
+        GameObject finger = Make("Finger", typeof(FloatingSprite));
+        finger.GetComponent<FloatingSprite>().prefab = (GameObject)Resources.Load("Prefabs/Finger Sprite");
+        return finger;
     }
 
     static GameObject Track(string name, string tag)

@@ -37,8 +37,15 @@ namespace UnityEngine
             if (go) Engine.keep.Add(go.transform.root.gameObject);
         }
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => Engine.objects.Where(g => !g.destroyed && g.activeInHierarchy)
-            .SelectMany(g => type.IsAssignableFrom(typeof(GameObject)) ? new Object[] { g } : g.comps.Where(type.IsInstanceOfType).Cast<Object>()).ToArray();
+        // As in the engine, the array's own type is the type asked for, so (Camera[]) casts work.
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            Object[] found = Engine.objects.Where(g => !g.destroyed && g.activeInHierarchy)
+                .SelectMany(g => type.IsAssignableFrom(typeof(GameObject)) ? new Object[] { g } : g.comps.Where(type.IsInstanceOfType).Cast<Object>()).ToArray();
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
+            found.CopyTo(typed, 0);
+            return typed;
+        }
         public static Object Instantiate(Object original) => Engine.Clone(original, null, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, position, rotation);
     }
