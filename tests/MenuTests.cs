@@ -53,9 +53,14 @@ public class MenuTests
     }
 
     [Fact]
-    public void SoundTogglesAreSavedAndTheAudioFollows()
+    public void NavPanelOpensAndSoundTogglesAreSavedAndTheAudioFollows()
     {
         var run = Launched();
+        ScaleformUI ui = GameData.Instance.GetComponent<ScaleformUI>();
+        run.Do("wait 1", "sf GameQuickNav OnQuickNavButton true");
+        Assert.True(ui.IsQuickNavShowing());
+        run.Do("sf GameQuickNav OnQuickNavButton false");
+        Assert.False(ui.IsQuickNavShowing());
         run.Do("sf GameQuickNav OnSFXClicked 0", "sf GameQuickNav OnMusicClicked 0", "frames 2");
         Assert.All(GameObject.FindGameObjectsWithTag("Music").Concat(GameObject.FindGameObjectsWithTag("SoundFX")),
             go => Assert.False(go.GetComponent<AudioSource>().enabled));
