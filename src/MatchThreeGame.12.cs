@@ -111,8 +111,8 @@ public partial class MatchThreeGame : MonoBehaviour {
 
     case (int)PurchaseInfo.BoosterType.Timber:
       if(successful) {
-        // This is the same resume path as ExtraMoves, but a time purchase is always recorded as
-        // time.
+        // This is the same resume path as the Greedy (moves) case, but a time purchase is always
+        // recorded as time.
         if(moveState == MatchThreeGameState.Fail){
           moveState = MatchThreeGameState.None;
           EnableBoosters( true );

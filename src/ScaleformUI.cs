@@ -2101,7 +2101,7 @@ public class ScaleformUI : SFCamera
 			queuedCalls.Add(new ScaleformCall(UIScreen.LevelWindows, ScaleformCall.MethodType.displayMenu, (int)levelMenu, numberOfStars, facebookLoggedIn));
 		else
 			levelWindows.CallScaleformMethod(ScaleformCall.MethodType.displayMenu.ToString(), (int)levelMenu, numberOfStars, facebookLoggedIn);
-		// The selection sound plays only for a LevelStart opened from the WorldMap scene.
+		// The selection sound plays only for a LevelSelect opened from the WorldMap scene.
 		if (levelMenu==LevelWindows.LevelMenu.LevelSelect && Application.loadedLevelName=="WorldMap") {
 			GameData.Instance.AudioClips.PlaySound(EAudioClips.Audio_LevelSelected);
 		}
