@@ -26,11 +26,7 @@ public static class Program
                 default: scene = args[i]; break;
             }
         }
-        Directory.CreateDirectory(saves);
-        Scenes.Register(resources ?? FindResources(), Path.GetFullPath(saves));
-        EngineHost.LoadScene(scene);
-        // The first frames run before any input, as the splash screen plays on a device.
-        EngineHost.RunFrames(10);
+        Start(scene, resources ?? FindResources(), saves);
         TextReader reader = input == null ? Console.In : new StreamReader(input);
         string line;
         while (!EngineHost.QuitRequested && (line = reader.ReadLine()) != null)
@@ -41,6 +37,16 @@ public static class Program
             }
         }
         return 0;
+    }
+
+    /// <summary>Fills the engine's tables and loads the first scene.</summary>
+    public static void Start(string scene, string resources, string saves)
+    {
+        Directory.CreateDirectory(saves);
+        Scenes.Register(resources, Path.GetFullPath(saves));
+        EngineHost.LoadScene(scene);
+        // The first frames run before any input, as the splash screen plays on a device.
+        EngineHost.RunFrames(10);
     }
 
     /// <summary>The Resources folder beside the project: searched upwards from here and from the program.</summary>

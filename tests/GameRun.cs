@@ -12,15 +12,12 @@ public sealed class GameRun
 
     public GameRun Start(string scene = "MainMenu")
     {
-        Directory.CreateDirectory(Saves);
         Scaleform.ScaleformRuntime.Reset(); FB.Reset(); SwrveSDK.Reset(); AndroidPlugin.Reset(); GameServers.Reset();
         EngineHost.Reset();
         // A new process starts with no purchase under way.
         IAPUnityShell.IAPPending = IAPUnityShell.restoringPurchases = false;
-        Scenes.Register(Program.FindResources(), Saves);
         EngineHost.Output = Output;
-        EngineHost.LoadScene(scene);
-        EngineHost.RunFrames(10);
+        Program.Start(scene, Program.FindResources(), Saves);
         return this;
     }
 
