@@ -71,9 +71,7 @@ public class LevelFilesTests
                 Assert.True(HasMove(level), row.levelName + " has no move");
             }
 
-            // The stand-in's TextAsset.bytes hands out its cached array, which LoadLevel decrypts in
-            // place, so a second load of one level needs a fresh resource cache.
-            EngineHost.Reset();
+            // The packed and the JSON form of one level hold the same level.
             var packed = new LevelData();
             var json = new LevelData();
             Assert.True(packed.LoadLevel("Level4") && json.LoadLevelJSON("Level4"));
