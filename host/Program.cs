@@ -3,7 +3,7 @@
  * input commands, one a line, from standard input or a file:
  *   frames N | wait SECONDS | touch X Y | drag X Y | release X Y | click X Y | key NAME
  *   sf MOVIE METHOD [ARGS...] | plugin METHOD [ARG] | gui LABEL | gui-text [LABEL =] TEXT
- *   pause on|off | quit (the app goes to the background, then quits)
+ *   pause on|off | quit (the app goes to the background, then quits) | look [NAME] (what the screen shows)
  * Usage: Host [SCENE] [--saves DIR] [--resources DIR] [--input FILE]
  */
 using System;
@@ -66,6 +66,58 @@ public static class Program
         return "Resources";
     }
 
+    /// <summary>Prints each shown object with a renderer, a text or a collider: its name, what it shows and
+    /// the screen point where a touch lands on it. NAME keeps the objects whose name or path starts with it.</summary>
+    static void Look(string prefix)
+    {
+        Camera[] cameras = ((Camera[])UnityEngine.Object.FindObjectsOfType(typeof(Camera))).Where(c => c.enabled).OrderByDescending(c => c.depth).ToArray();
+        foreach (GameObject go in (GameObject[])UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
+        {
+            string path = go.transform.parent == null ? go.name : go.transform.parent.name + "/" + go.name;
+            Renderer renderer = go.GetComponent<Renderer>();
+            renderer = renderer != null && renderer.enabled ? renderer : null;
+            Collider collider = go.GetComponent<Collider>();
+            TextMesh textMesh = go.GetComponent<TextMesh>();
+            GUIText guiText = go.GetComponent<GUIText>();
+            Animator animator = go.GetComponent<Animator>();
+            if ((prefix != "" && !go.name.StartsWith(prefix) && !path.StartsWith(prefix))
+                || (renderer == null && collider == null && textMesh == null && guiText == null))
+            {
+                continue;
+            }
+            var shows = new System.Collections.Generic.List<string>();
+            SpriteRenderer sprite = renderer as SpriteRenderer;
+            if (sprite != null && sprite.sprite != null) shows.Add("sprite " + sprite.sprite.name);
+            else if (renderer != null && !string.IsNullOrEmpty(renderer.material.name)) shows.Add("material " + renderer.material.name);
+            if (textMesh != null) shows.Add("text \"" + textMesh.text + "\"");
+            if (guiText != null) shows.Add("text \"" + guiText.text + "\"");
+            if (animator != null && animator.runtimeAnimatorController != null) shows.Add("state " + EngineHost.AnimatorState(animator));
+            if (shows.Count == 0 && collider == null)
+            {
+                continue;
+            }
+            Vector3 point;
+            if (guiText != null)
+            {
+                point = new Vector3(go.transform.position.x * Screen.width, go.transform.position.y * Screen.height, 0);
+            }
+            else
+            {
+                Vector3 centre = collider != null ? collider.bounds.center : renderer != null ? renderer.bounds.center : go.transform.position;
+                Camera camera = cameras.FirstOrDefault(c => (c.cullingMask & (1 << go.layer)) != 0 && OnScreen(c.WorldToScreenPoint(centre)));
+                if (camera == null)
+                {
+                    continue;
+                }
+                point = camera.WorldToScreenPoint(centre);
+            }
+            EngineHost.Output.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "[Look] {0}: {1} at {2:0} {3:0}{4}", path, string.Join(", ", shows), point.x, point.y, collider != null ? " (touchable)" : ""));
+        }
+    }
+
+    static bool OnScreen(Vector3 point) => point.x >= 0 && point.x <= Screen.width && point.y >= 0 && point.y <= Screen.height && point.z >= 0;
+
     /// <summary>Carries out one input command; false ends the run.</summary>
     public static bool Run(string line)
     {
@@ -94,6 +146,7 @@ public static class Program
                 else EngineHost.TypeGuiText(rest);
                 break;
             case "pause": EngineHost.Pause(words[1] == "on"); break;
+            case "look": Look(rest); return true;
             case "quit": EngineHost.Pause(true); Application.Quit(); EngineHost.Frame(); return false;
             default: EngineHost.Output.WriteLine("[Host] unknown command: " + words[0]); return true;
         }

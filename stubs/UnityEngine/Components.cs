@@ -34,6 +34,12 @@ namespace UnityEngine
             return new Vector3((p.x / pixelWidth * 2 - 1) * h * aspect, (p.y / pixelHeight * 2 - 1) * h, d);
         }
         public Vector3 ScreenToWorldPoint(Vector3 position) => transform.position + transform.rotation * Local(position, position.z);
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 l = transform.rotation.Inverse * (position - transform.position);
+            float h = orthographic ? orthographicSize : l.z * (float)Math.Tan(fieldOfView * Math.PI / 360);
+            return new Vector3((l.x / (h * aspect) + 1) / 2 * pixelWidth, (l.y / h + 1) / 2 * pixelHeight, l.z);
+        }
         public Ray ScreenPointToRay(Vector3 position)
         {
             var r = transform.rotation;

@@ -40,6 +40,9 @@ namespace UnityEngine
         public static void Click(float x, float y) { Touch(x, y); Release(x, y); }
         public static void Key(KeyCode k) => Input.steps.Add(() => Input.keys.Add(k));
         public static void Pause(bool paused) => Engine.Broadcast("OnApplicationPause", paused);
+        // The animator's current state and its integer parameters, as the art would show them.
+        public static string AnimatorState(Animator animator) => animator.GetCurrentAnimatorStateInfo(0).name
+            + string.Concat(animator.ints.OrderBy(p => p.Key).Select(p => " " + p.Key + "=" + p.Value));
         public static void PressGuiButton(string label) => GUI.pendingPress = label;
         // Typed text goes to the next TextField drawn (after a Label with that text, when a label is given).
         public static void TypeGuiText(string text) => GUI.pendingText.Add((null, text));
