@@ -1,6 +1,6 @@
 // Stand-in for the engine's Java bridge and for the game's Android plug-in activity behind it: device
 // services, the analytics plug-in and Google Play billing, keyed on the Java method names. Replies to the
-// game go through EngineHost.SendMessage to the object named GameData, as the plug-in's UnitySendMessage does.
+// game go through EngineHost.PostMessage to the object named GameData, as the plug-in's UnitySendMessage does.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -124,6 +124,6 @@ public static class AndroidPlugin
 		return sb.Append('}').ToString();
 	}
 
-	static void Send(string method, string arg) { UnityEngine.EngineHost.SendMessage("GameData", method, arg); }
+	static void Send(string method, string arg) { UnityEngine.EngineHost.PostMessage("GameData", method, arg); }
 	static void Print(string line) { UnityEngine.EngineHost.Output.WriteLine(line); }
 }

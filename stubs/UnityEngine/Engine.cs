@@ -23,7 +23,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var g in Engine.objects) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
-            Engine.objects.Clear(); Engine.keep.Clear(); Engine.pendingDestroy.Clear(); Engine.deferred.Clear(); Engine.cos.Clear();
+            Engine.objects.Clear(); Engine.keep.Clear(); Engine.pendingDestroy.Clear(); Engine.deferred.Clear(); Engine.cos.Clear(); Engine.posted.Clear();
             Engine.building = Engine.defer = 0; Engine.levels.Clear(); Engine.quit = false;
             Engine.frame = 0; Engine.hover = Engine.down = null;
             Application.loadedLevelName = ""; Resources.cache.Clear(); PlayerPrefs.prefs.Clear();
@@ -61,6 +61,8 @@ namespace UnityEngine
             }
             if (!got) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
+        // The plug-in's UnitySendMessage from its own thread: delivered on the main thread at the start of the next frame.
+        public static void PostMessage(string objectName, string methodName, string arg) => Engine.posted.Add(() => SendMessage(objectName, methodName, arg));
     }
 
     internal static class Engine
@@ -70,6 +72,7 @@ namespace UnityEngine
         internal static List<Object> pendingDestroy = new List<Object>();
         internal static List<Component> deferred = new List<Component>();
         internal static List<Coroutine> cos = new List<Coroutine>();
+        internal static List<Action> posted = new List<Action>();
         internal static int building, defer, frame;
         // Scene loads asked for, in order; one is carried out at the end of each frame.
         internal static List<(string name, AsyncOperation op)> levels = new List<(string, AsyncOperation)>();
@@ -155,6 +158,7 @@ namespace UnityEngine
         {
             frame++;
             Input.Advance();
+            var messages = posted.ToArray(); posted.Clear(); foreach (var m in messages) m();
             MouseEvents();
             foreach (var b in Live().Where(b => !b.started).ToArray()) { b.started = true; Send(b, "Start"); }
             foreach (var b in Live().Where(b => b.started)) Send(b, "Update");
