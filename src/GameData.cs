@@ -833,7 +833,7 @@ public class GameData : MonoBehaviour
             purchaseTimeoutTimer -= Time.deltaTime;
             if (purchaseTimeoutTimer < 0.0f)
             {
-                IAPUnityShell.statusCallback(false);
+                if (IAPUnityShell.statusCallback != null) IAPUnityShell.statusCallback(false);
                 IAPCallback("DlcPurchaseFail");
             }
         }
