@@ -23,8 +23,7 @@ public static partial class Scenes
         }
         EngineHost.Scenes["MainMenu"] = MainMenu;
         // Start-only scenes: so far each holds its controller; what its job needs comes with the job.
-        EngineHost.Scenes["LevelDesigner"] = () => { Camera(); Make("Level Designer", typeof(LevelDesigner)); };
-        EngineHost.Scenes["PizzaBoard"] = PizzaBoard;
+        RegisterTools();
         EngineHost.Scenes["TutorialCutscene"] = () =>
         {
             Camera();
@@ -32,7 +31,6 @@ public static partial class Scenes
             dialog.punctuationObjects = new GameObject[0];
             Make("Cutscene", typeof(CutsceneTutorialController)).GetComponent<CutsceneTutorialController>().tutorialDialog = dialog;
         };
-        EngineHost.Prefabs["Prefabs/Pizza Block"] = PizzaBlock;
         RegisterMatchThree();
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
@@ -45,6 +43,7 @@ public static partial class Scenes
     }
 
     static partial void RegisterMatchThree();
+    static partial void RegisterTools();
 
     static GameObject Make(string name, params Type[] components)
     {
@@ -88,31 +87,6 @@ public static partial class Scenes
             GameObject data = Make("GameData", typeof(ScaleformUI), typeof(LoadingScreen), typeof(GameData));
             data.GetComponent<ScaleformUI>().WhenToRender = Scaleform.SFCamera.RenderTime.PRE_RENDER;
         }
-    }
-
-    /// <summary>A board block: six coloured materials, a highlight and a super marker beside it.</summary>
-    static GameObject PizzaBlock()
-    {
-        GameObject go = Make("Block", typeof(MeshRenderer), typeof(BoxCollider), typeof(Block));
-        Block block = go.GetComponent<Block>();
-        block.hilight = Child(go, "Hilight", typeof(MeshRenderer));
-        block.super = Child(go, "Super", typeof(MeshRenderer));
-        block.materials = new Material[6];
-        for (int i = 0; i < block.materials.Length; i++)
-        {
-            block.materials[i] = new Material { name = "Block" + i };
-        }
-        return go;
-    }
-
-    static void PizzaBoard()
-    {
-        Camera();
-        StoredBlock board = Make("Board", typeof(StoredBlock)).GetComponent<StoredBlock>();
-        board.block = (GameObject)Resources.Load("Prefabs/Pizza Block");
-        board.back = Make("Back", typeof(BoxCollider), typeof(Button)).GetComponent<Button>();
-        board.back.transform.position = new Vector3(8, 9, 4);
-        board.pointsText = Make("Points", typeof(GUIText)).GetComponent<GUIText>();
     }
 
     static void MainMenu()

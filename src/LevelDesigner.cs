@@ -398,7 +398,7 @@ public class LevelDesigner : MonoBehaviour
 			break;
 		}
 		// Logs the current event type on every GUI pass, which includes both the Layout and the
-		// Repaint event of each frame.
+		// Repaint event of each frame, and takes a click that no button set clickHandled for.
 		DetectPlayerInput();
 	}
 
@@ -1111,11 +1111,16 @@ public class LevelDesigner : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Logs the type of the current gui event
+	/// Logs the type of the current gui event and keeps a mouse release no button took as the click
+	/// Update handles
 	/// </summary>
 	private void DetectPlayerInput()
 	{
 		Debug.Log(Event.current.type);
+		if (Event.current.type == EventType.MouseUp && !clickHandled)
+		{
+			inputPos = Event.current.mousePosition;
+		}
 	}
 	
 	/// <summary>

@@ -168,7 +168,9 @@ namespace UnityEngine
             foreach (var b in Live().Where(b => b.started)) Send(b, "LateUpdate");
             foreach (var b in Live().OfType<Camera>()) foreach (var c in b.go.comps.ToArray()) { Send(c, "OnPreRender"); Send(c, "OnPostRender"); }
             GUI.Begin();
-            foreach (var b in Live().Where(b => b.started)) { Event.current = new Event { type = GUI.press != null ? EventType.MouseUp : EventType.Repaint }; Send(b, "OnGUI"); }
+            bool up = GUI.press != null || Input.GetMouseButtonUp(0);
+            Vector2 at = GUI.press != null || !up ? Vector2.zero : new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+            foreach (var b in Live().Where(b => b.started)) { Event.current = new Event { type = up ? EventType.MouseUp : EventType.Repaint, mousePosition = at }; Send(b, "OnGUI"); }
             GUI.End();
             EndOfFrame();
         }

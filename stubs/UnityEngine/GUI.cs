@@ -13,6 +13,8 @@ namespace UnityEngine
     {
         public static Event current { get; set; }
         public EventType type { get; set; }
+        // Where the mouse was released, in GUI coordinates (y down from the top); zero for the host's presses.
+        public Vector2 mousePosition { get; set; }
         public EventType GetTypeForControl(int controlID) => type;
     }
 
@@ -41,16 +43,24 @@ namespace UnityEngine
     {
         internal static string pendingPress, press, label;
         internal static List<(string label, string text)> pendingText = new List<(string, string)>(), typed = new List<(string, string)>();
-        internal static int ids;
+        internal static int ids, seen;
         internal static void Clear() { pendingPress = press = label = null; pendingText.Clear(); typed.Clear(); }
-        internal static void Begin() { press = pendingPress; pendingPress = null; typed.AddRange(pendingText); pendingText.Clear(); ids = 0; }
+        internal static void Begin() { press = pendingPress; pendingPress = null; typed.AddRange(pendingText); pendingText.Clear(); ids = seen = 0; }
         internal static void End()
         {
             if (press != null) EngineHost.Output.WriteLine("[GUI] no button \"" + press + "\"");
             foreach (var t in typed) EngineHost.Output.WriteLine("[GUI] no text field for \"" + t.text + "\"");
             press = null; typed.Clear();
         }
-        internal static bool Pressed(string text) { if (press == null || press != text) return false; press = null; return true; }
+        // "LABEL#N" presses the N-th button labelled LABEL in a frame (several can share a label).
+        internal static bool Pressed(string text)
+        {
+            if (press == null) return false;
+            int hash = press.LastIndexOf('#'), nth = 1;
+            string want = hash > 0 && int.TryParse(press.Substring(hash + 1), out nth) ? press.Substring(0, hash) : press;
+            if (want != text || ++seen < Math.Max(nth, 1)) return false;
+            press = null; return true;
+        }
         internal static string Field(string text)
         {
             int i = typed.FindIndex(t => t.label == null || t.label == label);
