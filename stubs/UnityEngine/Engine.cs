@@ -156,7 +156,8 @@ namespace UnityEngine
             frame++;
             Input.Advance();
             MouseEvents();
-            foreach (var b in Live().Where(b => !b.started).ToArray()) { b.started = true; Send(b, "Start"); }
+            // Objects made by a Start are started too before this frame's Updates, as in the engine.
+            for (Behaviour[] due; (due = Live().Where(b => !b.started).ToArray()).Length > 0;) foreach (var b in due) { b.started = true; Send(b, "Start"); }
             foreach (var b in Live().Where(b => b.started)) Send(b, "Update");
             foreach (var co in cos.ToArray())
             {
