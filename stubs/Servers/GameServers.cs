@@ -33,7 +33,7 @@ public static class GameServers
 		Handler hoover = Hoover, social = Social;
 		return new Dictionary<string, Handler> {
 			{ "cram.game.example", hoover }, { "server.example", hoover }, { "analytics.example", hoover },
-			{ "hive.example", hoover }, { "puzzle.game.example", social } };
+			{ "hive.example", hoover }, { "puzzle.game.example", social }, { "dashboard.swrve.com", SwrveDashboard.Items } };
 	}
 
 	/// <summary>Forgets what this run sent and restores the default hosts and manifest.</summary>

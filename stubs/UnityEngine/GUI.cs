@@ -44,26 +44,32 @@ namespace UnityEngine
         internal static string pendingPress, press, label;
         internal static List<(string label, string text)> pendingText = new List<(string, string)>(), typed = new List<(string, string)>();
         internal static int ids, seen;
+        internal static Dictionary<string, int> fields = new Dictionary<string, int>();
         internal static void Clear() { pendingPress = press = label = null; pendingText.Clear(); typed.Clear(); }
-        internal static void Begin() { press = pendingPress; pendingPress = null; typed.AddRange(pendingText); pendingText.Clear(); ids = seen = 0; }
+        internal static void Begin() { press = pendingPress; pendingPress = null; typed.AddRange(pendingText); pendingText.Clear(); ids = seen = 0; fields.Clear(); }
         internal static void End()
         {
             if (press != null) EngineHost.Output.WriteLine("[GUI] no button \"" + press + "\"");
             foreach (var t in typed) EngineHost.Output.WriteLine("[GUI] no text field for \"" + t.text + "\"");
             press = null; typed.Clear();
         }
-        // "LABEL#N" presses the N-th button labelled LABEL in a frame (several can share a label).
+        // "LABEL#N" names the N-th button labelled LABEL, or the N-th text field after a label LABEL, in a frame.
+        static string Want(string name, out int nth)
+        {
+            int hash = name.LastIndexOf('#');
+            if (hash >= 0 && int.TryParse(name.Substring(hash + 1), out nth)) return name.Substring(0, hash);
+            nth = 1; return name;
+        }
         internal static bool Pressed(string text)
         {
-            if (press == null) return false;
-            int hash = press.LastIndexOf('#'), nth = 1;
-            string want = hash > 0 && int.TryParse(press.Substring(hash + 1), out nth) ? press.Substring(0, hash) : press;
-            if (want != text || ++seen < Math.Max(nth, 1)) return false;
+            if (press == null || Want(press, out int nth) != text || ++seen < nth) return false;
             press = null; return true;
         }
         internal static string Field(string text)
         {
-            int i = typed.FindIndex(t => t.label == null || t.label == label);
+            string at = label ?? "";
+            int n = fields[at] = (fields.TryGetValue(at, out int c) ? c : 0) + 1;
+            int i = typed.FindIndex(t => t.label == null || (Want(t.label, out int nth) == at && nth == n));
             if (i < 0) return text;
             text = typed[i].text; typed.RemoveAt(i); return text;
         }
