@@ -24,7 +24,7 @@ public class CurrencyShopTests
         Assert.Contains("[PopUps] addStoreEntry(\"15000 Coins\", \"$19.99\", \"15000\", 10, 0)", run.Text);
         int stars = Player.TotalPremiumCurrency;
 
-        run.Do("sf PopUps BuyCurrency 0", "frames 5");
+        run.Do("sf PopUps BuyCurrency 0", "wait 1.2");
         Assert.Contains("buyItem(stars_1)", AndroidPlugin.Calls);
         Assert.Contains("[Google Play] purchase of stars_1 cancelled", run.Text);
         Assert.Contains("[PopUps] setPopupDetails(13, \"cancel\", \"IAPCancelled\")", run.Text);
@@ -49,7 +49,7 @@ public class CurrencyShopTests
         int coins = Player.TotalCoins;
         string save = System.IO.Path.Combine(run.Saves, "save.dat");
         System.DateTime saved = System.IO.File.GetLastWriteTimeUtc(save);
-        run.Do("sf PopUps BuyCurrency 6", "frames 5");
+        run.Do("sf PopUps BuyCurrency 6", "wait 1.2");
         Assert.True(System.IO.File.GetLastWriteTimeUtc(save) > saved);
         Assert.Contains("[Google Play] purchase of coins_2 completed", run.Text);
         Assert.Equal(coins + 1200, Player.TotalCoins);
@@ -70,10 +70,8 @@ public class CurrencyShopTests
     public void APurchaseIsRefusedWhileAnotherOrARestoreIsPendingAndARestoreTimesOut()
     {
         var run = ShopOpen(1);
-        // Two taps in one frame: the first purchase is still waiting for billing's answer.
-        Scaleform.ScaleformRuntime.Call("PopUps", "BuyCurrency", new[] { "1" });
-        Scaleform.ScaleformRuntime.Call("PopUps", "BuyCurrency", new[] { "2" });
-        run.Do("frames 5");
+        // The second tap comes while the first purchase is still waiting for billing's answer.
+        run.Do("sf PopUps BuyCurrency 1", "sf PopUps BuyCurrency 2", "wait 1.2");
         Assert.Single(AndroidPlugin.Calls, c => c.StartsWith("buyItem"));
 
         run.Do("sf PopUps OnScreenMessageClicked 0", "sf PopUps CloseMenu 0", "wait 1",

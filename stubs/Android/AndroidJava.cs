@@ -86,17 +86,17 @@ public static class AndroidPlugin
 				if (PaidProducts.Contains(a0))
 				{
 					string order = "GPA.local-" + (++orders);
-					Send("TransactionID", order);
-					Send("TransactionTime", ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString());
-					Send("TransactionReceipt", "{\"orderId\":\"" + order + "\",\"productId\":\"" + a0 + "\",\"purchaseState\":0}");
+					Send("TransactionID", order, 1);
+					Send("TransactionTime", ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString(), 1);
+					Send("TransactionReceipt", "{\"orderId\":\"" + order + "\",\"productId\":\"" + a0 + "\",\"purchaseState\":0}", 1);
 					Print("[Google Play] purchase of " + a0 + " completed");
-					Send("TransactionComplete", a0);
+					Send("TransactionComplete", a0, 1);
 				}
 				else
 				{
 					Print("[Google Play] purchase of " + a0 + " cancelled");
-					Send("ReasonPurchaseFailed", "User canceled");
-					Send("PurchaseFailed", a0);
+					Send("ReasonPurchaseFailed", "User canceled", 1);
+					Send("PurchaseFailed", a0, 1);
 				}
 				break;
 			case "GetGoogleShopItems": Send("GoogleShopItems", ShopListing()); break;
@@ -124,6 +124,7 @@ public static class AndroidPlugin
 		return sb.Append('}').ToString();
 	}
 
-	static void Send(string method, string arg) { UnityEngine.EngineHost.PostMessage("GameData", method, arg); }
+	// A purchase's answer comes when the user has answered the billing dialog, a second after it opened.
+	static void Send(string method, string arg, float delay = 0) { UnityEngine.EngineHost.PostMessage("GameData", method, arg, delay); }
 	static void Print(string line) { UnityEngine.EngineHost.Output.WriteLine(line); }
 }

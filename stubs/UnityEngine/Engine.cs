@@ -61,8 +61,9 @@ namespace UnityEngine
             }
             if (!got) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        // The plug-in's UnitySendMessage from its own thread: delivered on the main thread at the start of the next frame.
-        public static void PostMessage(string objectName, string methodName, string arg) => Engine.posted.Add(() => SendMessage(objectName, methodName, arg));
+        // The plug-in's UnitySendMessage from its own thread: delivered on the main thread at the start of the
+        // next frame, or of the first frame after DELAY seconds (a dialog of the device's that the user answers).
+        public static void PostMessage(string objectName, string methodName, string arg, float delay = 0) => Engine.posted.Add((Time.time + delay, () => SendMessage(objectName, methodName, arg)));
     }
 
     internal static class Engine
@@ -72,7 +73,7 @@ namespace UnityEngine
         internal static List<Object> pendingDestroy = new List<Object>();
         internal static List<Component> deferred = new List<Component>();
         internal static List<Coroutine> cos = new List<Coroutine>();
-        internal static List<Action> posted = new List<Action>();
+        internal static List<(float due, Action send)> posted = new List<(float, Action)>();
         internal static int building, defer, frame;
         // Scene loads asked for, in order; one is carried out at the end of each frame.
         internal static List<(string name, AsyncOperation op)> levels = new List<(string, AsyncOperation)>();
@@ -158,7 +159,7 @@ namespace UnityEngine
         {
             frame++;
             Input.Advance();
-            var messages = posted.ToArray(); posted.Clear(); foreach (var m in messages) m();
+            var messages = posted.Where(m => m.due <= Time.time).ToArray(); posted.RemoveAll(messages.Contains); foreach (var m in messages) m.send();
             MouseEvents();
             // Objects made by a Start are started too before this frame's Updates, as in the engine.
             for (Behaviour[] due; (due = Live().Where(b => !b.started).ToArray()).Length > 0;) foreach (var b in due) { b.started = true; Send(b, "Start"); }
