@@ -139,6 +139,17 @@ public static partial class Scenes
         return go;
     }
 
+    /// <summary>The heroine: body part slots and accessory bones; her animator is optional.</summary>
+    static GalsafenHelper Heroine(string name)
+    {
+        GameObject heroine = Make(name);
+        GalsafenHelper h = heroine.AddComponent<GalsafenHelper>();
+        h.BodyPartMeshes = Enumerable.Range(0, 14).Select(i => (Renderer)Child(heroine, "Part" + i, typeof(MeshRenderer)).renderer).ToArray();
+        h.AccessoryBones = Enumerable.Range(0, 5).Select(i => Child(heroine, "Bone" + i).transform).ToArray();
+        h.AccessoryPrefabs = Enumerable.Range(0, 5).Select(i => (GameObject)Resources.Load(P + "Accessory" + i)).ToArray();
+        return h;
+    }
+
     static Texture2D Tex(int w, int h) => new Texture2D(w, h);
 
     static void MatchThree()
@@ -201,13 +212,8 @@ public static partial class Scenes
         bh.defaultPositionLeft = new Vector3(-8, 0, 5);
         bh.defaultPositionRight = new Vector3(16, 0, 5);
 
-        // The heroine: body part slots and accessory bones; her animator is optional.
-        GameObject heroine = Make("Galsafen");
-        m.animHelper = heroine.AddComponent<GalsafenHelper>();
+        m.animHelper = Heroine("Galsafen");
         m.animHelper.matchThreeScene = true;
-        m.animHelper.BodyPartMeshes = Enumerable.Range(0, 14).Select(i => (Renderer)Child(heroine, "Part" + i, typeof(MeshRenderer)).renderer).ToArray();
-        m.animHelper.AccessoryBones = Enumerable.Range(0, 5).Select(i => Child(heroine, "Bone" + i).transform).ToArray();
-        m.animHelper.AccessoryPrefabs = Enumerable.Range(0, 5).Select(i => prefab("Accessory" + i)).ToArray();
 
         m.tutorialDialog = Make("TutorialDialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
         m.tutorialDialog.gameBoard = m;

@@ -34,6 +34,7 @@ public static partial class Scenes
         };
         EngineHost.Prefabs["Prefabs/Pizza Block"] = PizzaBlock;
         RegisterMatchThree();
+        RegisterShop();
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
         EngineHost.Prefabs["Prefabs/Finger"] = Finger;

@@ -1,0 +1,92 @@
+/*
+ * The CustomizationShop scene (the wardrobe): the shop's scroller with its pooled item button and
+ * scrollbar prefabs, edge masks, the empty-list text and the shop tutorial's dialog; the heroine and
+ * her mirror image, both dressed by GalsafenHelper; and ShopUI with its back-to-map button. Buttons
+ * are blank sprites named after what they show, so `look` tells an item's state and icons.
+ */
+using System;
+using System.Linq;
+using UnityEngine;
+
+public static partial class Scenes
+{
+    const string Shop = "Prefabs/Shop/";
+
+    static void RegisterShop()
+    {
+        EngineHost.Scenes["CustomizationShop"] = CustomizationShop;
+        EngineHost.Prefabs[Shop + "ShopButton"] = ShopButtonPrefab;
+        EngineHost.Prefabs[Shop + "Scrollbar"] = () => Sprite(Make("Scrollbar", typeof(SpriteRenderer), typeof(BoxCollider)), "Scrollbar");
+    }
+
+    static GameObject Sprite(GameObject go, string sprite)
+    {
+        go.GetComponent<SpriteRenderer>().sprite = new Sprite { name = sprite };
+        return go;
+    }
+
+    /// <summary>An item tile: state sprites, its picture, type and currency icons, lock, tick, overlay and price.</summary>
+    static GameObject ShopButtonPrefab()
+    {
+        GameObject go = Make("ShopButton", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ShopButton));
+        ShopButton b = go.GetComponent<ShopButton>();
+        b.ButtonStateSprites = Enum.GetNames(typeof(SpriteButton.EButtonState)).Select(n => new Sprite { name = "Button" + n }).ToArray();
+        b.sRenderer.sprite = b.ButtonStateSprites[0];
+        Func<string, GameObject> icon = n => Sprite(Child(go, n, typeof(SpriteRenderer)), n);
+        b.ItemSprite = icon("Item").GetComponent<SpriteRenderer>();
+        b.TypeIcon = icon("TypeIcon").GetComponent<SpriteRenderer>();
+        b.TypeIcons = Enum.GetNames(typeof(EClothingType)).Select(n => new Sprite { name = "Type" + n }).ToArray();
+        b.SelectBox = icon("SelectBox");
+        b.StarIcon = icon("StarIcon");
+        b.CoinIcon = icon("CoinIcon");
+        b.LockIcon = icon("LockIcon");
+        b.CheckIcon = icon("CheckIcon");
+        b.Overlay = icon("Overlay");
+        b.CostText = Child(go, "CostText", typeof(TextMesh), typeof(MeshRenderer)).GetComponent<TextMesh>();
+        foreach (Transform t in go.transform)
+        {
+            t.localScale = new Vector3(0.3f, 0.3f, 1);
+        }
+        // The pool's buttons stay hidden until the scroller lays them out.
+        go.SetActive(false);
+        return go;
+    }
+
+    static void CustomizationShop()
+    {
+        Camera();
+        GameDataObject();
+
+        // The heroine in the room and her image in the mirror beside her.
+        GalsafenHelper heroine = Heroine("Galsafen");
+        heroine.transform.position = new Vector3(-1.2f, 2, 0);
+        GalsafenHelper mirror = Heroine("GalsafenMirror");
+        mirror.transform.position = new Vector3(1.4f, 2, 0);
+        mirror.transform.localScale = new Vector3(-1, 1, 1);
+
+        GameObject go = Make("ShopScroller");
+        go.transform.position = new Vector3(0, -2, 0);
+        ShopScroller scroller = go.AddComponent<ShopScroller>();
+        scroller.galsafen = heroine;
+        scroller.galsafenMirror = mirror;
+        scroller.ButtonPrefab = (GameObject)Resources.Load(Shop + "ShopButton");
+        scroller.ScrollbarPrefab = (GameObject)Resources.Load(Shop + "Scrollbar");
+        scroller.MaskLeft = Sprite(Make("MaskLeft", typeof(SpriteRenderer)), "Mask").GetComponent<SpriteRenderer>();
+        scroller.MaskRight = Sprite(Make("MaskRight", typeof(SpriteRenderer)), "Mask").GetComponent<SpriteRenderer>();
+        scroller.MaskLeft.transform.position = scroller.MaskRight.transform.position = new Vector3(0, -2, -1);
+        scroller.emptyText = Make("EmptyText", typeof(TextMesh), typeof(MeshRenderer), typeof(WordWrapTextMesh)).GetComponent<WordWrapTextMesh>();
+        scroller.emptyText.transform.position = new Vector3(0, -2, -1);
+        scroller.tutorialDialog = Make("TutorialDialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
+        scroller.tutorialDialog.punctuationObjects = new GameObject[0];
+
+        // The shop's own button layer, apart from the items' so ShopUI leaves them alone.
+        ShopUI ui = Make("ShopUI", typeof(ShopUI)).GetComponent<ShopUI>();
+        ui.ButtonLayer = 1;
+        GameObject back = Sprite(Make("BackToMap", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ShopUIButton)), "BackToMap");
+        back.transform.position = new Vector3(-2.3f, 4.4f, 0);
+        ShopUIButton button = back.GetComponent<ShopUIButton>();
+        button.ButtonLayer = 1;
+        button.Command = ShopUI.EShopButtons.BackToMap;
+        ui.ButtonList = new UIButton[] { button };
+    }
+}
