@@ -86,6 +86,7 @@ public static partial class Scenes
         back.transform.position = new Vector3(-2.3f, 4.4f, 0);
         ShopUIButton button = back.GetComponent<ShopUIButton>();
         button.ButtonLayer = 1;
+        button.ButtonStateSprites = new[] { new Sprite { name = "BackToMap" }, new Sprite { name = "BackToMapDown" } };
         button.Command = ShopUI.EShopButtons.BackToMap;
         ui.ButtonList = new UIButton[] { button };
     }

@@ -87,7 +87,7 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
-        public Material material { get => mat ??= new Material(); set { mat = value; mats = null; } }
+        public Material material { get => mat ??= new Material(Shader.Find(this is SpriteRenderer ? "Sprites/Default" : "Diffuse")); set { mat = value; mats = null; } }
         public Material[] materials { get => mats ?? new[] { material }; set { mats = value; mat = value?.FirstOrDefault(); } }
         internal virtual Bounds LocalBounds() { var f = GetComponent<MeshFilter>(); return f && f.sharedMesh ? f.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one); }
         public Bounds bounds => LocalBounds().Through(transform.localToWorldMatrix);
