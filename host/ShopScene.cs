@@ -25,6 +25,15 @@ public static partial class Scenes
         return go;
     }
 
+    /// <summary>An edge mask: its pivot on its left edge, as the scroller places it by its width.</summary>
+    static SpriteRenderer Mask(string name)
+    {
+        SpriteRenderer mask = Make(name, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        mask.sprite = new Sprite { name = "Mask", bounds = new Bounds(new Vector3(0.5f, 0, 0), new Vector3(1, 3, 0)) };
+        mask.transform.position = new Vector3(0, -2, -1);
+        return mask;
+    }
+
     /// <summary>An item tile: state sprites, its picture, type and currency icons, lock, tick, overlay and price.</summary>
     static GameObject ShopButtonPrefab()
     {
@@ -71,9 +80,8 @@ public static partial class Scenes
         scroller.galsafenMirror = mirror;
         scroller.ButtonPrefab = (GameObject)Resources.Load(Shop + "ShopButton");
         scroller.ScrollbarPrefab = (GameObject)Resources.Load(Shop + "Scrollbar");
-        scroller.MaskLeft = Sprite(Make("MaskLeft", typeof(SpriteRenderer)), "Mask").GetComponent<SpriteRenderer>();
-        scroller.MaskRight = Sprite(Make("MaskRight", typeof(SpriteRenderer)), "Mask").GetComponent<SpriteRenderer>();
-        scroller.MaskLeft.transform.position = scroller.MaskRight.transform.position = new Vector3(0, -2, -1);
+        scroller.MaskLeft = Mask("MaskLeft");
+        scroller.MaskRight = Mask("MaskRight");
         scroller.emptyText = Make("EmptyText", typeof(TextMesh), typeof(MeshRenderer), typeof(WordWrapTextMesh)).GetComponent<WordWrapTextMesh>();
         scroller.emptyText.transform.position = new Vector3(0, -2, -1);
         scroller.tutorialDialog = Make("TutorialDialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();

@@ -129,7 +129,7 @@ public class WardrobeShopTests
     }
 
     [Fact]
-    public void TheShopTutorialShowsOnTheFirstVisitAfterALevel()
+    public void TheShopTutorialShowsOnTheFirstVisitAfterALevelAndEndsWhenAnItemIsPutOn()
     {
         var run = new GameRun().Start();
         run.Do("sf Loading HideSplashScreen 0", "frames 40", "sf PopUps ShowDeviceCompatibilityMessage 0", "sf PopUps CloseMenu 0");
@@ -138,6 +138,13 @@ public class WardrobeShopTests
         run.Do("sf PopUps OnDressBtnClicked 0", "frames 40");
         Assert.Equal("CustomizationShop", Application.loadedLevelName);
         Assert.Contains("[Tutorial] showTutorial([\"This is the wardrobe.", run.Text);
+        // A tap turns the first page; then only the highlighted items take a touch, and putting one on ends it.
+        run.Do("wait 2", "click 360 1000", "frames 5");
+        Tap(run, "IconPants");
+        Assert.Equal(-1, Outfit[2]);
+        Tap(run, "IconTop");
+        Assert.Equal(1, Player.highestShopTutorialSeen);
+        Assert.True(Scroller.tutorialDialog.isFinished());
         Assert.DoesNotContain("[Exception]", run.Text);
     }
 }
