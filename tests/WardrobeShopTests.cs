@@ -57,6 +57,9 @@ public class WardrobeShopTests
             Scroller.GetComponentsInChildren<ShopButton>().Select(b => b.name).OrderBy(n => n, System.StringComparer.Ordinal));
         run.Do("sf DressHud ShowNonPurchased 0", "frames 2");
         Assert.Equal(3, Scroller.GetComponentsInChildren<ShopButton>().Length);
+        // A drag to the left scrolls the first column out of the grid.
+        run.Do("sf DressHud ShowAll 0", "frames 2", "touch 640 454", "drag 400 454", "drag 100 454", "release 100 454");
+        Assert.Null(GameObject.Find("ShopButton_IconHair"));
 
         Assert.DoesNotContain("[Exception]", run.Text);
         run.Do("sf DressHud ReturnToMap 0", "frames 30");
@@ -99,6 +102,12 @@ public class WardrobeShopTests
         Assert.Contains("[PopUps] setCurrencyPanelDetails(0, 1)", run.Text);
         Assert.False(Owned(9));
         Assert.Equal(5, Player.TotalPremiumCurrency);
+
+        // The shop's back button goes to the map.
+        run.Do("sf PopUps CloseMenu 0", "wait 1");
+        Vector3 back = Camera.main.WorldToScreenPoint(GameObject.Find("BackToMap").transform.position);
+        run.Do(string.Format(CultureInfo.InvariantCulture, "click {0:0} {1:0}", back.x, back.y), "frames 30");
+        Assert.Equal("WorldMap", Application.loadedLevelName);
     }
 
     [Fact]
