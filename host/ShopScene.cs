@@ -10,23 +10,23 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-    const string Shop = "Prefabs/Shop/";
+    const string ShopPrefabs = "Prefabs/Shop/";
 
     static void RegisterShop()
     {
         EngineHost.Scenes["CustomizationShop"] = CustomizationShop;
-        EngineHost.Prefabs[Shop + "ShopButton"] = ShopButtonPrefab;
-        EngineHost.Prefabs[Shop + "Scrollbar"] = () => Sprite(Make("Scrollbar", typeof(SpriteRenderer), typeof(BoxCollider)), "Scrollbar");
+        EngineHost.Prefabs[ShopPrefabs + "ShopButton"] = ShopButtonPrefab;
+        EngineHost.Prefabs[ShopPrefabs + "Scrollbar"] = () => ShopSprite(Make("Scrollbar", typeof(SpriteRenderer), typeof(BoxCollider)), "Scrollbar");
     }
 
-    static GameObject Sprite(GameObject go, string sprite)
+    static GameObject ShopSprite(GameObject go, string sprite)
     {
         go.GetComponent<SpriteRenderer>().sprite = new Sprite { name = sprite };
         return go;
     }
 
     /// <summary>An edge mask: its pivot on its left edge, as the scroller places it by its width.</summary>
-    static SpriteRenderer Mask(string name)
+    static SpriteRenderer ShopMask(string name)
     {
         SpriteRenderer mask = Make(name, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
         mask.sprite = new Sprite { name = "Mask", bounds = new Bounds(new Vector3(0.5f, 0, 0), new Vector3(1, 3, 0)) };
@@ -41,7 +41,7 @@ public static partial class Scenes
         ShopButton b = go.GetComponent<ShopButton>();
         b.ButtonStateSprites = Enum.GetNames(typeof(SpriteButton.EButtonState)).Select(n => new Sprite { name = "Button" + n }).ToArray();
         b.sRenderer.sprite = b.ButtonStateSprites[0];
-        Func<string, GameObject> icon = n => Sprite(Child(go, n, typeof(SpriteRenderer)), n);
+        Func<string, GameObject> icon = n => ShopSprite(Child(go, n, typeof(SpriteRenderer)), n);
         b.ItemSprite = icon("Item").GetComponent<SpriteRenderer>();
         b.TypeIcon = icon("TypeIcon").GetComponent<SpriteRenderer>();
         b.TypeIcons = Enum.GetNames(typeof(EClothingType)).Select(n => new Sprite { name = "Type" + n }).ToArray();
@@ -78,10 +78,10 @@ public static partial class Scenes
         ShopScroller scroller = go.AddComponent<ShopScroller>();
         scroller.galsafen = heroine;
         scroller.galsafenMirror = mirror;
-        scroller.ButtonPrefab = (GameObject)Resources.Load(Shop + "ShopButton");
-        scroller.ScrollbarPrefab = (GameObject)Resources.Load(Shop + "Scrollbar");
-        scroller.MaskLeft = Mask("MaskLeft");
-        scroller.MaskRight = Mask("MaskRight");
+        scroller.ButtonPrefab = (GameObject)Resources.Load(ShopPrefabs + "ShopButton");
+        scroller.ScrollbarPrefab = (GameObject)Resources.Load(ShopPrefabs + "Scrollbar");
+        scroller.MaskLeft = ShopMask("MaskLeft");
+        scroller.MaskRight = ShopMask("MaskRight");
         scroller.emptyText = Make("EmptyText", typeof(TextMesh), typeof(MeshRenderer), typeof(WordWrapTextMesh)).GetComponent<WordWrapTextMesh>();
         scroller.emptyText.transform.position = new Vector3(0, -2, -1);
         scroller.tutorialDialog = Make("TutorialDialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
@@ -90,7 +90,7 @@ public static partial class Scenes
         // The shop's own button layer, apart from the items' so ShopUI leaves them alone.
         ShopUI ui = Make("ShopUI", typeof(ShopUI)).GetComponent<ShopUI>();
         ui.ButtonLayer = 1;
-        GameObject back = Sprite(Make("BackToMap", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ShopUIButton)), "BackToMap");
+        GameObject back = ShopSprite(Make("BackToMap", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ShopUIButton)), "BackToMap");
         back.transform.position = new Vector3(-2.3f, 4.4f, 0);
         ShopUIButton button = back.GetComponent<ShopUIButton>();
         button.ButtonLayer = 1;
