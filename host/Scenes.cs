@@ -32,6 +32,7 @@ public static partial class Scenes
             Make("Cutscene", typeof(CutsceneTutorialController)).GetComponent<CutsceneTutorialController>().tutorialDialog = dialog;
         };
         RegisterMatchThree();
+        RegisterShop();
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
         EngineHost.Prefabs["Prefabs/Finger"] = Finger;
