@@ -141,6 +141,17 @@ public static partial class Scenes
 
     static Texture2D Tex(int w, int h) => new Texture2D(w, h);
 
+    /// <summary>The heroine: body part slots and accessory bones; her animator is optional.</summary>
+    static GalsafenHelper Heroine()
+    {
+        GameObject heroine = Make("Galsafen");
+        GalsafenHelper helper = heroine.AddComponent<GalsafenHelper>();
+        helper.BodyPartMeshes = Enumerable.Range(0, 14).Select(i => (Renderer)Child(heroine, "Part" + i, typeof(MeshRenderer)).renderer).ToArray();
+        helper.AccessoryBones = Enumerable.Range(0, 5).Select(i => Child(heroine, "Bone" + i).transform).ToArray();
+        helper.AccessoryPrefabs = Enumerable.Range(0, 5).Select(i => (GameObject)Resources.Load(P + "Accessory" + i)).ToArray();
+        return helper;
+    }
+
     static void MatchThree()
     {
         GameDataObject();
@@ -201,13 +212,8 @@ public static partial class Scenes
         bh.defaultPositionLeft = new Vector3(-8, 0, 5);
         bh.defaultPositionRight = new Vector3(16, 0, 5);
 
-        // The heroine: body part slots and accessory bones; her animator is optional.
-        GameObject heroine = Make("Galsafen");
-        m.animHelper = heroine.AddComponent<GalsafenHelper>();
+        m.animHelper = Heroine();
         m.animHelper.matchThreeScene = true;
-        m.animHelper.BodyPartMeshes = Enumerable.Range(0, 14).Select(i => (Renderer)Child(heroine, "Part" + i, typeof(MeshRenderer)).renderer).ToArray();
-        m.animHelper.AccessoryBones = Enumerable.Range(0, 5).Select(i => Child(heroine, "Bone" + i).transform).ToArray();
-        m.animHelper.AccessoryPrefabs = Enumerable.Range(0, 5).Select(i => prefab("Accessory" + i)).ToArray();
 
         m.tutorialDialog = Make("TutorialDialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
         m.tutorialDialog.gameBoard = m;

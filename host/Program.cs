@@ -77,7 +77,8 @@ public static class Program
             Renderer renderer = go.GetComponent<Renderer>();
             renderer = renderer != null && renderer.enabled ? renderer : null;
             Collider collider = go.GetComponent<Collider>();
-            TextMesh textMesh = go.GetComponent<TextMesh>();
+            // A text mesh draws through its object's renderer: hidden with it.
+            TextMesh textMesh = go.GetComponent<Renderer>() is Renderer off && !off.enabled ? null : go.GetComponent<TextMesh>();
             GUIText guiText = go.GetComponent<GUIText>();
             Animator animator = go.GetComponent<Animator>();
             if ((prefix != "" && !go.name.StartsWith(prefix) && !path.StartsWith(prefix))

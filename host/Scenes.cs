@@ -25,13 +25,7 @@ public static partial class Scenes
         // Start-only scenes: so far each holds its controller; what its job needs comes with the job.
         EngineHost.Scenes["LevelDesigner"] = () => { Camera(); Make("Level Designer", typeof(LevelDesigner)); };
         EngineHost.Scenes["PizzaBoard"] = PizzaBoard;
-        EngineHost.Scenes["TutorialCutscene"] = () =>
-        {
-            Camera();
-            TutorialDialog dialog = Make("Tutorial Dialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
-            dialog.punctuationObjects = new GameObject[0];
-            Make("Cutscene", typeof(CutsceneTutorialController)).GetComponent<CutsceneTutorialController>().tutorialDialog = dialog;
-        };
+        RegisterCinematics();
         EngineHost.Prefabs["Prefabs/Pizza Block"] = PizzaBlock;
         RegisterMatchThree();
 
