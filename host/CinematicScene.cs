@@ -111,11 +111,14 @@ public static partial class Scenes
         Camera();
         TutorialDialog dialog = Make("Tutorial Dialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
         // Punctuation marks over the heroine: "!", "?" and the heart, whose particles show in its place.
-        GameObject marks = Shown("Punctuation", new Type[0], new Vector3(-1.2f, 0, 0), One);
+        GameObject marks = Make("Punctuation");
         foreach (string mark in new[] { "Exclamation", "Question", "Heart" })
         {
-            Child(marks, mark, typeof(MeshRenderer), typeof(SpriteSheet)).GetComponent<SpriteSheet>().behaveLikeChrisWants = true;
+            GameObject shape = Child(marks, mark, typeof(MeshRenderer), typeof(SpriteSheet));
+            shape.renderer.material = new Material { name = mark };
+            shape.GetComponent<SpriteSheet>().behaveLikeChrisWants = true;
         }
+        marks.transform.position = new Vector3(-1.2f, 0.5f, 0);
         dialog.punctuationObjects = new[] { marks };
         dialog.heartParticles = Shown("HeartParticles", new[] { typeof(ParticleSystem) }, new Vector3(-1.2f, 0.5f, 0), One);
         dialog.heartParticles.SetActive(false);

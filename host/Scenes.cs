@@ -31,7 +31,7 @@ public static partial class Scenes
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
         EngineHost.Prefabs["Prefabs/Finger"] = Finger;
-        EngineHost.Prefabs["Prefabs/Finger Sprite"] = () => Make("Finger Sprite", typeof(SpriteRenderer));
+        EngineHost.Prefabs["Prefabs/Finger Sprite"] = () => { GameObject go = Make("Finger Sprite", typeof(SpriteRenderer)); go.GetComponent<SpriteRenderer>().sprite = new Sprite { name = "Finger" }; return go; };
         EngineHost.Prefabs["Prefabs/MenuMusic"] = () => Track("MenuMusic", "Music");
         EngineHost.Prefabs["Prefabs/MenuAmbience"] = () => Track("MenuAmbience", "SoundFX");
         EngineHost.Prefabs["Prefabs/Character Model"] = CharacterModel;

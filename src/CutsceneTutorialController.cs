@@ -62,8 +62,8 @@ public class CutsceneTutorialController : MonoBehaviour
 	void Update()
 	{
 		// The hand-off runs only while the tutorial screen is still active and the dialog reports
-		// it has finished.
-		if (tutorialDialog.isFinished() && scaleform.IsUIActive(ScaleformUI.UIScreen.Tutorial)) {		
+		// it has finished, and once: the scene lives on for a few frames of the load it starts.
+		if (tutorialDialog.isFinished() && scaleform.IsUIActive(ScaleformUI.UIScreen.Tutorial) && !scaleform.LoadingNewScene) {		
 			try {
 				scaleform.HideUI(ScaleformUI.UIScreen.PopUps);
 				scaleform.ShowSkipButton(false, true);
