@@ -33,13 +33,12 @@ public static partial class Scenes
             l.Select(n => n + "::1").Concat(s.Select(n => n + ":acting:1.5")).Append("Done:Finished:1").ToArray());
     }
 
-    static GameObject Actor(GameObject go, string tag, Vector3 position, RuntimeAnimatorController acting)
+    static void Actor(GameObject go, string tag, Vector3 position, RuntimeAnimatorController acting)
     {
         go.tag = tag;
         go.transform.position = position;
         go.AddComponent<SpriteRenderer>().sprite = new Sprite { name = tag };
         go.AddComponent<Animator>().runtimeAnimatorController = acting;
-        return go;
     }
 
     static GameObject Shown(string name, Type[] kinds, Vector3 position, Vector3 scale, string tag = "Untagged")
