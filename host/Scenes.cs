@@ -24,19 +24,13 @@ public static partial class Scenes
         EngineHost.Scenes["MainMenu"] = MainMenu;
         // Start-only scenes: so far each holds its controller; what its job needs comes with the job.
         RegisterTools();
-        EngineHost.Scenes["TutorialCutscene"] = () =>
-        {
-            Camera();
-            TutorialDialog dialog = Make("Tutorial Dialog", typeof(TutorialDialog)).GetComponent<TutorialDialog>();
-            dialog.punctuationObjects = new GameObject[0];
-            Make("Cutscene", typeof(CutsceneTutorialController)).GetComponent<CutsceneTutorialController>().tutorialDialog = dialog;
-        };
+        RegisterCinematics();
         RegisterMatchThree();
         RegisterShop();
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
         EngineHost.Prefabs["Prefabs/Finger"] = Finger;
-        EngineHost.Prefabs["Prefabs/Finger Sprite"] = () => Make("Finger Sprite", typeof(SpriteRenderer));
+        EngineHost.Prefabs["Prefabs/Finger Sprite"] = () => { GameObject go = Make("Finger Sprite", typeof(SpriteRenderer)); go.GetComponent<SpriteRenderer>().sprite = new Sprite { name = "Finger" }; return go; };
         EngineHost.Prefabs["Prefabs/MenuMusic"] = () => Track("MenuMusic", "Music");
         EngineHost.Prefabs["Prefabs/MenuAmbience"] = () => Track("MenuAmbience", "SoundFX");
         EngineHost.Prefabs["Prefabs/Character Model"] = CharacterModel;
