@@ -281,9 +281,8 @@ public class MessageCenterData {
 			if(!tryGetInt(interactionDataSplit, 0, out episodeIndex))
 				return false;
 			break;
-		case (int)(LorvalorSocialManager.LorvalorInteractionTypes.RequestLife):
-			// The types cross over here: a RequestLife interaction is stored as a GiveLife
-			// message, and a GiveLife interaction is stored as a RequestLife message.
+		case (int)(LorvalorSocialManager.LorvalorInteractionTypes.GiveLife):
+			// A life gift ("requestId,quantity", as giftLifeToFriend sends it) is a GiveLife message.
 			type = MessageCenterMessageType.GiveLife;
 			userId = interactionDataSplit[0];
 
@@ -294,7 +293,7 @@ public class MessageCenterData {
 					return false;
 			}
 			break;
-		case (int)(LorvalorSocialManager.LorvalorInteractionTypes.GiveLife):
+		case (int)(LorvalorSocialManager.LorvalorInteractionTypes.RequestLife):
 			type = MessageCenterMessageType.RequestLife;
 			userId = interactionDataSplit[0];
 			break;

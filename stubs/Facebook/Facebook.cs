@@ -1,7 +1,9 @@
-// Stand-in for the Facebook Unity SDK: a local sign-in of one user. Graph queries are answered from what
-// this run holds (the user and the friends a test adds); requests and feed posts succeed and are printed.
-// Nothing leaves the process.
+// Stand-in for the Facebook Unity SDK: a local sign-in of one user. The account is a setting of the run:
+// the file facebook.txt in the saves folder, one person a line as "id first-name last-name", the user
+// first, then the friends. With no such file there is no account and sign-in fails. Graph queries are
+// answered from that account; requests and feed posts succeed and are printed. Nothing leaves the process.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Facebook;
@@ -24,30 +26,46 @@ public class FBResult
 
 public class FB : ScriptableObject
 {
-	/// <summary>The local user's id and names (settable by tests).</summary>
-	public static string UserId = "100000000000001", FirstName = "Local", LastName = "Player";
+	/// <summary>The account's user id and names, from the saves folder's facebook.txt (null: no account).</summary>
+	public static string UserId, FirstName, LastName;
 	/// <summary>The signed-in user's friends: id, first name, last name.</summary>
 	public static readonly List<string[]> Friends = new List<string[]>();
 	public static bool IsLoggedIn { get; private set; }
 	public static string AccessToken { get { return IsLoggedIn ? "local-token" : ""; } }
 	static int requests;
 
-	/// <summary>Signs out and forgets the friends and the user set by tests.</summary>
+	/// <summary>Signs out and forgets the account.</summary>
 	public static void Reset()
 	{
 		IsLoggedIn = false; Friends.Clear(); requests = 0;
-		UserId = "100000000000001"; FirstName = "Local"; LastName = "Player";
+		UserId = FirstName = LastName = null;
 	}
 
-	public static void AddFriend(string id, string firstName, string lastName) { Friends.Add(new[] { id, firstName, lastName }); }
-
+	/// <summary>Reads the account from the saves folder.</summary>
 	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
 	{
+		string file = Path.Combine(EngineHost.PersistentDataPath, "facebook.txt");
+		Friends.Clear();
+		UserId = FirstName = LastName = null;
+		if (File.Exists(file))
+			foreach (string line in File.ReadAllLines(file).Where(l => l.Trim() != "" && !l.StartsWith("#")))
+			{
+				string[] p = line.Trim().Split(new[] { ' ' }, 3);
+				string[] person = { p[0], p.Length > 1 ? p[1] : "", p.Length > 2 ? p[2] : "" };
+				if (UserId == null) { UserId = person[0]; FirstName = person[1]; LastName = person[2]; }
+				else Friends.Add(person);
+			}
 		if (onInitComplete != null) onInitComplete();
 	}
 
 	public static void Login(string scope = "", FacebookDelegate callback = null)
 	{
+		if (UserId == null)
+		{
+			Print("no account to sign in with (no facebook.txt in the saves folder)");
+			if (callback != null) callback(new FBResult("{\"is_logged_in\":false}", "no account"));
+			return;
+		}
 		IsLoggedIn = true;
 		Print("signed in as " + FirstName + " " + LastName);
 		Reply(callback, "{\"is_logged_in\":true,\"user_id\":" + Q(UserId) + ",\"access_token\":" + Q(AccessToken) + "}");

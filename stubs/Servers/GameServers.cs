@@ -2,10 +2,14 @@
  * Stand-in for the game's servers (server time, analytics manifest, social, gifts, save sync).
  * WWW hands every http(s) request here; nothing reaches the network. Hosts maps the host names the code
  * writes to in-process handlers; each answers in the format the code parses, from what this run sent it.
- * Request signatures (the h= checksums) are not checked.
+ * Request signatures (the h= checksums) are not checked. The social server's state is this run's, or, when
+ * the environment variable GAME_SERVER_STATE names a file, that file's: read before each request and
+ * written after, so the runs of several players (each with its own saves folder) share one server. Its
+ * lines: "score LEVEL USERID SCORE", "gift RECIPIENT ID DATA", "meta USERID TEXT", "save USERID BASE64".
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -77,8 +81,29 @@ public static class GameServers
 		return Text("OK");
 	}
 
-	/// <summary>The social server: leaderboards, gifts and save sync.</summary>
+	/// <summary>The social server, on the state file when there is one.</summary>
 	static byte[] Social(string path, Dictionary<string, string> query, byte[] body)
+	{
+		string file = Environment.GetEnvironmentVariable("GAME_SERVER_STATE");
+		if (string.IsNullOrEmpty(file)) return SocialAnswer(path, query, body);
+		scores.Clear(); gifts.Clear(); saves.Clear(); metaData.Clear();
+		foreach (string[] p in File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Split(new[] { ' ' }, 4)) : new string[0][])
+			switch (p[0])
+			{
+				case "score": scores[p[1] + "/" + p[2]] = int.Parse(p[3]); break;
+				case "gift": gifts.Add(new[] { p[1], p[2], p[3] }); break;
+				case "meta": metaData[p[1]] = p.Length > 2 ? string.Join(" ", p.Skip(2)) : ""; break;
+				case "save": saves[p[1]] = Convert.FromBase64String(p[2]); break;
+			}
+		byte[] reply = SocialAnswer(path, query, body);
+		File.WriteAllLines(file, scores.Select(e => "score " + e.Key.Replace('/', ' ') + " " + e.Value)
+			.Concat(gifts.Where(g => g[0] != "").Select(g => "gift " + string.Join(" ", g))).Concat(metaData.Select(e => "meta " + e.Key + " " + e.Value))
+			.Concat(saves.Select(e => "save " + e.Key + " " + Convert.ToBase64String(e.Value))));
+		return reply;
+	}
+
+	/// <summary>The social server: leaderboards, gifts and save sync.</summary>
+	static byte[] SocialAnswer(string path, Dictionary<string, string> query, byte[] body)
 	{
 		string level = Get(query, "l"), id1 = Get(query, "id1");
 		switch (path.Substring(path.LastIndexOf('/') + 1))
