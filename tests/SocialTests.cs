@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>Social (J13) and save sync (J12): sign-in, leaderboards, gifts, the message center, the server copy of a save.</summary>
+public class SocialTests : IDisposable
+{
+    const string Sam = "100000000000001 Sam Player", Ava = "100000000000011 Ava Stone", Ben = "100000000000012 Ben Rivers";
+    readonly string server = Path.Combine(Path.GetTempPath(), "game-server-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>The social server that the runs of this test share, holding the given lines.</summary>
+    public SocialTests() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", server); }
+    public void Dispose() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", null); File.Delete(server); }
+
+    /// <summary>A device whose sign-in account is the first person given, with the others as friends; signed in from the settings popup.</summary>
+    static GameRun SignedIn(params string[] account)
+    {
+        var run = new GameRun();
+        Directory.CreateDirectory(run.Saves);
+        File.WriteAllLines(Path.Combine(run.Saves, "facebook.txt"), account);
+        run.Start();
+        run.Do("sf Loading HideSplashScreen 0", "sf PopUps ShowDeviceCompatibilityMessage 0", "sf PopUps LaunchFacebook 0", "frames 10");
+        return run;
+    }
+
+    [Fact]
+    public void FriendsRowsShowAGiftedLifeReachesTheFriendsInboxAndASecondGiftIsRefused()
+    {
+        File.WriteAllLines(server, new[] { "score 1 FB_100000000000011 4200", "score 1 FB_100000000000012 1500" });
+        var sam = SignedIn(Sam, Ava, Ben);
+        sam.Do("sf PopUps OnNextBtnClicked 0", "sf LevelWindows GetFriendHighScores 1", "wait 3");
+        Assert.Contains("addHighScore(\"Ava S\", 1, 4200, true, \"\", \"FB_100000000000011\")", sam.Text);
+        Assert.Contains("addHighScore(\"Ben R\", 2, 1500, true", sam.Text);
+        Assert.Contains("addHighScore(\"me\", 3, 0, false", sam.Text);
+        sam.Do("sf LevelWindows SendLives FB_100000000000011", "frames 5", "sf LevelWindows SendLives FB_100000000000011", "frames 5");
+        Assert.Single(GameServers.Requests, r => r.Contains("/givegift.php"));
+        sam.Do("sf PopUps LaunchFacebook 0");
+        Assert.Contains("[Facebook] signed out", sam.Text);
+
+        var ava = SignedIn(Ava, Sam);
+        int lives = GameData.Instance.GetPlayerData().Lives = 3;
+        ava.Do("wait 31");
+        Assert.Contains("addMessageEntry(\"messageCenterGiveLifeTitle\", \"messageCenterGiveLifeBody Sam Player\"", ava.Text);
+        ava.Do("sf PopUps HandleMessage 0");
+        Assert.Equal(lives + 1, GameData.Instance.GetPlayerData().Lives);
+        Assert.Equal(0, GameData.Instance.GetMessageCenterData().getMessageCount());
+    }
+
+    /// <summary>Delivers an interaction from Ava as the gift server's polling does.</summary>
+    static void Receive(LorvalorSocialManager.LorvalorInteractionTypes type, string data)
+    {
+        SocialFriend ava = new SocialFriend("Ava", "Stone", "FB_100000000000011", "", "", "", SocialServiceType.SocialServiceType_Facebook);
+        GameData.Instance.GetSocialManager().debugPushSocialInteraction(new SocialInteraction(data + type, ava, (int)type, data, "1.1.2", 0));
+        UnityEngine.EngineHost.RunFrames(2);
+    }
+
+    [Fact]
+    public void AcceptAllGrantsEachGiftAndAnswersRequestsAndDuplicatesOrBadGiftsAreDropped()
+    {
+        var run = SignedIn(Sam, Ava);
+        GameData data = GameData.Instance;
+        PlayerData player = data.GetPlayerData();
+        int lives = player.Lives = 1, coins = player.TotalCoins, premium = player.TotalPremiumCurrency, boosters = data.Boosters[1].boosterCount;
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveLife, "7,2");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveCurrency, "0,150");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveCurrency, "1,7");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveBooster, "2,4");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveClothing, "3");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.RequestLife, "8");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.RequestLife, "9");     // a second request from Ava
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveBooster, "0,4");   // boosters count from 1
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveCurrency, "2,5");  // coins 0, premium 1
+        Assert.Equal(6, data.GetMessageCenterData().getMessageCount());
+        Assert.Contains("messageCenterGiveMultipleLivesBody Ava Stone 2", run.Text);
+
+        run.Do("sf PopUps HandleAllMessages 0");
+        Assert.Equal(0, data.GetMessageCenterData().getMessageCount());
+        Assert.Equal(lives + 2, player.Lives);
+        Assert.Equal(coins + 150, player.TotalCoins);
+        Assert.Equal(premium + 7, player.TotalPremiumCurrency);
+        Assert.Equal(boosters + 4, data.Boosters[1].boosterCount);
+        Assert.True(data.GetGalsafenData().Purchased[3]);
+        // Ava's request for a life is answered with a gift of one.
+        Assert.Contains(GameServers.Requests, r => r.Contains("/givegift.php") && r.Contains("userid=FB_100000000000011&data=1,1:2:"));
+
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveLife, "7,1");
+        run.Do("sf PopUps RemoveMessage 0");
+        Assert.Equal(0, data.GetMessageCenterData().getMessageCount());
+        Assert.Equal(lives + 2, player.Lives);
+    }
+
+    [Fact]
+    public void GiftsToAFriendAreOneADayAndItemsFromAFriendOneAnEpisode()
+    {
+        new GameRun().Start();
+        SocialData social = GameData.Instance.GetSocialData();
+        SocialFriend ava = new SocialFriend("Ava", "Stone", "FB_11", "", "", "", SocialServiceType.SocialServiceType_Facebook);
+        SocialFriend ben = new SocialFriend("Ben", "Rivers", "FB_12", "", "", "", SocialServiceType.SocialServiceType_Facebook);
+        Assert.True(social.GiftLifeToFriend(ava));
+        Assert.False(social.CanGiftLifeToFriend(ava));
+        Assert.False(social.GiftLifeToFriend(ava));
+        Assert.True(social.CanGiftLifeToFriend(ben));
+        Assert.True(social.CanGiftItemToFriend(ava));        // lives and items count apart
+        Assert.True(social.GiftItemToFriend(ava));
+        Assert.False(social.GiftItemToFriend(ava));
+        Assert.True(social.ReceiveItemFromFriend(ava, 2));
+        Assert.False(social.CanReceiveItemFromFriend(ava, 2));
+        Assert.True(social.ReceiveItemFromFriend(ava, 3));
+
+        // A gift made yesterday no longer counts; the limits come back with a save.
+        long yesterday = (long)(DateTime.UtcNow.Date.AddDays(-1) - new DateTime(1970, 1, 1)).TotalSeconds;
+        social.Load(new JSONObject("{\"ik\":\"5\",\"lt\":[{\"i\":\"FB_11\",\"t\":" + yesterday + "}],\"it\":[],\"ie\":[{\"i\":\"FB_11\",\"t\":3}]}"));
+        Assert.True(social.CanGiftLifeToFriend(ava));
+        Assert.False(social.CanReceiveItemFromFriend(ava, 3));
+        social.Load(social.Save());
+        Assert.Equal("5", social.GetLastSocialInteractionKey());
+        Assert.True(social.GiftLifeToFriend(ava));
+    }
+
+    [Fact]
+    public void SigningInOnASecondDeviceMergesTheServerCopyAndUploadsTheMerge()
+    {
+        SignedIn(Sam);
+        LevelInfo levels = GameData.Instance.GetLevelInfo();
+        levels.SetLevelHighscore(0, 2500, false);
+        levels.SetLevelState(0, LevelInfo.LevelState.Complete);
+        GameData.Instance.GetPlayerData().highestMapTutorialSeen = 4;
+        GameData.Instance.GetBoosterInfo().BoosterList[2].isLocked = false;
+        GameData.Instance.Save(true, false, false);   // saves and uploads, as a scene load does
+        UnityEngine.EngineHost.RunFrames(5);
+
+        var second = new GameRun();
+        Directory.CreateDirectory(second.Saves);
+        File.WriteAllLines(Path.Combine(second.Saves, "facebook.txt"), new[] { Sam });
+        second.Start();
+        levels = GameData.Instance.GetLevelInfo();
+        levels.SetLevelHighscore(1, 900, false);
+        Assert.True(GameData.Instance.GetBoosterInfo().BoosterList[2].isLocked);
+        second.Do("sf Loading HideSplashScreen 0", "sf PopUps ShowDeviceCompatibilityMessage 0", "sf PopUps LaunchFacebook 0", "frames 10");
+        Assert.Equal(2500, levels.GetLevelHighscore(0));
+        Assert.Equal(900, levels.GetLevelHighscore(1));
+        Assert.Equal(LevelInfo.LevelState.Complete, levels.GetLevelState(0));
+        Assert.Equal(4, GameData.Instance.GetPlayerData().highestMapTutorialSeen);
+        Assert.False(GameData.Instance.GetBoosterInfo().BoosterList[2].isLocked);
+        second.Do("pause on");
+        Assert.Contains(GameServers.Requests, r => r.Contains("/savegamestate.php"));
+    }
+
+    [Fact]
+    public void ADamagedSaveFallsBackToItsBackup()
+    {
+        var run = new GameRun().Start();
+        run.Do("sf PopUps ShowDeviceCompatibilityMessage 0");
+        GameData.Instance.GetPlayerData().numHammers = 3;
+        run.Restart();
+        run.Restart();   // save.dat holds the second session, its backup the first, both with the hammers
+        byte[] save = File.ReadAllBytes(Path.Combine(run.Saves, "save.dat"));
+        save[40] ^= 0xFF;
+        File.WriteAllBytes(Path.Combine(run.Saves, "save.dat"), save);
+        run.Start();     // the app was stopped without a save
+        Assert.Equal(3, GameData.Instance.GetPlayerData().numHammers);
+        Assert.Equal(2, GameData.Instance.GetPlayerData().numSessions);
+    }
+}
