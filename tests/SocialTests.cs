@@ -13,14 +13,24 @@ public class SocialTests : IDisposable
     public SocialTests() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", server); }
     public void Dispose() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", null); File.Delete(server); }
 
-    /// <summary>A device whose sign-in account is the first person given, with the others as friends; signed in from the settings popup.</summary>
-    static GameRun SignedIn(params string[] account)
+    /// <summary>A device whose sign-in account is the first person given, with the others as friends.</summary>
+    static GameRun Device(params string[] account)
     {
         var run = new GameRun();
         Directory.CreateDirectory(run.Saves);
         File.WriteAllLines(Path.Combine(run.Saves, "facebook.txt"), account);
-        run.Start();
-        run.Do("sf Loading HideSplashScreen 0", "sf PopUps ShowDeviceCompatibilityMessage 0", "sf PopUps LaunchFacebook 0", "frames 10");
+        return run.Start();
+    }
+
+    const string SignIn = "sf PopUps LaunchFacebook 0";
+    static readonly string[] Launch = { "sf Loading HideSplashScreen 0", "sf PopUps ShowDeviceCompatibilityMessage 0" };
+
+    /// <summary>A device signed in from the settings popup once the splash and the purchase notice are gone.</summary>
+    static GameRun SignedIn(params string[] account)
+    {
+        var run = Device(account);
+        run.Do(Launch);
+        run.Do(SignIn, "frames 10");
         return run;
     }
 
@@ -121,23 +131,22 @@ public class SocialTests : IDisposable
     [Fact]
     public void SigningInOnASecondDeviceMergesTheServerCopyAndUploadsTheMerge()
     {
-        SignedIn(Sam);
+        var first = Device(Sam);
         LevelInfo levels = GameData.Instance.GetLevelInfo();
         levels.SetLevelHighscore(0, 2500, false);
         levels.SetLevelState(0, LevelInfo.LevelState.Complete);
         GameData.Instance.GetPlayerData().highestMapTutorialSeen = 4;
         GameData.Instance.GetBoosterInfo().BoosterList[2].isLocked = false;
-        GameData.Instance.Save(true, false, false);   // saves and uploads, as a scene load does
-        UnityEngine.EngineHost.RunFrames(5);
+        first.Do(Launch);
+        first.Do(SignIn, "frames 5", "pause on");   // the completed level's score, then the save at the session's end, upload
+        Assert.Contains(GameServers.Requests, r => r.Contains("/saveleaderboard.php?v=1&l=1&s=2500&id1=FB_100000000000001"));
 
-        var second = new GameRun();
-        Directory.CreateDirectory(second.Saves);
-        File.WriteAllLines(Path.Combine(second.Saves, "facebook.txt"), new[] { Sam });
-        second.Start();
+        var second = Device(Sam);
         levels = GameData.Instance.GetLevelInfo();
         levels.SetLevelHighscore(1, 900, false);
         Assert.True(GameData.Instance.GetBoosterInfo().BoosterList[2].isLocked);
-        second.Do("sf Loading HideSplashScreen 0", "sf PopUps ShowDeviceCompatibilityMessage 0", "sf PopUps LaunchFacebook 0", "frames 10");
+        second.Do(Launch);
+        second.Do(SignIn, "frames 10");
         Assert.Equal(2500, levels.GetLevelHighscore(0));
         Assert.Equal(900, levels.GetLevelHighscore(1));
         Assert.Equal(LevelInfo.LevelState.Complete, levels.GetLevelState(0));
