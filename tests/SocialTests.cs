@@ -78,10 +78,12 @@ public class SocialTests : IDisposable
         Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveBooster, "2,4");
         Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveClothing, "3");
         Receive(LorvalorSocialManager.LorvalorInteractionTypes.RequestLife, "8");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.RequestItem, "10,0");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveItem, "11,0");
         Receive(LorvalorSocialManager.LorvalorInteractionTypes.RequestLife, "9");     // a second request from Ava
         Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveBooster, "0,4");   // boosters count from 1
         Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveCurrency, "2,5");  // coins 0, premium 1
-        Assert.Equal(6, data.GetMessageCenterData().getMessageCount());
+        Assert.Equal(8, data.GetMessageCenterData().getMessageCount());
         Assert.Contains("messageCenterGiveMultipleLivesBody Ava Stone 2", run.Text);
 
         run.Do("sf PopUps HandleAllMessages 0");
@@ -91,9 +93,12 @@ public class SocialTests : IDisposable
         Assert.Equal(premium + 7, player.TotalPremiumCurrency);
         Assert.Equal(boosters + 4, data.Boosters[1].boosterCount);
         Assert.True(data.GetGalsafenData().Purchased[3]);
-        // Ava's request for a life is answered with a gift of one.
+        // Ava's requests are answered: a life, and an item for her episode with the save.
         Assert.Contains(GameServers.Requests, r => r.Contains("/givegift.php") && r.Contains("userid=FB_100000000000011&data=1,1:2:"));
+        Assert.Contains(GameServers.Requests, r => r.Contains("/savegivestate.php") && r.Contains("userid=FB_100000000000011&data=2,0:3:"));
 
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveItem, "12,0");   // one item from a friend an episode
+        Assert.Equal(0, data.GetMessageCenterData().getMessageCount());
         Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveLife, "7,1");
         run.Do("sf PopUps RemoveMessage 0");
         Assert.Equal(0, data.GetMessageCenterData().getMessageCount());
