@@ -101,6 +101,7 @@ public class MenuTests
     {
         var run = Launched();
         LorvalorSocialManager social = GameData.Instance.GetSocialManager();
+        File.WriteAllText(Path.Combine(run.Saves, "facebook.txt"), "100000000000001 Local Player");   // the run's account
         run.Do("sf GameQuickNav OnSettingsClicked 0", "sf PopUps LaunchFacebook 0");
         Assert.True(social.isLoggedIn(SocialServiceType.SocialServiceType_Facebook));
         Assert.Contains("[PopUps] setSocialLoginState(true)", run.Text);

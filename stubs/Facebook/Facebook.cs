@@ -1,7 +1,8 @@
 // Stand-in for the Facebook Unity SDK: a local sign-in of one user. The account is a setting of the run:
-// the file facebook.txt in the saves folder, one person a line as "id first-name last-name", the user
-// first, then the friends. With no such file there is no account and sign-in fails. Graph queries are
-// answered from that account; requests and feed posts succeed and are printed. Nothing leaves the process.
+// the file facebook.txt in the saves folder, read at each sign-in, one person a line as
+// "id first-name last-name", the user first, then the friends. With no such file there is no account and
+// sign-in fails. Graph queries are answered from that account; requests and feed posts succeed and are
+// printed. Nothing leaves the process.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -41,8 +42,13 @@ public class FB : ScriptableObject
 		UserId = FirstName = LastName = null;
 	}
 
-	/// <summary>Reads the account from the saves folder.</summary>
 	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
+	{
+		if (onInitComplete != null) onInitComplete();
+	}
+
+	/// <summary>Signs in with the account in the saves folder, read afresh each time.</summary>
+	public static void Login(string scope = "", FacebookDelegate callback = null)
 	{
 		string file = Path.Combine(EngineHost.PersistentDataPath, "facebook.txt");
 		Friends.Clear();
@@ -55,11 +61,6 @@ public class FB : ScriptableObject
 				if (UserId == null) { UserId = person[0]; FirstName = person[1]; LastName = person[2]; }
 				else Friends.Add(person);
 			}
-		if (onInitComplete != null) onInitComplete();
-	}
-
-	public static void Login(string scope = "", FacebookDelegate callback = null)
-	{
 		if (UserId == null)
 		{
 			Print("no account to sign in with (no facebook.txt in the saves folder)");
