@@ -662,14 +662,16 @@ public class PopUps : Movie, IScaleformCallInvoker
         GameData.Instance.AudioClips.PlaySound(EAudioClips.Audio_Confirm);
 
         int index = 0;
-        // The index moves forward only when HandleMessageMore returns false; after a true return
-        // the same index is processed again.
+        // The index moves forward only when no message left the list; after a removal (a refused
+        // request included) the next message has moved to the same index.
         while (index <= GameData.Instance.GetMessageCenterData().getMessageCount())
         {
             // Set before every call because HandleMessageMore clears it after each handled
             // message.
             skipSave = true;
-            if (!HandleMessageMore(index, true))
+            int count = GameData.Instance.GetMessageCenterData().getMessageCount();
+            HandleMessageMore(index, true);
+            if (count == GameData.Instance.GetMessageCenterData().getMessageCount())
                 ++index;
         }
     }

@@ -103,6 +103,13 @@ public class SocialTests : IDisposable
         run.Do("sf PopUps RemoveMessage 0");
         Assert.Equal(0, data.GetMessageCenterData().getMessageCount());
         Assert.Equal(lives + 2, player.Lives);
+
+        // Ava was given a life today: her next request is dropped by Accept All, and the gift after it is still taken.
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.RequestLife, "13");
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.GiveCurrency, "0,50");
+        run.Do("sf PopUps HandleAllMessages 0");
+        Assert.Equal(0, data.GetMessageCenterData().getMessageCount());
+        Assert.Equal(coins + 200, player.TotalCoins);
     }
 
     [Fact]
