@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 /// <summary>Social (J13) and save sync (J12): sign-in, leaderboards, gifts, the message center, the server copy of a save.</summary>
@@ -9,7 +8,7 @@ public class SocialTests : IDisposable
     const string Sam = "100000000000001 Sam Player", Ava = "100000000000011 Ava Stone", Ben = "100000000000012 Ben Rivers";
     readonly string server = Path.Combine(Path.GetTempPath(), "game-server-" + Guid.NewGuid().ToString("N"));
 
-    /// <summary>The social server that the runs of this test share, holding the given lines.</summary>
+    /// <summary>The social server that the runs of a test share: a file of its own.</summary>
     public SocialTests() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", server); }
     public void Dispose() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", null); File.Delete(server); }
 
