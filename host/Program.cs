@@ -1,7 +1,7 @@
 /*
  * The start: plays the Unity player. It loads the first scene, then runs frames while it reads
  * input commands, one a line, from standard input or a file:
- *   frames N | wait SECONDS | touch X Y | drag X Y | release X Y | click X Y | key NAME
+ *   frames N | wait SECONDS | touch X Y [X2 Y2] | drag X Y [X2 Y2] (a second finger) | release X Y | click X Y | key NAME
  *   sf MOVIE METHOD [ARGS...] | plugin METHOD [ARG] | gui LABEL | gui-text [LABEL =] TEXT
  *   pause on|off | quit (the app goes to the background, then quits) | look [NAME] (what the screen shows)
  * Usage: Host [SCENE] [--saves DIR] [--resources DIR] [--input FILE]
@@ -132,8 +132,8 @@ public static class Program
         {
             case "frames": EngineHost.RunFrames((int)number(1)); return true;
             case "wait": EngineHost.RunSeconds(number(1)); return true;
-            case "touch": EngineHost.Touch(number(1), number(2)); break;
-            case "drag": EngineHost.Drag(number(1), number(2)); break;
+            case "touch": if (words.Length > 4) EngineHost.Touch(number(1), number(2), number(3), number(4)); else EngineHost.Touch(number(1), number(2)); break;
+            case "drag": if (words.Length > 4) EngineHost.Drag(number(1), number(2), number(3), number(4)); else EngineHost.Drag(number(1), number(2)); break;
             case "release": EngineHost.Release(number(1), number(2)); break;
             case "click": EngineHost.Click(number(1), number(2)); break;
             case "key": EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;

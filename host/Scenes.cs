@@ -22,6 +22,7 @@ public static partial class Scenes
             EngineHost.Scenes[name] = () => Camera();
         }
         EngineHost.Scenes["MainMenu"] = MainMenu;
+        EngineHost.Scenes["WorldMap"] = WorldMap; EngineHost.Prefabs["Prefabs/WorldMap/MapButton"] = MapButtonPrefab;
         // Start-only scenes: so far each holds its controller; what its job needs comes with the job.
         EngineHost.Scenes["LevelDesigner"] = () => { Camera(); Make("Level Designer", typeof(LevelDesigner)); };
         EngineHost.Scenes["PizzaBoard"] = PizzaBoard;

@@ -36,6 +36,9 @@ namespace UnityEngine
         public static void RunSeconds(float s) => RunFrames(Mathf.CeilToInt(s / Time.deltaTime - 1e-3f));
         public static void Touch(float x, float y) => Input.steps.Add(() => Input.Press(x, y));
         public static void Drag(float x, float y) => Input.steps.Add(() => Input.Move(x, y));
+        // Two fingers in one frame: the first at (x, y), the second at (x2, y2).
+        public static void Touch(float x, float y, float x2, float y2) => Input.steps.Add(() => { Input.Press(x, y); Input.Press2(x2, y2); });
+        public static void Drag(float x, float y, float x2, float y2) => Input.steps.Add(() => { Input.Move(x, y); Input.Move2(x2, y2); });
         public static void Release(float x, float y) => Input.steps.Add(() => Input.Lift(x, y));
         public static void Click(float x, float y) { Touch(x, y); Release(x, y); }
         public static void Key(KeyCode k) => Input.steps.Add(() => Input.keys.Add(k));

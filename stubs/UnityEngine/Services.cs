@@ -115,26 +115,31 @@ namespace UnityEngine
     {
         internal static List<Action> steps = new List<Action>();
         internal static HashSet<KeyCode> keys = new HashSet<KeyCode>();
-        static TouchPhase? phase;
-        static Vector3 mouse;
+        static TouchPhase? phase, phase2;
+        static Vector3 mouse, mouse2;
         static bool held, pressed, lifted;
-        internal static void Clear() { steps.Clear(); keys.Clear(); phase = null; mouse = default; held = pressed = lifted = false; }
+        internal static void Clear() { steps.Clear(); keys.Clear(); phase = phase2 = null; mouse = mouse2 = default; held = pressed = lifted = false; }
         // Ages last frame's edges, then applies the next queued host input (one a frame).
         internal static void Advance()
         {
             keys.Clear(); pressed = lifted = false;
             if (phase == TouchPhase.Ended || phase == TouchPhase.Canceled) phase = null;
             else if (phase != null) phase = TouchPhase.Stationary;
+            if (phase2 == TouchPhase.Ended || phase == null) phase2 = null;
+            else if (phase2 != null) phase2 = TouchPhase.Stationary;
             if (steps.Count > 0) { var s = steps[0]; steps.RemoveAt(0); s(); }
         }
         internal static void Press(float x, float y) { phase = TouchPhase.Began; mouse = new Vector3(x, y, 0); held = pressed = true; }
         internal static void Move(float x, float y) { if (phase == null) Press(x, y); else { phase = TouchPhase.Moved; mouse = new Vector3(x, y, 0); } }
-        internal static void Lift(float x, float y) { if (phase == null) return; phase = TouchPhase.Ended; mouse = new Vector3(x, y, 0); held = false; lifted = true; }
-        public static int touchCount => phase == null ? 0 : 1;
+        internal static void Lift(float x, float y) { if (phase == null) return; phase = TouchPhase.Ended; mouse = new Vector3(x, y, 0); held = false; lifted = true; if (phase2 != null) phase2 = TouchPhase.Ended; }
+        // A second finger, down only while the first is.
+        internal static void Press2(float x, float y) { if (phase == null) return; phase2 = TouchPhase.Began; mouse2 = new Vector3(x, y, 0); }
+        internal static void Move2(float x, float y) { if (phase2 == null) Press2(x, y); else { phase2 = TouchPhase.Moved; mouse2 = new Vector3(x, y, 0); } }
+        public static int touchCount => phase == null ? 0 : phase2 == null ? 1 : 2;
         public static Touch GetTouch(int index)
         {
             if (index >= touchCount) throw new ArgumentException("Index out of bounds.");
-            return new Touch { phase = phase.Value, position = mouse };
+            return index == 0 ? new Touch { phase = phase.Value, position = mouse } : new Touch { phase = phase2.Value, position = mouse2 };
         }
         public static Vector3 mousePosition => mouse;
         public static bool GetMouseButton(int button) => button == 0 && held;
