@@ -322,10 +322,11 @@ public class GameData : MonoBehaviour
     {
         int currZoneIndex = GetFirstLockedGate();
 
+        // The gate before the locked zone needs the hammers of the zone before it, as in CurrentChallengeLevel.
         if (this.playerData != null
             && currZoneIndex < MapZoneData.getDataCount()
             && levelInfo.GetHighestLevelComplete() >= MapZoneData.getData(currZoneIndex).levelStart - 2
-            && playerData.numHammers < MapZoneData.getData(currZoneIndex).itemsRequired)
+            && playerData.numHammers < MapZoneData.getData(currZoneIndex - 1).itemsRequired)
         {
             DateTime nextTime = lastChallengeDateTime.AddMinutes(delayToNextChallenge);
             DateTime currTime = DateTime.UtcNow;

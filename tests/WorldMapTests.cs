@@ -1,0 +1,211 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class WorldMapTests
+{
+    /// <summary>"X Y": the screen point where a touch lands on the named object.</summary>
+    static string At(string name)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find(name).GetComponent<Collider>().bounds.center);
+        return p.x.ToString("0", CultureInfo.InvariantCulture) + " " + p.y.ToString("0", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Starts the program on the main menu with the first `levels` levels complete, two stars each.</summary>
+    static GameRun Player(int levels)
+    {
+        var run = new GameRun().Start();
+        run.Do("frames 20");
+        LevelInfo info = GameData.Instance.GetLevelInfo();
+        for (int i = 0; i < levels; i++)
+        {
+            info.SetSelectLevel(i);
+            info.SetLevelState(LevelInfo.LevelState.Complete);
+            info.SetLevelNumOfStarsEarned(2);
+        }
+        return run;
+    }
+
+    static GameRun OnMap(int levels)
+    {
+        GameRun run = Player(levels);
+        EngineHost.LoadScene("WorldMap");
+        run.Do("frames 30");
+        return run;
+    }
+
+    static PlayerData Player() => GameData.Instance.GetPlayerData();
+
+    [Fact]
+    public void ReturningPlayerReachesTheMapScrollsZoomsAndOpensOnlyOpenLevels()
+    {
+        GameRun run = Player(2);
+        run.Do("sf GameQuickNav OnPlayButtonClicked 0", "frames 40");
+        Assert.Contains("[Application] LoadLevel WorldMap", run.Text);
+        Assert.Contains("[MapHUD] updateLives(5)", run.Text);
+        Assert.Contains("[MapHUD] setNumberOfBerries(20)", run.Text);
+        Assert.Contains("[MapHUD] setNumMessages(0)", run.Text);
+        Assert.Equal(2, GameObject.Find("LevelButton1").GetComponent<MapButton>().StarNumber);
+
+        // Level 4 is locked: a tap does nothing. Level 3 opens its level window.
+        run.Do("click " + At("LevelButton4"), "frames 5");
+        Assert.DoesNotContain("[LevelWindows] displayMenu", run.Text);
+        run.Do("click " + At("LevelButton3"), "frames 5");
+        Assert.Equal(2, GameData.Instance.GetLevelInfo().GetSelectedLevelIndex());
+        Assert.Contains("[LevelWindows] displayMenu(0, 0, false)", run.Text);
+        run.Do("sf LevelWindows CloseLevelMenu 0", "frames 20");
+
+        Camera cam = Camera.main;
+        float z = cam.transform.position.z, size = cam.orthographicSize;
+        run.Do("touch 360 600", "drag 360 500", "release 360 500", "frames 20");
+        Assert.True(cam.transform.position.z > z, "the drag scrolled the map");
+        run.Do("touch 300 600 420 600", "drag 300 600 420 600", "drag 100 600 620 600", "drag 0 600 720 600", "release 0 600", "frames 5");
+        Assert.True(cam.orthographicSize < size, "spreading two fingers zoomed in");
+        Assert.True(cam.orthographicSize >= 2.5f, "within the zoom bound");
+
+        run.Do("key Escape", "frames 30");
+        Assert.True(run.Text.LastIndexOf("LoadLevel MainMenu") > run.Text.LastIndexOf("LoadLevel WorldMap"), "back went to the main menu");
+    }
+
+    [Fact]
+    public void LevelWindowTakesBoostersAndPlaysWithLivesOnly()
+    {
+        GameRun run = OnMap(1);
+        run.Do("click " + At("LevelButton1"), "frames 5");
+        run.Do("sf LevelWindows AddBooster 0 1");
+        Assert.Equal(BoosterInfo.BoosterType.Miner, GameData.Instance.pregameBoostersToUse[0]);
+        run.Do("sf LevelWindows GetBoosterInfo 0", "frames 3");
+        Assert.Contains("[PopUps] displayMenu(16)", run.Text);
+        run.Do("sf PopUps CloseMenu 0", "sf LevelWindows GetLevelTypeInfo 0", "frames 3");
+        Assert.Contains("[PopUps] displayMenu(15)", run.Text);
+        run.Do("sf PopUps CloseMenu 0", "frames 20");
+
+        Player().Lives = 0;
+        run.Do("sf LevelWindows PlayLevel 0", "frames 3");
+        Assert.Contains("[PopUps] displayMenu(4)", run.Text);
+        Assert.DoesNotContain("LoadLevel MatchThree", run.Text);
+        run.Do("sf PopUps CloseMenu 0", "frames 20");
+        Player().Lives = 5;
+        run.Do("sf LevelWindows PlayLevel 0", "frames 40");
+        Assert.Contains("[Application] LoadLevel MatchThree", run.Text);
+        // The level's intro message closes as the loading screen comes up.
+        run.Do("sf LevelWindows ReturnToMap 0", "frames 5", "sf PopUps CloseMenu 0", "frames 40");
+        Assert.True(run.Text.LastIndexOf("LoadLevel WorldMap") > run.Text.LastIndexOf("LoadLevel MatchThree"), "back on the map");
+        Assert.Equal(BoosterInfo.BoosterType._Count, GameData.Instance.pregameBoostersToUse[0]);
+    }
+
+    [Fact]
+    public void OutOfLivesPopupBuysLivesOrAsksFriends()
+    {
+        GameRun run = OnMap(1);
+        Player().Lives = 0;
+        run.Do("sf MapHUD SetLifeButtonClicked 0", "frames 3");
+        Assert.Contains("[PopUps] displayMenu(4)", run.Text);
+        run.Do("sf PopUps OnGetMoreLivesBtnClicked 0", "frames 3");
+        Assert.Contains("[PopUps] setIAPDetails(\"ExtraLives\"", run.Text);
+        run.Do("sf PopUps OnBuyIAPBtnClicked 0", "frames 3");
+        Assert.Equal(5, Player().Lives);
+        Assert.Equal(11, Player().TotalPremiumCurrency);
+        run.Do("sf PopUps CloseMenu 0", "frames 20");
+
+        Player().Lives = 2;
+        run.Do("sf MapHUD SetLifeButtonClicked 0", "frames 3", "sf PopUps OnAskFriendsBtnClicked 0", "frames 3");
+        Assert.Contains("[PopUps] displayMenu(3)", run.Text);
+        Assert.Contains("[Facebook] ", run.Text);
+    }
+
+    [Theory]
+    [InlineData(2, 65, 4)]
+    [InlineData(1, 500, 5)]
+    public void LivesComeBackEveryHalfHourUpToTheMaximum(int lives, int minutesAgo, int expected)
+    {
+        GameRun run = OnMap(1);
+        Player().Lives = lives;
+        GameData.Instance.lastLifeRewaredDateTime = DateTime.UtcNow.AddMinutes(-minutesAgo);
+        run.Do("frames 3");
+        Assert.Equal(expected, Player().Lives);
+        Assert.Contains("[MapHUD] updateLives(" + expected + ")", run.Text);
+    }
+
+    [Fact]
+    public void GateOpensWithEnoughHammersAfterTheChallengeLevel()
+    {
+        GameRun run = OnMap(4);
+        run.Do("click " + At("Gate1"), "frames 3");
+        Assert.Contains("[PopUps] setReqNumOfHammers(0, 1)", run.Text);
+        Assert.Contains("[PopUps] displayMenu(6)", run.Text);
+        // Short of hammers the gate stays; earning them offers the challenge level, level 4.
+        run.Do("sf PopUps OnHammersCompleteBtnClicked 0", "frames 3");
+        Assert.False(GameData.Instance.mapZoneUnlocked[1]);
+        Assert.True(GameObject.Find("LevelButton4").GetComponent<MapButton>().Challenge);
+        run.Do("sf PopUps OnEarnLorvalorItemsBtnClicked 0", "frames 3");
+        Assert.Contains("[PopUps] displayMenu(8)", run.Text);
+        run.Do("sf PopUps OnPlayLevelBtnClicked 0", "frames 3");
+        Assert.True(GameData.Instance.GetLevelInfo().IsSelectedLevelAChallenge());
+        Assert.Contains("[LevelWindows] displayMenu(0, 2, false)", run.Text);
+        run.Do("sf PopUps CloseMenu 0", "sf LevelWindows CloseLevelMenu 0", "frames 20");
+
+        // Winning the challenge earns the hammer; the gate then opens and the next zone with it.
+        GameData.Instance.ChallengeLevelCleared();
+        GameData.Instance.EarnHammer();
+        run.Do("frames 3", "click " + At("Gate1"), "frames 3", "sf PopUps OnHammersCompleteBtnClicked 0", "frames 3");
+        Assert.True(GameData.Instance.mapZoneUnlocked[1]);
+        Assert.Null(GameObject.Find("Gate1"));
+        Assert.Equal(0, Player().numHammers);
+        Assert.Contains("[PopUps] displayMenu(11)", run.Text);
+        run.Do("sf PopUps CloseMenu 0", "frames 60", "touch 360 400", "drag 360 200", "release 360 200", "frames 30");
+        Assert.Equal(SpriteButton.EButtonState.Up, GameObject.Find("LevelButton5").GetComponent<MapButton>().State);
+    }
+
+    [Theory]
+    [InlineData(0, true)]
+    [InlineData(10, false)]
+    public void GateBoughtWithPremiumOrShutWhenShort(int spent, bool opens)
+    {
+        GameRun run = OnMap(4);
+        Player().SpendPremiumCurrency(spent, 0, "test", AnalyticsItemTypeData.Type.consumable, 1, GameAnalytics.PurchaseLocation.Map);
+        run.Do("click " + At("Gate1"), "frames 3", "sf PopUps OnLevelGateBuyBtnClicked 0", "frames 3");
+        Assert.Contains("[PopUps] setIAPDetails(\"Hammer\", \"Unlock Gate\"", run.Text);
+        run.Do("sf PopUps OnBuyIAPBtnClicked 0", "frames 3");
+        Assert.Equal(opens, GameData.Instance.mapZoneUnlocked[1]);
+        Assert.Equal(opens, GameData.Instance.mapZoneUnlockedViaIAP[1]);
+        Assert.Equal(opens, GameObject.Find("Gate1") == null);
+        Assert.Equal(opens ? 5 : 10, Player().TotalPremiumCurrency);
+        Assert.Contains(opens ? "[PopUps] displayMenu(11)" : "[PopUps] displayMenu(0)", run.Text);
+    }
+
+    [Fact]
+    public void ChallengeLevelComesRoundOnItsTimer()
+    {
+        // A first zone whose gate needs two hammers, from challenge levels 4 and 3.
+        var data = new MemoryStream();
+        var w = new BinaryWriter(data);
+        w.Write((short)2);
+        w.Write(1); w.Write((short)2); w.Write((short)2); w.Write((short)4); w.Write((short)3);
+        w.Write(5); w.Write((short)0); w.Write((short)0);
+        data.Position = 0;
+        GameRun run = Player(4);
+        MapZoneData.load(new BinaryReader(data));
+        try
+        {
+            GameData.Instance.ChallengeLevelCleared();
+            GameData.Instance.EarnHammer();
+            EngineHost.LoadScene("WorldMap");
+            run.Do("frames 30");
+            run.Do("click " + At("Gate1"), "frames 3", "sf PopUps OnEarnLorvalorItemsBtnClicked 0", "frames 3");
+            Assert.Contains("[PopUps] setHammerTimerDetails(\"timeToNextPlay\", 86", run.Text);
+            Assert.Contains("[PopUps] displayMenu(9)", run.Text);
+            Assert.False(GameObject.Find("LevelButton3").GetComponent<MapButton>().Challenge);
+
+            GameData.Instance.delayToNextChallenge = 0;
+            run.Do("frames 3");
+            Assert.True(GameObject.Find("LevelButton3").GetComponent<MapButton>().Challenge);
+        }
+        finally
+        {
+            MapZoneData.load();
+        }
+    }
+}
