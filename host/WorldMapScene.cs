@@ -167,6 +167,7 @@ public static partial class Scenes
         {
             band.transform.localPosition = new Vector3(MapWidth / 2, 0.05f, 0);
             band.transform.localScale = new Vector3(MapWidth, 0, MapWidth);
+            band.GetComponent<MeshRenderer>().material = new Material { name = band.name };
         }
         sepiaManager.FollowCamera = cam;
 

@@ -79,11 +79,17 @@ public class WorldMapManager : MonoBehaviour {
 		if (mapObjectManager != null)
 		{	mapObjectManager.SepiaHeight = mapObjectManager.SepiaHeightTarget = sepiaHeight;	}
 
-		// The camera opens on the current level, to which the avatar walks from the level last played.
+		// The camera opens on the current level, to which the avatar walks from the level last played;
+		// past the last open level she waits at the gate.
 		int currentLevel = GetCurrentLevel();
 		if (currentLevel >= 0)
 		{
 			Vector3 standingPoint = GetStandingPoint(currentLevel);
+			int highestBeat = levelInfo.GetHighestLevelComplete();
+			int gate = data.GetMatchingGate(highestBeat + 2);
+			if (gate >= 0 && gate < mapButtonManager.Blockers.Length && mapButtonManager.Blockers[gate] != null
+				&& mapButtonManager.Blockers[gate].StandingPoint != null && data.IsLevelInLockedZone(highestBeat + 1))
+			{	standingPoint = mapButtonManager.Blockers[gate].StandingPoint.position;	}
 			if (mapScroller != null)
 			{	mapScroller.SetCameraPosition(new Vector3(standingPoint.x, mapScroller.mainCamera.transform.position.y, standingPoint.z));	}
 			if (mapAvatar != null)
@@ -106,11 +112,11 @@ public class WorldMapManager : MonoBehaviour {
 
 		// The map tutorial of the level after the highest completed one, when not yet seen.
 		TutorialDialog tutorial = GetTutorial();
-		int highestBeat = levelInfo.GetHighestLevelComplete();
-		if (tutorial != null && player.highestMapTutorialSeen < highestBeat + 1)
+		int highestComplete = levelInfo.GetHighestLevelComplete();
+		if (tutorial != null && player.highestMapTutorialSeen < highestComplete + 1)
 		{
-			data.tempHighestMapTutorialSeen = highestBeat + 1;
-			tutorial.LoadTutorial("Map" + (highestBeat + 1));
+			data.tempHighestMapTutorialSeen = highestComplete + 1;
+			tutorial.LoadTutorial("Map" + (highestComplete + 1));
 		}
 	}
 
@@ -223,6 +229,8 @@ public class WorldMapManager : MonoBehaviour {
 		{	mapObjectManager.SepiaHeightTarget = sepiaHeight;	}
 		ResetMap();
 		PrevTimeToNextChallenge = (int)data.GetTimeToNextChallenge();
+		if (mapAvatar != null)
+		{	mapAvatar.StandingPosition = GetStandingPoint(GetCurrentLevel());	}
 
 		TutorialDialog tutorial = GetTutorial();
 		if (tutorial != null)
@@ -385,7 +393,9 @@ public class WorldMapManager : MonoBehaviour {
 				if (purchaseInfo.currencyType == PurchaseInfo.CurrencyType.Premium && purchaseInfo.cost <= player.TotalPremiumCurrency)
 				{
 					player.SpendPremiumCurrency(purchaseInfo.cost, purchaseID, purchaseInfo.boosterName, (AnalyticsItemTypeData.Type)purchaseInfo.analyticsType, purchaseInfo.quantity, GameAnalytics.PurchaseLocation.Map);
-					sfUI.HidePopup();
+					// The opened gate's popup takes the purchase window's place; other purchases close it.
+					if (purchaseID != (int)PurchaseInfo.BoosterType.UnlockBlocker)
+					{	sfUI.HidePopup();	}
 					if (purchaseID == (int)PurchaseInfo.BoosterType.UnlockBlocker)
 					{
 						int gate = data.GetFirstLockedGate() - 1;
