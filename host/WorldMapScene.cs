@@ -16,7 +16,7 @@ public static partial class Scenes
     /// <summary>Where level `index` (0-based) sits on the map: levels zigzag up the map.</summary>
     public static Vector3 MarkerPosition(int index) => new Vector3(1.5f + (index % 2) * 2.1f, 0, 1.5f + index * MarkerStep);
 
-    static Sprite Sp(string name) => new Sprite { name = name };
+    static Sprite MapSprite(string name) => new Sprite { name = name };
 
     /// <summary>The pooled map button: its number, three stars, the challenge flag and a friend's photo.</summary>
     static GameObject MapButtonPrefab()
@@ -25,14 +25,14 @@ public static partial class Scenes
         go.transform.localPosition = new Vector3(0, 0.1f, 0);
         go.transform.localRotation = Quaternion.Euler(90, 0, 0);
         MapButton b = go.GetComponent<MapButton>();
-        b.TypeSprites = Enum.GetNames(typeof(ELevelType)).Select(t => Sp("MapButton" + t)).ToArray();
+        b.TypeSprites = Enum.GetNames(typeof(ELevelType)).Select(t => MapSprite("MapButton" + t)).ToArray();
         // The Up sprite is the first level type's; a button of another type swaps in its own.
-        b.ButtonStateSprites = new[] { "ScoreAttack", "Down", "Disabled", "Selected" }.Select(s => Sp("MapButton" + s)).ToArray();
+        b.ButtonStateSprites = new[] { "ScoreAttack", "Down", "Disabled", "Selected" }.Select(s => MapSprite("MapButton" + s)).ToArray();
         go.GetComponent<SpriteRenderer>().sprite = b.ButtonStateSprites[0];
         b.DownScale = new Vector3(0.9f, 0.9f, 0.9f);
         GameObject number = Child(go, "Number", typeof(NumberSpriteFont));
         NumberSpriteFont font = b.SpriteNumbers = number.GetComponent<NumberSpriteFont>();
-        font.SpriteNumbers = Enumerable.Range(0, 10).Select(i => Sp("Digit" + i)).ToArray();
+        font.SpriteNumbers = Enumerable.Range(0, 10).Select(i => MapSprite("Digit" + i)).ToArray();
         font.SpriteRenderers = Enumerable.Range(0, 2).Select(i => Child(number, "Digit" + i, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>()).ToArray();
         RuntimeAnimatorController star = Ctl((a, t) => t == "Bloom" || t == "Bloomed" ? "Bloomed" : t == "Reset" ? "Empty" : null, "Empty::1", "Bloomed::1");
         b.Stars = Enumerable.Range(0, 3).Select(i =>
@@ -40,13 +40,13 @@ public static partial class Scenes
             GameObject s = Child(go, "Star" + i, typeof(SpriteRenderer), typeof(Animator));
             s.transform.localPosition = new Vector3(i * 0.3f - 0.3f, 0.5f, 0);
             s.transform.localScale = new Vector3(0.25f, 0.25f, 0.25f);
-            s.GetComponent<SpriteRenderer>().sprite = Sp("Star");
+            s.GetComponent<SpriteRenderer>().sprite = MapSprite("Star");
             s.GetComponent<Animator>().runtimeAnimatorController = star;
             s.SetActive(false);
             return s.GetComponent<Animator>();
         }).ToArray();
         b.ChallengeFlag = Child(go, "ChallengeFlag", typeof(SpriteRenderer));
-        b.ChallengeFlag.GetComponent<SpriteRenderer>().sprite = Sp("ChallengeFlag");
+        b.ChallengeFlag.GetComponent<SpriteRenderer>().sprite = MapSprite("ChallengeFlag");
         b.ChallengeFlag.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
         b.ChallengeFlag.SetActive(false);
         b.Friend = Child(go, "Friend", typeof(MeshRenderer));
@@ -67,7 +67,7 @@ public static partial class Scenes
         return cam;
     }
 
-    static Transform Point(string name, Vector3 position, GameObject parent = null)
+    static Transform MapPoint(string name, Vector3 position, GameObject parent = null)
     {
         GameObject go = parent == null ? Make(name) : Child(parent, name);
         go.transform.position = position;
@@ -114,10 +114,10 @@ public static partial class Scenes
         MapScroller scroller = Make("Map Scroller", typeof(MapScroller)).GetComponent<MapScroller>();
         scroller.mainCamera = cam;
         scroller.maxZoom = 2.5f;
-        scroller.leftBound = Point("LeftBound", new Vector3(0, 0, mapLength / 2), scroller.gameObject);
-        scroller.rightBound = Point("RightBound", new Vector3(MapWidth, 0, mapLength / 2), scroller.gameObject);
-        scroller.frontBound = Point("FrontBound", new Vector3(MapWidth / 2, 0, 0), scroller.gameObject);
-        scroller.backBound = Point("BackBound", new Vector3(MapWidth / 2, 0, mapLength), scroller.gameObject);
+        scroller.leftBound = MapPoint("LeftBound", new Vector3(0, 0, mapLength / 2), scroller.gameObject);
+        scroller.rightBound = MapPoint("RightBound", new Vector3(MapWidth, 0, mapLength / 2), scroller.gameObject);
+        scroller.frontBound = MapPoint("FrontBound", new Vector3(MapWidth / 2, 0, 0), scroller.gameObject);
+        scroller.backBound = MapPoint("BackBound", new Vector3(MapWidth / 2, 0, mapLength), scroller.gameObject);
         scroller.MapBackground = tiles;
 
         // A marker for each level, and before each later zone's first level its gate.
@@ -128,7 +128,7 @@ public static partial class Scenes
             m.transform.position = MarkerPosition(i);
             LevelMarker marker = m.GetComponent<LevelMarker>();
             marker.LType = (ELevelType)Enum.Parse(typeof(ELevelType), LevelList.getData(i).levelType);
-            marker.StandingPoint = Point("StandingPoint", MarkerPosition(i) + new Vector3(0, 0, -0.6f), m);
+            marker.StandingPoint = MapPoint("StandingPoint", MarkerPosition(i) + new Vector3(0, 0, -0.6f), m);
         }
         MapButtonManager buttons = Make("Map Button Manager", typeof(MapButtonManager)).GetComponent<MapButtonManager>();
         int gates = MapZoneData.getDataCount() - 1;
@@ -144,10 +144,10 @@ public static partial class Scenes
             blocker.transform.position = at;
             blocker.transform.rotation = Quaternion.Euler(90, 0, 0);
             blocker.transform.localScale = new Vector3(1.5f, 1, 1);
-            blocker.GetComponent<SpriteRenderer>().sprite = Sp("Gate");
+            blocker.GetComponent<SpriteRenderer>().sprite = MapSprite("Gate");
             buttons.Blockers[g] = blocker.GetComponent<Blocker>();
-            buttons.Blockers[g].ButtonStateSprites = new[] { Sp("Gate"), Sp("GateDown") };
-            buttons.Blockers[g].StandingPoint = Point("StandingPoint", at + new Vector3(0, 0, -0.6f), blocker);
+            buttons.Blockers[g].ButtonStateSprites = new[] { MapSprite("Gate"), MapSprite("GateDown") };
+            buttons.Blockers[g].StandingPoint = MapPoint("StandingPoint", at + new Vector3(0, 0, -0.6f), blocker);
             GameObject art = Make("GateArt" + (g + 1), typeof(SpriteRenderer), typeof(Animator));
             art.transform.position = at - new Vector3(0, 0.05f, 0);
             art.GetComponent<Animator>().runtimeAnimatorController = gate;
@@ -175,7 +175,7 @@ public static partial class Scenes
         GameObject avatar = Make("Avatar", typeof(SpriteRenderer), typeof(Animator), typeof(GalsafenHelper), typeof(MapAvatar));
         avatar.transform.rotation = Quaternion.Euler(90, 0, 0);
         avatar.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
-        avatar.GetComponent<SpriteRenderer>().sprite = Sp("Heroine");
+        avatar.GetComponent<SpriteRenderer>().sprite = MapSprite("Heroine");
         avatar.GetComponent<Animator>().runtimeAnimatorController = Ctl((a, t) => t == "Walk" ? "Walk" : t == "Idle" ? "Idle" : t == "Yawn" || t == "Impatient" ? t : null,
             "Idle::1", "Walk::1", "Yawn::2", "Impatient::2");
         GalsafenHelper heroine = avatar.GetComponent<GalsafenHelper>();

@@ -113,7 +113,7 @@ public class WorldMapTests
         Player().Lives = 2;
         run.Do("sf MapHUD SetLifeButtonClicked 0", "frames 3", "sf PopUps OnAskFriendsBtnClicked 0", "frames 3");
         Assert.Contains("[PopUps] displayMenu(3)", run.Text);
-        Assert.Contains("[Facebook] ", run.Text);
+        Assert.Contains("[Facebook] signed in as", run.Text);
     }
 
     [Theory]
