@@ -155,8 +155,11 @@ public class WorldMapTests
         Assert.Null(GameObject.Find("Gate1"));
         Assert.Equal(0, Player().numHammers);
         Assert.Contains("[PopUps] displayMenu(11)", run.Text);
-        run.Do("sf PopUps CloseMenu 0", "frames 60", "touch 360 400", "drag 360 200", "release 360 200", "frames 30");
         Assert.Equal(SpriteButton.EButtonState.Up, GameObject.Find("LevelButton5").GetComponent<MapButton>().State);
+        // Its Next button opens the new zone's first level, and the popup goes.
+        run.Do("sf PopUps OnNextBtnClicked 0", "frames 3");
+        Assert.Equal(4, GameData.Instance.GetLevelInfo().GetSelectedLevelIndex());
+        Assert.True(run.Text.LastIndexOf("[PopUps] hideMenuFromUnity()") > run.Text.LastIndexOf("[LevelWindows] displayMenu(0, 0"));
     }
 
     [Theory]
