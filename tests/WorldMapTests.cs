@@ -111,6 +111,7 @@ public class WorldMapTests
         run.Do("sf PopUps CloseMenu 0", "frames 20");
 
         Player().Lives = 2;
+        System.IO.File.WriteAllText(System.IO.Path.Combine(run.Saves, "facebook.txt"), "100000000000001 Local Player");   // the run's account
         run.Do("sf MapHUD SetLifeButtonClicked 0", "frames 3", "sf PopUps OnAskFriendsBtnClicked 0", "frames 3");
         Assert.Contains("[PopUps] displayMenu(3)", run.Text);
         Assert.Contains("[Facebook] signed in as", run.Text);
