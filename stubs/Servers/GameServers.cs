@@ -3,6 +3,9 @@
  * WWW hands every http(s) request here; nothing reaches the network. Hosts maps the host names the code
  * writes to in-process handlers; each answers in the format the code parses, from what this run sent it.
  * Request signatures (the h= checksums) are not checked.
+ * Run settings (environment): GAME_SERVER_CLOCK = seconds the servers' clock runs ahead of the device
+ * (negative: behind); GAME_SERVERS_FAIL = comma list of host names or file names (gettimestamp.php,
+ * ss.php, ...) that answer an error; GAME_STORE_VERSION = the app version the store's lookup lists.
  */
 using System;
 using System.Collections.Generic;
@@ -33,7 +36,7 @@ public static class GameServers
 		Handler hoover = Hoover, social = Social;
 		return new Dictionary<string, Handler> {
 			{ "cram.game.example", hoover }, { "server.example", hoover }, { "analytics.example", hoover },
-			{ "hive.example", hoover }, { "puzzle.game.example", social } };
+			{ "hive.example", hoover }, { "puzzle.game.example", social }, { "itunes.apple.com", Store } };
 	}
 
 	/// <summary>Forgets what this run sent and restores the default hosts and manifest.</summary>
@@ -61,6 +64,8 @@ public static class GameServers
 			}
 		Handler handler;
 		if (!Hosts.TryGetValue(host, out handler)) { error = "Couldn't resolve host '" + host + "'"; return false; }
+		string[] failing = (Environment.GetEnvironmentVariable("GAME_SERVERS_FAIL") ?? "").Split(',');
+		if (failing.Any(f => f != "" && (f == host || path.EndsWith("/" + f)))) { error = "503 Service Unavailable"; return false; }
 		try { reply = handler(path, query, FormFile(postData, headers)); }
 		catch (Exception e) { error = "500 Internal Server Error: " + e.Message; return false; }
 		if (reply == null) error = "404 Not Found";
@@ -71,10 +76,23 @@ public static class GameServers
 	static byte[] Hoover(string path, Dictionary<string, string> query, byte[] body)
 	{
 		if (path.EndsWith("/gettimestamp.php"))
-			return Text(((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString());
+		{
+			long ahead;
+			long.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK"), out ahead);
+			return Text(((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + ahead).ToString());
+		}
 		if (path.EndsWith("/ss.php"))
 			return Text(Get(query, "h") == Md5(Manifest) ? "OK" : Manifest);
 		return Text("OK");
+	}
+
+	/// <summary>The app store's lookup: the listed version of the app, or no result when none is listed.</summary>
+	static byte[] Store(string path, Dictionary<string, string> query, byte[] body)
+	{
+		string version = Environment.GetEnvironmentVariable("GAME_STORE_VERSION");
+		if (!path.EndsWith("/lookup")) return null;
+		if (string.IsNullOrEmpty(version)) return Text("{\"resultCount\":0,\"results\":[]}");
+		return Text("{\"resultCount\":1,\"results\":[{\"version\":\"" + version + "\"}]}");
 	}
 
 	/// <summary>The social server: leaderboards, gifts and save sync.</summary>

@@ -1,5 +1,7 @@
 // Stand-in for the Swrve Unity SDK: events are recorded and printed, one line each; remote resources are
-// only what a run sets in SwrveSDK.Resources (none by default), delivered on the component's next Update.
+// only what a run sets in SwrveSDK.Resources (none by default) and in the JSON file the run names in the
+// SWRVE_RESOURCES environment setting ({"resource":{"attribute":"value"}}, read at each fetch), delivered
+// on the component's next Update. SWRVE_DOWN=1 stands for a Swrve service that can't be started: Init fails.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,6 +24,7 @@ public class SwrveComponent : MonoBehaviour
 	public void Init(int gameId, string apiKey)
 	{
 		ApiKey = apiKey;
+		if (Environment.GetEnvironmentVariable("SWRVE_DOWN") == "1") throw new InvalidOperationException("Swrve could not be started");
 		SDK.EventsServer = Config.EventsServer;
 	}
 
@@ -68,8 +71,20 @@ public class SwrveSDK
 
 	public void GetUserResourcesDiff(Action<Dictionary<string, Dictionary<string, string>>, Dictionary<string, Dictionary<string, string>>, string> onResult, Action<Exception> onError)
 	{
-		pending.Add(() => onResult(Resources.ToDictionary(r => r.Key, r => new Dictionary<string, string>(r.Value)),
-			new Dictionary<string, Dictionary<string, string>>(), ""));
+		Dictionary<string, Dictionary<string, string>> now = Resources.ToDictionary(r => r.Key, r => new Dictionary<string, string>(r.Value));
+		string file = Environment.GetEnvironmentVariable("SWRVE_RESOURCES");
+		try
+		{
+			JSONObject set = string.IsNullOrEmpty(file) ? new JSONObject(JSONObject.Type.OBJECT) : new JSONObject(System.IO.File.ReadAllText(file));
+			for (int i = 0; i < set.keys.Count; i++)
+			{
+				if (!now.ContainsKey(set.keys[i])) now[set.keys[i]] = new Dictionary<string, string>();
+				for (int j = 0; j < set.list[i].keys.Count; j++)
+					now[set.keys[i]][set.list[i].keys[j]] = set.list[i].list[j].str;
+			}
+		}
+		catch (Exception e) { pending.Add(() => onError(e)); return; }
+		pending.Add(() => onResult(now, new Dictionary<string, Dictionary<string, string>>(), ""));
 	}
 
 	internal void Deliver()
