@@ -73,7 +73,7 @@ public class SocialData
 				// otherwise the raw UTC device time is used.
 				if ( GameAnalytics.GetInstance().GetServerTimeRetrieveState() == MirerelAnalytics.ServerTimeRetrieveState.ServerTimeRetrieveState_Complete_Success )
 				{
-					deviceDT = deviceDT.AddSeconds( GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );			// adjust device timestamp if needed
+					deviceDT = deviceDT.AddSeconds( -GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );			// adjust device timestamp if needed
 				}
 				deviceDT = deviceDT.Date;
 				
@@ -106,7 +106,7 @@ public class SocialData
 		DateTime deviceDT = DateTime.UtcNow;																				// timestamp of device
 		if ( GameAnalytics.GetInstance().GetServerTimeRetrieveState() == MirerelAnalytics.ServerTimeRetrieveState.ServerTimeRetrieveState_Complete_Success )
 		{
-			deviceDT = deviceDT.AddSeconds( GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );					// adjust device timestamp if needed
+			deviceDT = deviceDT.AddSeconds( -GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );					// adjust device timestamp if needed
 		}
 		// Seconds since the epoch of the adjusted time; this is both the value stored and the
 		// basis of the date compared below.
@@ -167,7 +167,7 @@ public class SocialData
 				DateTime deviceDT = DateTime.UtcNow;																		// timestamp of device
 				if ( GameAnalytics.GetInstance().GetServerTimeRetrieveState() == MirerelAnalytics.ServerTimeRetrieveState.ServerTimeRetrieveState_Complete_Success )
 				{
-					deviceDT = deviceDT.AddSeconds( GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );			// adjust device timestamp if needed
+					deviceDT = deviceDT.AddSeconds( -GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );			// adjust device timestamp if needed
 				}
 				deviceDT = deviceDT.Date;
 				
@@ -197,7 +197,7 @@ public class SocialData
 		DateTime deviceDT = DateTime.UtcNow;																			// timestamp of device
 		if ( GameAnalytics.GetInstance().GetServerTimeRetrieveState() == MirerelAnalytics.ServerTimeRetrieveState.ServerTimeRetrieveState_Complete_Success )
 		{
-			deviceDT = deviceDT.AddSeconds( GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );				// adjust device timestamp if needed
+			deviceDT = deviceDT.AddSeconds( -GameAnalytics.GetInstance().GetDeviceTimeOffsetFromServer() );				// adjust device timestamp if needed
 		}
 		TimeSpan ts = deviceDT - epoch;																					// time span since epoch
 		
