@@ -9,7 +9,7 @@ using Xunit;
 /// the run settings they read.</summary>
 public class ServerTimeAnalyticsTests : IDisposable
 {
-    static readonly string[] Settings = { "GAME_SERVER_CLOCK", "GAME_SERVERS_FAIL", "GAME_STORE_VERSION", "SWRVE_RESOURCES", "SWRVE_DOWN" };
+    static readonly string[] Settings = { "GAME_SERVER_CLOCK", "GAME_SERVERS_FAIL", "GAME_SERVERS_SILENT", "GAME_STORE_VERSION", "SWRVE_RESOURCES", "SWRVE_DOWN" };
     readonly string resources = Path.Combine(Path.GetTempPath(), "swrve-" + Guid.NewGuid().ToString("N") + ".json");
 
     static void Set(string name, string value) { Environment.SetEnvironmentVariable(name, value); }
@@ -44,14 +44,20 @@ public class ServerTimeAnalyticsTests : IDisposable
         Assert.Contains("Local / server timestamp difference: -600", run.Text);
         Assert.Equal(20, GameData.Instance.GetMinutesToNextLife());
 
+        // A failed request, and one that times out, on coming back from the background.
         Set("GAME_SERVER_CLOCK", "7200");
-        Set("GAME_SERVERS_FAIL", "gettimestamp.php");
-        run.Do("pause on", "pause off", "frames 5");
-        Assert.Equal(MirerelAnalytics.ServerTimeRetrieveState.ServerTimeRetrieveState_Complete_Fail, TimeState);
-        Assert.Equal(20, GameData.Instance.GetMinutesToNextLife());
+        foreach (string setting in new[] { "GAME_SERVERS_FAIL", "GAME_SERVERS_SILENT" })
+        {
+            Set(setting, "gettimestamp.php");
+            run.Do("pause on", "pause off", "wait 19");
+            Assert.Equal(setting == "GAME_SERVERS_FAIL", TimeState == MirerelAnalytics.ServerTimeRetrieveState.ServerTimeRetrieveState_Complete_Fail);
+            run.Do("wait 2");
+            Assert.Equal(MirerelAnalytics.ServerTimeRetrieveState.ServerTimeRetrieveState_Complete_Fail, TimeState);
+            Assert.Equal(20, GameData.Instance.GetMinutesToNextLife());
+            Set(setting, null);
+        }
 
         // Two hours ahead on the next foreground: four lives have come back, so the count is full.
-        Set("GAME_SERVERS_FAIL", null);
         run.Do("pause on", "pause off", "frames 5");
         Assert.Equal(5, GameData.Instance.GetPlayerData().Lives);
     }
@@ -189,7 +195,7 @@ public class ServerTimeAnalyticsTests : IDisposable
     public void RemoteValuesChangeTheGame()
     {
         string level = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Program.FindResources(), "Levels", "Level3.bytes")));
-        Remote("{\"iap.remove\":{\"list\":\"stars_1\"},\"data.Strings\":{\"play\":\"Begin\"},\"data.BoosterInfo\":{\"initialAmt[1]\":\"9\"},"
+        Remote("{\"iap.remove\":{\"list\":\"stars_1\"},\"data.Strings\":{\"play\":\"Begin\"},\"data.BoosterInfo\":{\"initialAmt[1]\":\"9\"},\"boosterShop\":{\"enabled\":\"0\"},"
             + "\"Level1\":{\"part0\":\"" + level.Substring(0, 100) + "\",\"part1\":\"" + level.Substring(100) + "\",\"part2\":\".\"}}");
         var run = new GameRun().Start();
         run.Do("frames 20");
@@ -199,8 +205,14 @@ public class ServerTimeAnalyticsTests : IDisposable
         Assert.DoesNotContain("\"10 Stars\"", shop);
         Assert.Contains("\"25 Stars\"", shop);
 
-        // A level whose parts are set is played from them.
+        // A returning player's map hides the booster shop button.
         GameData.Instance.GetLevelInfo().SetSelectLevel(0);
+        GameData.Instance.GetLevelInfo().SetLevelState(LevelInfo.LevelState.Complete);
+        run.Do("sf Loading HideSplashScreen 0", "frames 40", "sf PopUps ShowDeviceCompatibilityMessage 0", "sf PopUps CloseMenu 0",
+            "sf GameQuickNav OnPlayButtonClicked 0", "frames 40");
+        Assert.Contains("[MapHUD] boosterShopBtn hidden", run.Text);
+
+        // A level whose parts are set is played from them.
         EngineHost.LoadScene("MatchThree");
         run.Do("frames 30");
         Assert.Contains("Loaded A/B Test Level (Level1)", run.Text);

@@ -5,7 +5,8 @@
  * Request signatures (the h= checksums) are not checked.
  * Run settings (environment): GAME_SERVER_CLOCK = seconds the servers' clock runs ahead of the device
  * (negative: behind); GAME_SERVERS_FAIL = comma list of host names or file names (gettimestamp.php,
- * ss.php, ...) that answer an error; GAME_STORE_VERSION = the app version the store's lookup lists.
+ * ss.php, ...) that answer an error; GAME_SERVERS_SILENT = the same kind of list, for servers that never
+ * answer (the request stays pending until the caller's timeout); GAME_STORE_VERSION = the app version the store's lookup lists.
  */
 using System;
 using System.Collections.Generic;
@@ -18,6 +19,8 @@ public static class GameServers
 	/// <summary>A server's answer to one request: the reply body, or null for a not-found error.</summary>
 	public delegate byte[] Handler(string path, Dictionary<string, string> query, byte[] body);
 
+	/// <summary>The error of a request that a silent server never answers: WWW keeps it pending.</summary>
+	public const string NoAnswer = "no answer";
 	/// <summary>Host name → stand-in. Any host not here answers an error, as with no network.</summary>
 	public static Dictionary<string, Handler> Hosts = DefaultHosts();
 	/// <summary>Every URL requested in this run.</summary>
@@ -64,8 +67,9 @@ public static class GameServers
 			}
 		Handler handler;
 		if (!Hosts.TryGetValue(host, out handler)) { error = "Couldn't resolve host '" + host + "'"; return false; }
-		string[] failing = (Environment.GetEnvironmentVariable("GAME_SERVERS_FAIL") ?? "").Split(',');
-		if (failing.Any(f => f != "" && (f == host || path.EndsWith("/" + f)))) { error = "503 Service Unavailable"; return false; }
+		Func<string, bool> listed = setting => (Environment.GetEnvironmentVariable(setting) ?? "").Split(',').Any(f => f != "" && (f == host || path.EndsWith("/" + f)));
+		if (listed("GAME_SERVERS_SILENT")) { error = NoAnswer; return false; }
+		if (listed("GAME_SERVERS_FAIL")) { error = "503 Service Unavailable"; return false; }
 		try { reply = handler(path, query, FormFile(postData, headers)); }
 		catch (Exception e) { error = "500 Internal Server Error: " + e.Message; return false; }
 		if (reply == null) error = "404 Not Found";

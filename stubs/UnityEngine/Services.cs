@@ -185,7 +185,7 @@ namespace UnityEngine
         }
     }
 
-    // A request is answered when it is made (file:// from disk, http(s) by the GameServers stand-in) and reports done from the next frame on.
+    // A request is answered when it is made (file:// from disk, http(s) by the GameServers stand-in) and reports done from the next frame on (never, when a silent server got it).
     public class WWW : IDisposable
     {
         readonly int madeFrame = Engine.frame;
@@ -205,7 +205,7 @@ namespace UnityEngine
             else if (GameServers.Handle(url, postData, headers ?? new Dictionary<string, string>(), out var reply, out var err) && err == null) data = reply ?? new byte[0];
             else error = err ?? "Couldn't resolve host";
         }
-        public bool isDone => Engine.frame > madeFrame;
+        public bool isDone => Engine.frame > madeFrame && error != GameServers.NoAnswer;
         public byte[] bytes => data;
         public string text => Encoding.UTF8.GetString(data);
         public Texture2D texture { get { if (tex == null) { tex = new Texture2D(2, 2); tex.LoadImage(data); } return tex; } }
