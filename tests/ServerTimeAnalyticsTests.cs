@@ -222,5 +222,11 @@ public class ServerTimeAnalyticsTests : IDisposable
         level3.LoadLevel("Level3");
         Assert.Equal(level3.setting, played.setting);
         Assert.NotEqual(level1.setting, played.setting);
+
+        // Values the run changes are fetched again on coming back from the background; the tables reload first.
+        Remote("{\"data.BoosterInfo\":{\"initialAmt[1]\":\"4\"}}");
+        run.Do("pause on", "pause off", "frames 5");
+        Assert.Equal(4, BoosterInfo.getData(1).initialAmt);
+        Assert.Equal("play", Strings.play);
     }
 }
