@@ -63,6 +63,27 @@ public class ServerTimeAnalyticsTests : IDisposable
     }
 
     [Fact]
+    public void ChallengeTimerRunsOnServerTime()
+    {
+        // The shipped second zone asks for no hammers, so its challenge levels never come round; Swrve asks three.
+        Remote("{\"data.MapZoneData\":{\"itemsRequired[1]\":\"3\",\"challengeLevels[1]\":\"5,6,7\"}}");
+        var run = new GameRun().Start();
+        run.Do("frames 5");
+        GameData.Instance.GetLevelInfo().SetSelectLevel(3);
+        GameData.Instance.GetLevelInfo().SetLevelState(LevelInfo.LevelState.Complete);
+        GameData.Instance.ChallengeLevelCleared();
+        Assert.InRange(GameData.Instance.GetTimeToNextChallenge(), 86390, 86400);
+        Assert.Equal(-1, GameData.Instance.CurrentChallengeLevel);
+
+        Set("GAME_SERVER_CLOCK", "7200");
+        run.Do("pause on", "pause off", "frames 5");
+        Assert.InRange(GameData.Instance.GetTimeToNextChallenge(), 79190, 79200);
+        Set("GAME_SERVER_CLOCK", "86400");
+        run.Do("pause on", "pause off", "frames 5");
+        Assert.Equal(MapZoneData.getData(0).challengeLevels[0] - 1, GameData.Instance.CurrentChallengeLevel);
+    }
+
+    [Fact]
     public void DailyGiftLimitFollowsTheServersDay()
     {
         var run = new GameRun().Start();
