@@ -159,10 +159,12 @@ public class ServerTimeAnalyticsTests : IDisposable
     public void SessionWithALevelReachesThePluginAndSwrveWithTheUniversalProperties()
     {
         var run = new GameRun().Start();
-        run.Do("frames 20");
+        run.Do("sf PopUps ShowDeviceCompatibilityMessage 0", "frames 20");
         GameData.Instance.GetLevelInfo().SetSelectLevel(0);
         EngineHost.LoadScene("MatchThree");
-        run.Do("frames 60", "click 10 1270", "frames 30");
+        run.Do("frames 60", "click 10 1270", "frames 30", "pause on");
+        Assert.Contains(AndroidPlugin.AnalyticsEvents, e => e.StartsWith("SL {") && e.Contains(",Levels Played:1,"));
+        Assert.Equal("[Swrve] session_end {}", SwrveSDK.Events.Last());
         foreach (string code in new[] { "SB", "UIME", "LS", "T1" })
             Assert.Contains(AndroidPlugin.AnalyticsEvents, e => e.StartsWith(code + " {Language:English,") && e.Contains("Num Friends:0"));
         Assert.Equal("[Swrve] session_start {}", SwrveSDK.Events[0]);
