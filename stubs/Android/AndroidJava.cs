@@ -67,6 +67,8 @@ public static class AndroidPlugin
 			case "sendNotification": Print("[Notifications] #" + args[2] + " in " + args[3] + " s: " + args[1]); break;
 			case "CopyToClipboard": UnityEngine.EngineHost.Clipboard = a0; Print("[Clipboard] " + a0); break;
 			case "showIAP": Print("[Dialog] " + a0 + ": " + args[1] + " [" + args[2] + "]"); break;
+			case "InitMixpanel": Print("[Analytics] started, token " + a0); break;
+			case "MixpanelManifest": Print("[Analytics] sampling manifest " + a0); break;
 			case "BeginTrackEvent": analyticsEvent = new StringBuilder(a0 + " {"); break;
 			case "AddEventString":
 			case "AddEventInt":

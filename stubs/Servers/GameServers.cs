@@ -42,7 +42,7 @@ public static class GameServers
 			{ "hive.example", hoover }, { "puzzle.game.example", social }, { "itunes.apple.com", Store } };
 	}
 
-	/// <summary>Forgets what this run sent and restores the default hosts and manifest.</summary>
+	/// <summary>Forgets what this run sent and restores the default hosts (the manifest stays as set).</summary>
 	public static void Reset()
 	{
 		Hosts = DefaultHosts(); Requests.Clear(); scores.Clear(); gifts.Clear(); saves.Clear(); metaData.Clear();
