@@ -6,6 +6,10 @@
  * the environment variable GAME_SERVER_STATE names a file, that file's: read before each request and
  * written after, so the runs of several players (each with its own saves folder) share one server. Its
  * lines: "score LEVEL USERID SCORE", "gift RECIPIENT ID DATA", "meta USERID TEXT", "save USERID BASE64".
+ * Run settings (environment): GAME_SERVER_CLOCK = seconds the servers' clock runs ahead of the device
+ * (negative: behind); GAME_SERVERS_FAIL = comma list of host names or file names (gettimestamp.php,
+ * ss.php, ...) that answer an error; GAME_SERVERS_SILENT = the same kind of list, for servers that never
+ * answer (the request stays pending until the caller's timeout); GAME_STORE_VERSION = the app version the store's lookup lists.
  */
 using System;
 using System.Collections.Generic;
@@ -19,6 +23,8 @@ public static class GameServers
 	/// <summary>A server's answer to one request: the reply body, or null for a not-found error.</summary>
 	public delegate byte[] Handler(string path, Dictionary<string, string> query, byte[] body);
 
+	/// <summary>The error of a request that a silent server never answers: WWW keeps it pending.</summary>
+	public const string NoAnswer = "no answer";
 	/// <summary>Host name → stand-in. Any host not here answers an error, as with no network.</summary>
 	public static Dictionary<string, Handler> Hosts = DefaultHosts();
 	/// <summary>Every URL requested in this run.</summary>
@@ -37,10 +43,10 @@ public static class GameServers
 		Handler hoover = Hoover, social = Social;
 		return new Dictionary<string, Handler> {
 			{ "cram.game.example", hoover }, { "server.example", hoover }, { "analytics.example", hoover },
-			{ "hive.example", hoover }, { "puzzle.game.example", social }, { "dashboard.swrve.com", SwrveDashboard.Items } };
+			{ "hive.example", hoover }, { "puzzle.game.example", social }, { "dashboard.swrve.com", SwrveDashboard.Items }, { "itunes.apple.com", Store } };
 	}
 
-	/// <summary>Forgets what this run sent and restores the default hosts and manifest.</summary>
+	/// <summary>Forgets what this run sent and restores the default hosts (the manifest stays as set).</summary>
 	public static void Reset()
 	{
 		Hosts = DefaultHosts(); Requests.Clear(); scores.Clear(); gifts.Clear(); saves.Clear(); metaData.Clear();
@@ -65,6 +71,9 @@ public static class GameServers
 			}
 		Handler handler;
 		if (!Hosts.TryGetValue(host, out handler)) { error = "Couldn't resolve host '" + host + "'"; return false; }
+		Func<string, bool> listed = setting => (Environment.GetEnvironmentVariable(setting) ?? "").Split(',').Any(f => f != "" && (f == host || path.EndsWith("/" + f)));
+		if (listed("GAME_SERVERS_SILENT")) { error = NoAnswer; return false; }
+		if (listed("GAME_SERVERS_FAIL")) { error = "503 Service Unavailable"; return false; }
 		try { reply = handler(path, query, FormFile(postData, headers)); }
 		catch (Exception e) { error = "500 Internal Server Error: " + e.Message; return false; }
 		if (reply == null) error = "404 Not Found";
@@ -75,10 +84,23 @@ public static class GameServers
 	static byte[] Hoover(string path, Dictionary<string, string> query, byte[] body)
 	{
 		if (path.EndsWith("/gettimestamp.php"))
-			return Text(((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString());
+		{
+			long ahead;
+			long.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_CLOCK"), out ahead);
+			return Text(((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + ahead).ToString());
+		}
 		if (path.EndsWith("/ss.php"))
 			return Text(Get(query, "h") == Md5(Manifest) ? "OK" : Manifest);
 		return Text("OK");
+	}
+
+	/// <summary>The app store's lookup: the listed version of the app, or no result when none is listed.</summary>
+	static byte[] Store(string path, Dictionary<string, string> query, byte[] body)
+	{
+		string version = Environment.GetEnvironmentVariable("GAME_STORE_VERSION");
+		if (!path.EndsWith("/lookup")) return null;
+		if (string.IsNullOrEmpty(version)) return Text("{\"resultCount\":0,\"results\":[]}");
+		return Text("{\"resultCount\":1,\"results\":[{\"version\":\"" + version + "\"}]}");
 	}
 
 	/// <summary>The social server, on the state file when there is one.</summary>
