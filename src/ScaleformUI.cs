@@ -2824,6 +2824,8 @@ public class ScaleformUI : SFCamera
 	{
 		userInvokedIAP = userInvoked;
 		activePopup = PopUps.Popup.CurrencyShop;
+		// The type is set before CheckShopSetup lists the entries (it was set only after, so the list came in the previous shop's order).
+		popUps.currencyShopType = currencyType;
 		RefreshDLC ();
 		CheckShopSetup();
 		if(popUps == null || queuedCalls.Count > 0 || !popUps.isReady) {
