@@ -382,6 +382,17 @@ public class WorldMapManager : MonoBehaviour {
 			}
 		}
 
+		// Back from the currency shop, the purchase window it was opened for comes again, as in a level (the
+		// flag set below was read only in a level, whose start then showed the map's window).
+		if (sfUI.ShouldReturnToPurchaseWindow && data.ReturnToPurchaseID >= 0 && !sfUI.IsUIActive(ScaleformUI.UIScreen.PopUps))
+		{
+			PurchaseInfo.Data info = PurchaseInfo.getData(data.PendingPurchaseID = data.ReturnToPurchaseID);
+			sfUI.SetPopupDetails(PopUps.Popup.PurchaseWindow, info.type == PurchaseInfo.BoosterType.UnlockBlocker ? "Hammer" : info.type.ToString(), info.boosterName, info.description,
+				info.cost.ToString(), info.type == PurchaseInfo.BoosterType.ExtraLives ? player.GetMaxNumLives() - player.Lives : 1);
+			sfUI.ShowPopup(PopUps.Popup.PurchaseWindow, this, data.GetLevelInfo().GetSelectedLevelIndex() + 1);
+			sfUI.ShouldReturnToPurchaseWindow = false;
+			data.ReturnToPurchaseID = -1;
+		}
 		// The purchase window: premium currency buys the item, or the currency shop opens.
 		if (sfUI.IsPopupActive(PopUps.Popup.PurchaseWindow) && sfUI.PopupResult == PopUps.ResultType.Ok)
 		{
