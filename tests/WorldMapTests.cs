@@ -212,4 +212,29 @@ public class WorldMapTests
             MapZoneData.load();
         }
     }
+
+    [Fact]
+    public void MapShopListsItsCurrencyFirstAndAPurchaseShortOfStarsComesBackAfterTheShop()
+    {
+        GameRun run = OnMap(1);
+        ScaleformUI ui = GameData.Instance.GetComponent<ScaleformUI>();
+        run.Do("sf MapHUD BerryButtonClicked 0", "frames 3");
+        string shop = run.Text.Substring(run.Text.LastIndexOf("[PopUps] refreshDLC()"));
+        Assert.True(shop.IndexOf("\"10 Stars\"") < shop.IndexOf("\"500 Coins\""), "premium first");
+        run.Do("sf PopUps CloseMenu 0", "wait 1");
+
+        // Short of stars for lives: the star shop opens; stars bought there (paid by the test) buy the lives on return.
+        Player().SpendPremiumCurrency(15, 0, "test", AnalyticsItemTypeData.Type.consumable, 1, GameAnalytics.PurchaseLocation.Map);
+        Player().Lives = 0;
+        run.Do("sf MapHUD SetLifeButtonClicked 0", "frames 3", "sf PopUps OnGetMoreLivesBtnClicked 0", "frames 3", "sf PopUps OnBuyIAPBtnClicked 0", "frames 3");
+        Assert.True(ui.IsPopupActive(PopUps.Popup.CurrencyShop));
+        AndroidPlugin.PaidProducts.Add("stars_1");
+        run.Do("sf PopUps BuyCurrency 0", "wait 1.2", "sf PopUps OnScreenMessageClicked 0", "sf PopUps CloseMenu 0", "frames 3");
+        Assert.Equal(15, Player().TotalPremiumCurrency);
+        Assert.True(ui.IsPopupActive(PopUps.Popup.PurchaseWindow));
+        run.Do("sf PopUps OnBuyIAPBtnClicked 0", "frames 3");
+        Assert.Equal(5, Player().Lives);
+        Assert.Equal(6, Player().TotalPremiumCurrency);
+        Assert.False(ui.ShouldReturnToPurchaseWindow);
+    }
 }
