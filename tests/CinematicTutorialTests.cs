@@ -184,4 +184,51 @@ public class CinematicTutorialTests
         Assert.Equal("MatchThree", Application.loadedLevelName);
         Assert.Single(run.Text.Split('\n'), l => l.StartsWith("[Application] LoadLevel MatchThree"));
     }
+
+    [Fact]
+    public void MapTutorialLetsOnlyItsButtonOrGateBeUsedAndShowsOnce()
+    {
+        static string At(string name)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find(name).collider.bounds.center);
+            return (int)p.x + " " + (int)p.y;
+        }
+        var run = new GameRun().Start();
+        run.Do("frames 20");
+        LevelInfo info = GameData.Instance.GetLevelInfo();
+        info.SetSelectLevel(0);
+        info.SetLevelState(LevelInfo.LevelState.Complete);
+        EngineHost.LoadScene("WorldMap");
+        run.Do("frames 60");
+        // After level 1 only level 2's button is taken, and choosing it ends the tutorial.
+        Assert.Contains("[Tutorial] showTutorial([\"Well done! Tap level 2", run.Text);
+        TutorialDialog tutorial = Find<TutorialDialog>();
+        Assert.False(tutorial.CanUseGate(0));
+        run.Do("click " + At("LevelButton1"), "frames 5");
+        Assert.DoesNotContain("[LevelWindows] displayMenu", run.Text);
+        run.Do("click " + At("LevelButton2"), "frames 5");
+        Assert.Contains("[LevelWindows] displayMenu(0, 0, false)", run.Text);
+        Assert.True(tutorial.isFinished());
+        Assert.Contains("Tutorial.Step_4", run.Text);
+
+        // Not again on the next start; at the gate after level 4, only the gate is taken.
+        run = run.Restart();
+        run.Do("sf GameQuickNav OnPlayButtonClicked 0", "frames 60");
+        Assert.Equal("WorldMap", Application.loadedLevelName);
+        Assert.DoesNotContain("showTutorial", run.Text);
+        for (int i = 1; i < 4; i++)
+        {
+            info = GameData.Instance.GetLevelInfo();
+            info.SetSelectLevel(i);
+            info.SetLevelState(LevelInfo.LevelState.Complete);
+        }
+        EngineHost.LoadScene("WorldMap");
+        run.Do("frames 60");
+        Assert.Contains("[Tutorial] showTutorial([\"A gate blocks the path!", run.Text);
+        run.Do("click " + At("LevelButton4"), "frames 5");
+        Assert.DoesNotContain("[LevelWindows] displayMenu", run.Text);
+        run.Do("click " + At("Gate1"), "frames 5");
+        Assert.Contains("[PopUps] displayMenu(6)", run.Text);
+        Assert.True(Find<TutorialDialog>().isFinished());
+    }
 }

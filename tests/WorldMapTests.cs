@@ -72,7 +72,7 @@ public class WorldMapTests
     [Fact]
     public void LevelWindowTakesBoostersAndPlaysWithLivesOnly()
     {
-        GameRun run = OnMap(1);
+        GameRun run = OnMap(2);
         run.Do("click " + At("LevelButton1"), "frames 5");
         run.Do("sf LevelWindows AddBooster 0 1");
         Assert.Equal(BoosterInfo.BoosterType.Miner, GameData.Instance.pregameBoostersToUse[0]);
