@@ -51,8 +51,9 @@ public class LevelDesignerTests
         Assert.True(File.Exists(Path.Combine(resources, "Levels", "json", "Level1.json")));
 
         int from = run.Text.Length;
-        Program.Start("MatchThree", resources, run.Saves);
-        run.Do("frames 60", "click 10 1270", "frames 60", "touch 360 545", "drag 360 621", "release 360 621", "frames 60");
+        // Played from the map: level 1's button, Play, and the window's close callback.
+        Program.Start("WorldMap", resources, run.Saves);
+        run.Do("frames 30", "click 240 240", "frames 5", "sf LevelWindows PlayLevel 0", "sf LevelWindows CloseLevelMenu 0", "frames 60", "click 10 1270", "frames 60", "touch 360 545", "drag 360 621", "release 360 621", "frames 60");
         string play = run.Text.Substring(from);
         Assert.Contains("[GameHUD] setStarValue(500, 1000, 2000)", play);
         Assert.Contains("[GameHUD] updateLimitValue(24)", play);
