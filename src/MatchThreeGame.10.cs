@@ -197,7 +197,7 @@ public partial class MatchThreeGame : MonoBehaviour
 							sfUI.ShowPopup(PopUps.Popup.UnlockBoosters, GameData.Instance.GetLevelInfo().GetSelectedLevelIndex()+1);
 							sfUI.BoosterIndexClicked = -1;
 						}
-						else if(sfUI.BoosterIndexClicked == (int)BoosterInfo.BoosterType.Handy && moveState == MatchThreeGameState.SelectBlock)
+						else if(boosts[sfUI.BoosterIndexClicked] == BoosterInfo.BoosterType.Handy && moveState == MatchThreeGameState.SelectBlock)
 						{
 							// A second press on the Handy while it waits for a block moves the
 							// state out of SelectBlock before HandleBoost is called with true.

@@ -49,16 +49,18 @@ public class LevelPlayTests
         for (int i = 0; i < 120 && game.moveState != MatchThreeGameState.None; i++) run.Do("frames 5");
     }
 
-    /// <summary>Drags the best swap that the game's own hint rule says lines up a match (longest first).</summary>
+    /// <summary>Drags the longest match that the game's own hint rule finds among tiles that can move.</summary>
     static HintData SwapAMatch(GameRun run, MatchThreeGame game, int atLeast = 3)
     {
+        var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
         for (int n = 5; n >= atLeast; n--)
             for (int x = 0; x < 9; x++)
                 for (int y = 0; y < 9; y++)
                 {
-                    HintData h = game.getHorizontalSwapHintData(x, y);
-                    HintData v = h != null && h.hintScore >= n ? null : game.getVerticalSwapHintData(x, y);
+                    if (grid[x, y].IsBlockStuck()) continue;
+                    HintData h = x < 8 && !grid[x + 1, y].IsBlockStuck() ? game.getHorizontalSwapHintData(x, y) : null;
                     if (h != null && h.hintScore >= n) { Drag(run, game, x, y, x + 1, y); return h; }
+                    HintData v = y < 8 && !grid[x, y + 1].IsBlockStuck() ? game.getVerticalSwapHintData(x, y) : null;
                     if (v != null && v.hintScore >= n) { Drag(run, game, x, y, x, y + 1); return v; }
                 }
         return null;
@@ -111,5 +113,167 @@ public class LevelPlayTests
         Assert.Contains("[LevelWindows] displayMenu(2, 0, false)", run.Text);
         Assert.Equal(4, Player.Lives);
         Assert.False(Player.isUsingALife());
+    }
+    static int Count(BoosterInfo.BoosterType type) => GameData.Instance.Boosters[(int)type].boosterCount;
+
+    [Fact]
+    public void EachHudBoosterDoesItsWorkAndIsCountedDown()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 6, unlockBoosters: true);
+        var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
+        Assert.Contains("[GameHUD] setBoosterInfo(4, \"Greedy\", \"Hefty\", \"Handy\", \"Timber\", 1, 1, 1, 1)", run.Text);
+        // Greedy: five more moves.
+        run.Do("sf GameHUD OnBoosterClicked 0", "frames 150");
+        Assert.Equal(25, Field<int>(game, "_remainingLimit"));
+        Assert.Equal(0, Count(BoosterInfo.BoosterType.Greedy));
+        // Hefty: the next swap counts though it lines up nothing.
+        run.Do("sf GameHUD OnBoosterClicked 1", "frames 150");
+        Assert.Equal(0, Count(BoosterInfo.BoosterType.Hefty));
+        Drag(run, game, 0, 8, 1, 8);
+        Settle(run, game);
+        Assert.Equal(24, Field<int>(game, "_remainingLimit"));
+        // Handy: armed, a second press disarms it, armed again it clears the tapped tile.
+        run.Do("sf GameHUD OnBoosterClicked 2", "frames 5");
+        Assert.Equal(MatchThreeGameState.SelectBlock, game.moveState);
+        Assert.Contains("[GameHUD] updateBoosterInfo(\"Handy\", -2)", run.Text);
+        run.Do("sf GameHUD OnBoosterClicked 2", "frames 5");
+        Assert.Equal(MatchThreeGameState.None, game.moveState);
+        Assert.Equal(1, Count(BoosterInfo.BoosterType.Handy));
+        int score = Field<int>(game, "pointsTotal");
+        run.Do("sf GameHUD OnBoosterClicked 2", "frames 5", "click " + At(game, 8, 8), "frames 10");
+        Assert.Equal(MatchThreeGameState.BoosterAnim, game.moveState);
+        Settle(run, game);
+        Assert.Equal(0, Count(BoosterInfo.BoosterType.Handy));
+        Assert.True(Field<int>(game, "pointsTotal") > score);
+        // Timber: three hits.
+        score = Field<int>(game, "pointsTotal");
+        run.Do("sf GameHUD OnBoosterClicked 3", "frames 400");
+        Settle(run, game);
+        Assert.Equal(0, Count(BoosterInfo.BoosterType.Timber));
+        Assert.Equal(score + 3 * 30, Field<int>(game, "pointsTotal"));
+        // None left: its purchase window opens.
+        run.Do("sf GameHUD OnBoosterClicked 3", "frames 5");
+        Assert.Equal(PopUps.Popup.PurchaseWindow, UI.ActivePopup);
+        Assert.Contains("[PopUps] setIAPDetails(\"Timber\"", run.Text);
+    }
+
+    [Fact]
+    public void APurchaseSpendsPremiumOrOpensTheCurrencyShopAndComesBack()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 6, unlockBoosters: true);
+        GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Hefty].boosterCount = 0;
+        Assert.Equal(20, Player.TotalPremiumCurrency);
+        run.Do("sf GameHUD OnBoosterClicked 1", "frames 5", "sf PopUps OnBuyIAPBtnClicked 0", "frames 5", "sf PopUps CloseMenu 0", "frames 5");
+        Assert.Equal(12, Player.TotalPremiumCurrency);
+        Assert.Equal(3, Count(BoosterInfo.BoosterType.Hefty));
+        Assert.Contains("[GameHUD] updateBoosterInfo(\"Hefty\", 3)", run.Text);
+        // Greedy costs 6 and 4 are left: the currency shop opens, and the purchase window comes back after it.
+        GameData.Instance.Boosters[(int)BoosterInfo.BoosterType.Greedy].boosterCount = 0;
+        Player.SpendPremiumCurrency(8, 0, "", AnalyticsItemTypeData.Type.consumable, 1, GameAnalytics.PurchaseLocation.InGame);
+        run.Do("sf GameHUD OnBoosterClicked 0", "frames 5", "sf PopUps OnBuyIAPBtnClicked 0", "frames 5");
+        Assert.Equal(PopUps.Popup.CurrencyShop, UI.ActivePopup);
+        Assert.Equal(4, Player.TotalPremiumCurrency);
+        Assert.Equal(0, Count(BoosterInfo.BoosterType.Greedy));
+        run.Do("sf PopUps CloseMenu 0", "frames 5");
+        Assert.Equal(PopUps.Popup.PurchaseWindow, UI.ActivePopup);
+        Assert.Equal((int)PurchaseInfo.BoosterType.Greedy, GameData.Instance.PendingPurchaseID);
+    }
+
+    [Fact]
+    public void ALockedBoosterSaysSo()
+    {
+        var run = new GameRun().Start();
+        Level(run, 6);
+        run.Do("sf GameHUD OnBoosterClicked 3", "frames 5");
+        Assert.Equal(PopUps.Popup.UnlockBoosters, UI.ActivePopup);
+        Assert.Contains("[PopUps] setIconPanelDetails(16, \"BoosterIsLockedTitle\", \"BoosterIsLocked Timber\", \"Timber\", false)", run.Text);
+    }
+
+    [Fact]
+    public void BuyingTimeWhenOutOfTimePlaysOn()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 1);
+        run.Do("wait 62", "sf LevelWindows OnContinueGameBtnClicked 0", "frames 10", "sf PopUps OnBuyIAPBtnClicked 0", "frames 30");
+        Assert.Equal(14, Player.TotalPremiumCurrency);
+        Settle(run, game);
+        Assert.Equal(MatchThreeGameState.None, game.moveState);
+        Assert.True(Field<int>(game, "_remainingLimit") > 0);
+        Assert.Equal(4, Player.Lives);
+    }
+
+    [Fact]
+    public void OutOfLivesOnAReplayLivesAreBoughtWithPremium()
+    {
+        var run = new GameRun().Start();
+        Level(run, 1);
+        run.Do("wait 62", "sf LevelWindows OnEndGameBtnClicked 0", "frames 30");
+        Player.Lives = 0;
+        run.Do("sf LevelWindows ReplayLevel 0", "frames 5", "sf LevelWindows PlayLevel 0", "frames 5");
+        Assert.Equal(PopUps.Popup.OutOfLivesTimer, UI.ActivePopup);
+        run.Do("sf PopUps OnGetMoreLivesBtnClicked 0", "frames 5");
+        Assert.Equal(PopUps.Popup.PurchaseWindow, UI.ActivePopup);
+        run.Do("sf PopUps OnBuyIAPBtnClicked 0", "frames 5");
+        Assert.Equal(5, Player.Lives);
+        Assert.Equal(20 - PurchaseInfo.getData((int)PurchaseInfo.BoosterType.ExtraLives).cost, Player.TotalPremiumCurrency);
+    }
+
+    [Fact]
+    public void MatchesClearAndRefillSpecialTilesAreMadeAndBadSwapsGoBack()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 1);
+        var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
+        // A swap that lines up nothing goes back.
+        EColorType a = grid[0, 8].ColorType, b = grid[1, 8].ColorType;
+        Drag(run, game, 0, 8, 1, 8);
+        Settle(run, game);
+        Assert.Equal(a, grid[0, 8].ColorType);
+        Assert.Equal(b, grid[1, 8].ColorType);
+        Assert.Equal(0, Field<int>(game, "pointsTotal"));
+        // A match clears, scores and the board is full again; four in a line make a line tile.
+        Assert.NotNull(SwapAMatch(run, game));
+        run.Do("frames 20");
+        Settle(run, game);
+        Assert.True(Field<int>(game, "pointsTotal") > 0);
+        Assert.All(grid.Cast<MatchThreeBlock>(), t => Assert.False(t.cleared || t.BlockType == EBlockType.None));
+        HintData four = null;
+        for (int i = 0; i < 10 && four == null; i++)
+        {
+            four = SwapAMatch(run, game, 4);
+            if (four == null) SwapAMatch(run, game);
+            run.Do("frames 20");
+            Settle(run, game);
+        }
+        Assert.NotNull(four);
+        Assert.Contains(grid.Cast<MatchThreeBlock>(), t => t.BlockType == EBlockType.PowerTileHorizontal || t.BlockType == EBlockType.PowerTileVertical);
+    }
+
+    [Fact]
+    public void VictoryAndFailChecksFollowTheLevelsLimitScoreAndTargets()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 6);
+        FieldInfo points = typeof(MatchThreeGame).GetField("pointsTotal", BindingFlags.Instance | BindingFlags.NonPublic);
+        FieldInfo limit = typeof(MatchThreeGame).GetField("_remainingLimit", BindingFlags.Instance | BindingFlags.NonPublic);
+        points.SetValue(game, 3000);
+        Assert.False(Call(game, "checkVictoryConditions"));
+        Assert.False(Call(game, "checkFail"));
+        limit.SetValue(game, 0);
+        Assert.True(Call(game, "checkVictoryConditions"));
+        Assert.True(Call(game, "checkFail"));
+        points.SetValue(game, 2999);
+        Assert.False(Call(game, "checkVictoryConditions"));
+        // A clear-the-tiles level wins only once each target's quota is cleared, whatever the score.
+        game = Level(run, 4);
+        points.SetValue(game, 100000);
+        Assert.False(Call(game, "checkVictoryConditions"));
+        int[,] cleared = Field<int[,]>(game, "ClearedBlocks");
+        cleared[(int)EBlockType.RegularTile, (int)EColorType.Pink] = 15;
+        Assert.False(Call(game, "checkVictoryConditions"));
+        cleared[(int)EBlockType.RegularTile, (int)EColorType.Orange] = 15;
+        Assert.True(Call(game, "checkVictoryConditions"));
     }
 }
