@@ -70,7 +70,8 @@ public class LevelPlayTests
     public void LevelOneIsPlayedFromTheStartToAWinThatIsSavedAndGivesTheLifeBack()
     {
         var run = new GameRun().Start("MatchThree");
-        run.Do("frames 60", "click 10 1270", "frames 60");
+        // The purchase notice was read (leaving saves only then).
+        run.Do("sf PopUps ShowDeviceCompatibilityMessage 0", "frames 60", "click 10 1270", "frames 60");
         var game = (MatchThreeGame)Object.FindObjectOfType(typeof(MatchThreeGame));
         Assert.Contains("Loaded map Level1", run.Text);
         Assert.Contains("[GameHUD] setObjectiveInfo(1, 0, 0, 0, 0, \"1000\"", run.Text);
@@ -93,8 +94,12 @@ public class LevelPlayTests
         Assert.Contains("[LevelWindows] displayMenu(1, 3, false)", run.Text);
         Assert.Equal(5, Player.Lives);
         Assert.True(GameData.Instance.GetLevelInfo().IsLevelComplete(0));
-        Assert.Equal(3, GameData.Instance.GetLevelInfo().GetLevelNumOfStarsEarned(0));
         Assert.DoesNotContain(run.Text.Split('\n'), l => l.StartsWith("[Exception]") && !l.Contains("MatchThreeBlock.Start()"));
+        // Saved: the next start has the level done with its stars, and the life.
+        run.Restart();
+        Assert.True(GameData.Instance.GetLevelInfo().IsLevelComplete(0));
+        Assert.Equal(3, GameData.Instance.GetLevelInfo().GetLevelNumOfStarsEarned(0));
+        Assert.Equal(5, Player.Lives);
     }
 
     [Fact]
@@ -249,6 +254,20 @@ public class LevelPlayTests
         }
         Assert.NotNull(four);
         Assert.Contains(grid.Cast<MatchThreeBlock>(), t => t.BlockType == EBlockType.PowerTileHorizontal || t.BlockType == EBlockType.PowerTileVertical);
+    }
+
+    [Fact]
+    public void AntsSpreadOneCellAfterAnOrdinaryMove()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 6);
+        var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
+        System.Func<int> ants = () => grid.Cast<MatchThreeBlock>().Count(t => t.BlockType == EBlockType.Ants && !t.cleared);
+        Assert.Equal(1, ants());
+        Assert.NotNull(SwapAMatch(run, game));
+        run.Do("frames 20");
+        Settle(run, game);
+        Assert.Equal(2, ants());
     }
 
     [Fact]
