@@ -226,11 +226,15 @@ public class LevelPlayTests
     }
 
     [Fact]
-    public void MatchesClearAndRefillSpecialTilesAreMadeAndBadSwapsGoBack()
+    public void AHintShowsMatchesClearAndRefillSpecialTilesAreMadeAndBadSwapsGoBack()
     {
         var run = new GameRun().Start();
         var game = Level(run, 1);
         var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
+        // After a pause a hint makes the tiles of a match shine.
+        int shining = 0;
+        for (int i = 0; i < 50 && shining == 0; i++, run.Do("frames 5")) shining = grid.Cast<MatchThreeBlock>().Count(t => t.tile.renderer.material.name == "TileShine");
+        Assert.True(shining >= 3);
         // A swap that lines up nothing goes back.
         EColorType a = grid[0, 8].ColorType, b = grid[1, 8].ColorType;
         Drag(run, game, 0, 8, 1, 8);
@@ -268,6 +272,27 @@ public class LevelPlayTests
         run.Do("frames 20");
         Settle(run, game);
         Assert.Equal(2, ants());
+    }
+
+    [Fact]
+    public void ABoardWithNoMoveIsReshuffled()
+    {
+        var run = new GameRun().Start();
+        run.Do("frames 20");
+        GameData.Instance.GetLevelInfo().SetSelectLevel(0);
+        GameData.Instance.GetLevelInfo().SetLevelState(LevelInfo.LevelState.Complete);
+        var game = Level(run, 0);
+        var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
+        // Diagonal stripes of five colours leave no swap that lines up three.
+        for (int x = 0; x < 9; x++) for (int y = 0; y < 9; y++) grid[x, y].ColorType = (EColorType)((x + 2 * y) % 5);
+        Assert.False(game.FindHint());
+        typeof(MatchThreeGame).GetMethod("EndRound", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
+        Assert.Equal(MatchThreeGameState.Stalemate, game.moveState);
+        Assert.Contains("[PopUps] setPopupDetails(12, \"Stalemate\", \"\")", run.Text);
+        run.Do("sf PopUps OnScreenMessageClicked 0", "sf PopUps CloseMenu 0", "frames 60");
+        Settle(run, game);
+        Assert.Equal(MatchThreeGameState.None, game.moveState);
+        Assert.True(game.FindHint());
     }
 
     [Fact]
