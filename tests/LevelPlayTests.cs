@@ -210,6 +210,28 @@ public class LevelPlayTests
     }
 
     [Fact]
+    public void OutOfMovesAGreedyInStockPlaysOn()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 2, unlockBoosters: true);
+        for (int i = 0; i < 40 && !run.Text.Contains("setEndGamePanelDetails(false, \"outOfMovesTitle\""); i++)
+        {
+            if (game.moveState == MatchThreeGameState.None) SwapAMatch(run, game);
+            run.Do("frames 20");
+            Settle(run, game);
+        }
+        run.Do("sf LevelWindows OnContinueGameBtnClicked 0", "frames 10");
+        Assert.Equal(PopUps.Popup.ConfirmationDialog, UI.ActivePopup);
+        run.Do("sf PopUps OnOKBtnClicked 0", "frames 5", "sf LevelWindows CloseLevelMenu 0", "sf PopUps CloseMenu 0", "frames 150");
+        Assert.Equal(0, Count(BoosterInfo.BoosterType.Greedy));
+        Assert.Equal(5, Field<int>(game, "_remainingLimit"));
+        Assert.Equal(MatchThreeGameState.None, game.moveState);
+        Assert.NotNull(SwapAMatch(run, game));
+        Settle(run, game);
+        Assert.Equal(4, Field<int>(game, "_remainingLimit"));
+    }
+
+    [Fact]
     public void OutOfLivesOnAReplayLivesAreBoughtWithPremium()
     {
         var run = new GameRun().Start();
