@@ -80,7 +80,7 @@ public partial class MatchThreeGame : MonoBehaviour
     //Booster stuff
     public float shuffleTotalTime = 1.0f;
     public BoosterHelper boosterHelper;
-    private BoosterInfo.BoosterType[] boosts;
+    internal BoosterInfo.BoosterType[] boosts;
     private float boostDelay = 0.2f;
     private float boostTimer = -0.5f;
     private int boostLimit = -1;

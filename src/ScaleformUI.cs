@@ -556,9 +556,9 @@ public class ScaleformUI : SFCamera
 						if (matchThreeGame.BoosterClickType == BoosterInfo.BoosterType.Handy || matchThreeGame.BoosterClickType == BoosterInfo.BoosterType.Hefty) {
 							//unselect booster
 							HideGameTip(false);
-							// Writes 1 into the HUD's booster index and then shows the booster bar
-							// again.
-							BoosterIndexClicked = 1;
+							// Writes the held booster's slot (not slot 1 on every level type) into
+							// the HUD's booster index and then shows the booster bar again.
+							BoosterIndexClicked = System.Array.IndexOf(matchThreeGame.boosts, matchThreeGame.BoosterClickType);
 							HideBoosters(false);
 						} else {
 							if (IsQuickNavShowing())		// could also be holding a booster - if not, try to end game.

@@ -145,6 +145,10 @@ public class LevelPlayTests
         run.Do("sf GameHUD OnBoosterClicked 2", "frames 5");
         Assert.Equal(MatchThreeGameState.None, game.moveState);
         Assert.Equal(1, Count(BoosterInfo.BoosterType.Handy));
+        // So does the back key, in the slot the Handy has on this level.
+        run.Do("sf GameHUD OnBoosterClicked 2", "frames 60", "key Escape", "frames 5");
+        Assert.Equal(MatchThreeGameState.None, game.moveState);
+        Assert.Equal(BoosterInfo.BoosterType._Count, game.BoosterClickType);
         int score = Field<int>(game, "pointsTotal");
         run.Do("sf GameHUD OnBoosterClicked 2", "frames 5", "click " + At(game, 8, 8), "frames 10");
         Assert.Equal(MatchThreeGameState.BoosterAnim, game.moveState);
