@@ -119,6 +119,26 @@ public class LevelPlayTests
         Assert.Equal(4, Player.Lives);
         Assert.False(Player.isUsingALife());
     }
+    [Fact]
+    public void QuittingAsksFirstThenFailsTheLevelAndLeavesToTheMap()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 6);
+        run.Do("frames 60", "key Escape", "frames 10");
+        Assert.Contains("[LevelWindows] setEndGamePanelDetails(false, \"endGameTitle\"", run.Text);
+        run.Do("sf LevelWindows OnContinueGameBtnClicked 0", "frames 10", "sf LevelWindows CloseLevelMenu 0", "frames 60");
+        Assert.Equal(MatchThreeGameState.None, game.moveState);
+        // After a move the life is lost (before any, it is given back).
+        Assert.NotNull(SwapAMatch(run, game));
+        run.Do("frames 20");
+        Settle(run, game);
+        run.Do("sf GameQuickNav OnQuitClicked 0", "frames 10", "sf LevelWindows OnEndGameBtnClicked 0", "frames 30");
+        Assert.Contains("[LevelWindows] setFailDetails(\"quitLevelFail\", \"Score\")", run.Text);
+        Assert.Equal(4, Player.Lives);
+        run.Do("sf LevelWindows ReturnToMap 0", "frames 60");
+        Assert.Contains("[Application] LoadLevel WorldMap", run.Text);
+    }
+
     static int Count(BoosterInfo.BoosterType type) => GameData.Instance.Boosters[(int)type].boosterCount;
 
     [Fact]
