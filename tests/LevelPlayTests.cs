@@ -76,7 +76,7 @@ public class LevelPlayTests
         Assert.Contains("Loaded map Level1", run.Text);
         Assert.Contains("[GameHUD] setObjectiveInfo(1, 0, 0, 0, 0, \"1000\"", run.Text);
         Assert.Equal(4, Player.Lives);
-        // The tutorial's own swap, then a far tile, which does not move anything.
+        // The tutorial's own swap; then a drag to a far tile tries the neighbour towards it, lines up nothing and goes back.
         Drag(run, game, 4, 3, 4, 4);
         Settle(run, game);
         run.Do("frames 30");
