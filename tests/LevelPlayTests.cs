@@ -50,8 +50,9 @@ public class LevelPlayTests
     }
 
     /// <summary>Drags the longest match that the game's own hint rule finds among tiles that can move.</summary>
-    static HintData SwapAMatch(GameRun run, MatchThreeGame game, int atLeast = 3)
+    static HintData SwapAMatch(GameRun run, MatchThreeGame game, int atLeast = 3, bool withALineTile = false)
     {
+        System.Func<HintData, bool> fits = d => d != null && d.hintScore >= atLeast && (!withALineTile || d.blocks.Any(b => b.isPowerTile()));
         var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
         for (int n = 5; n >= atLeast; n--)
             for (int x = 0; x < 9; x++)
@@ -59,9 +60,9 @@ public class LevelPlayTests
                 {
                     if (grid[x, y].IsBlockStuck()) continue;
                     HintData h = x < 8 && !grid[x + 1, y].IsBlockStuck() ? game.getHorizontalSwapHintData(x, y) : null;
-                    if (h != null && h.hintScore >= n) { Drag(run, game, x, y, x + 1, y); return h; }
+                    if (fits(h) && h.hintScore >= n) { Drag(run, game, x, y, x + 1, y); return h; }
                     HintData v = y < 8 && !grid[x, y + 1].IsBlockStuck() ? game.getVerticalSwapHintData(x, y) : null;
-                    if (v != null && v.hintScore >= n) { Drag(run, game, x, y, x, y + 1); return v; }
+                    if (fits(v) && v.hintScore >= n) { Drag(run, game, x, y, x, y + 1); return v; }
                 }
         return null;
     }
@@ -119,6 +120,7 @@ public class LevelPlayTests
         Assert.Equal(4, Player.Lives);
         Assert.False(Player.isUsingALife());
     }
+
     [Fact]
     public void QuittingAsksFirstThenFailsTheLevelAndLeavesToTheMap()
     {
@@ -146,7 +148,6 @@ public class LevelPlayTests
     {
         var run = new GameRun().Start();
         var game = Level(run, 6, unlockBoosters: true);
-        var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
         Assert.Contains("[GameHUD] setBoosterInfo(4, \"Greedy\", \"Hefty\", \"Handy\", \"Timber\", 1, 1, 1, 1)", run.Text);
         // Greedy: five more moves.
         run.Do("sf GameHUD OnBoosterClicked 0", "frames 150");
@@ -303,7 +304,16 @@ public class LevelPlayTests
             Settle(run, game);
         }
         Assert.NotNull(four);
-        Assert.Contains(grid.Cast<MatchThreeBlock>(), t => t.BlockType == EBlockType.PowerTileHorizontal || t.BlockType == EBlockType.PowerTileVertical);
+        System.Func<int> lineTiles = () => grid.Cast<MatchThreeBlock>().Count(t => t.BlockType == EBlockType.PowerTileHorizontal || t.BlockType == EBlockType.PowerTileVertical);
+        int made = lineTiles();
+        Assert.True(made > 0);
+        // Matched, the line tile fires: it is used up, and each tile it takes scores as a casualty.
+        int score = Field<int>(game, "pointsTotal");
+        Assert.NotNull(SwapAMatch(run, game, withALineTile: true));
+        run.Do("frames 20");
+        Settle(run, game);
+        Assert.True(lineTiles() < made);
+        Assert.True(Field<int>(game, "pointsTotal") - score >= 5 * game.GetComponent<ScoreData>().powerTileCasualtyValue);
     }
 
     [Fact]
