@@ -239,6 +239,8 @@ public class LevelPlayTests
     {
         var run = new GameRun().Start();
         var game = Level(run, 2, unlockBoosters: true);
+        // One move left, so the next match uses up the moves short of the level's score.
+        typeof(MatchThreeGame).GetField("_remainingLimit", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, 1);
         for (int i = 0; i < 40 && !run.Text.Contains("setEndGamePanelDetails(false, \"outOfMovesTitle\""); i++)
         {
             if (game.moveState == MatchThreeGameState.None) SwapAMatch(run, game);
@@ -305,13 +307,21 @@ public class LevelPlayTests
         }
         Assert.NotNull(four);
         System.Func<int> lineTiles = () => grid.Cast<MatchThreeBlock>().Count(t => t.BlockType == EBlockType.PowerTileHorizontal || t.BlockType == EBlockType.PowerTileVertical);
-        int made = lineTiles();
+        int made = lineTiles(), score = 0;
         Assert.True(made > 0);
         // Matched, the line tile fires: it is used up, and each tile it takes scores as a casualty.
-        int score = Field<int>(game, "pointsTotal");
-        Assert.NotNull(SwapAMatch(run, game, withALineTile: true));
-        run.Do("frames 20");
-        Settle(run, game);
+        // Till a line tile can be matched, other matches are played, fours first for more line tiles.
+        HintData fired = null;
+        for (int i = 0; i < 10 && fired == null; i++)
+        {
+            made = lineTiles();
+            score = Field<int>(game, "pointsTotal");
+            fired = SwapAMatch(run, game, withALineTile: true);
+            if (fired == null && SwapAMatch(run, game, 4) == null) SwapAMatch(run, game);
+            run.Do("frames 20");
+            Settle(run, game);
+        }
+        Assert.NotNull(fired);
         Assert.True(lineTiles() < made);
         Assert.True(Field<int>(game, "pointsTotal") - score >= 5 * game.GetComponent<ScoreData>().powerTileCasualtyValue);
     }
