@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -29,19 +28,8 @@ public class LevelPlayTests
         return (MatchThreeGame)Object.FindObjectOfType(typeof(MatchThreeGame));
     }
 
-    /// <summary>"X Y": the screen point over a tile, from the board camera.</summary>
-    static string At(MatchThreeGame game, int x, int y)
-    {
-        Camera cam = game.orthoCam.GetComponent<Camera>();
-        Vector3 c = cam.transform.position;
-        float h = cam.orthographicSize;
-        float sx = ((x + game.gridStartPoint.x - c.x) / (h * cam.aspect) + 1) * EngineHost.ScreenWidth / 2;
-        float sy = ((y + game.gridStartPoint.y - c.y) / h + 1) * EngineHost.ScreenHeight / 2;
-        return sx.ToString("0", CultureInfo.InvariantCulture) + " " + sy.ToString("0", CultureInfo.InvariantCulture);
-    }
-
     static void Drag(GameRun run, MatchThreeGame game, int x, int y, int toX, int toY) =>
-        run.Do("touch " + At(game, x, y), "drag " + At(game, toX, toY), "release " + At(game, toX, toY));
+        run.Do("touch " + MatchThreeTests.At(game, x, y), "drag " + MatchThreeTests.At(game, toX, toY), "release " + MatchThreeTests.At(game, toX, toY));
 
     /// <summary>Runs frames until the board is still again.</summary>
     static void Settle(GameRun run, MatchThreeGame game)
@@ -171,7 +159,7 @@ public class LevelPlayTests
         Assert.Equal(MatchThreeGameState.None, game.moveState);
         Assert.Equal(BoosterInfo.BoosterType._Count, game.BoosterClickType);
         int score = Field<int>(game, "pointsTotal");
-        run.Do("sf GameHUD OnBoosterClicked 2", "frames 5", "click " + At(game, 8, 8), "frames 10");
+        run.Do("sf GameHUD OnBoosterClicked 2", "frames 5", "click " + MatchThreeTests.At(game, 8, 8), "frames 10");
         Assert.Equal(MatchThreeGameState.BoosterAnim, game.moveState);
         Settle(run, game);
         Assert.Equal(0, Count(BoosterInfo.BoosterType.Handy));

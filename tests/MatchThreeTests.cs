@@ -6,7 +6,7 @@ using Xunit;
 public class MatchThreeTests
 {
     /// <summary>"X Y": the screen point over a tile, from the board camera.</summary>
-    static string At(MatchThreeGame game, int x, int y)
+    internal static string At(MatchThreeGame game, int x, int y)
     {
         Camera cam = game.orthoCam.GetComponent<Camera>();
         Vector3 c = cam.transform.position;
