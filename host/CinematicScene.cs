@@ -64,8 +64,7 @@ public static partial class Scenes
         Shown("Background", new[] { typeof(MeshRenderer) }, new Vector3(0, 0, 5), One, "Background");
         Shown("MoveBackgroundObject", new Type[0], new Vector3(0, 0, 5), new Vector3(5.625f, 10, 1));
         Shown("MessageBubble", new[] { typeof(SpriteRenderer) }, new Vector3(0, 1.5f, -1), new Vector3(4, 2, 1), "MessageBubble");
-        Shown("MessageBubble2", new[] { typeof(SpriteRenderer) }, new Vector3(0, 3.5f, -1), new Vector3(5, 2, 1), "MessageBubble2")
-            .GetComponent<SpriteRenderer>().sprite = new Sprite { name = "NarrationBubble" };
+        Sprited(Shown("MessageBubble2", new[] { typeof(SpriteRenderer) }, new Vector3(0, 3.5f, -1), new Vector3(5, 2, 1), "MessageBubble2"), "NarrationBubble");
         foreach (string who in new[] { "Narration", "Mivilin", "Galsafen" })
         {
             Shown("TextObject " + who, new[] { typeof(MeshRenderer) }, new Vector3(0, who == "Narration" ? 3.5f : 1.5f, -2), One).AddComponent<TextMesh>();
@@ -76,12 +75,12 @@ public static partial class Scenes
         sun.renderer.material = new Material { name = "Sun" };
         sun.renderer.enabled = false;
         GameObject sparkle = Shown("Sparkle", new[] { typeof(SpriteRenderer) }, new Vector3(0.5f, -1, -0.5f), One, "Respawn");
-        sparkle.GetComponent<SpriteRenderer>().sprite = new Sprite { name = "Sparkle" };
+        Sprited(sparkle, "Sparkle");
         sparkle.renderer.enabled = false;
         sparkle.AddComponent<Animator>().runtimeAnimatorController = Ctl(Rule((t, _) => t == "Shine" ? "Shine" : null, "Shine", "Done"),
             "Still::1", "Shine:playing:1", "Done:finished:1");
         GameObject butterflies = Shown("Butterflies", new[] { typeof(SpriteRenderer) }, new Vector3(1.5f, 2, 3), One, "Respawn");
-        butterflies.GetComponent<SpriteRenderer>().sprite = new Sprite { name = "Butterflies" };
+        Sprited(butterflies, "Butterflies");
         butterflies.AddComponent<Animation>().AddClip(new AnimationClip { name = "Flutter", length = 2 }, "Flutter");
         butterflies.AddComponent<LorvalorCutSceneController>();
 

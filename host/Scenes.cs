@@ -31,7 +31,7 @@ public static partial class Scenes
 
         EngineHost.Prefabs["Prefabs/AudioClips"] = () => Make("AudioClips", typeof(AudioData));
         EngineHost.Prefabs["Prefabs/Finger"] = Finger;
-        EngineHost.Prefabs["Prefabs/Finger Sprite"] = () => { GameObject go = Make("Finger Sprite", typeof(SpriteRenderer)); go.GetComponent<SpriteRenderer>().sprite = new Sprite { name = "Finger" }; return go; };
+        EngineHost.Prefabs["Prefabs/Finger Sprite"] = () => Sprited(Make("Finger Sprite", typeof(SpriteRenderer)), "Finger");
         EngineHost.Prefabs["Prefabs/MenuMusic"] = () => Track("MenuMusic", "Music");
         EngineHost.Prefabs["Prefabs/MenuAmbience"] = () => Track("MenuAmbience", "SoundFX");
         EngineHost.Prefabs["Prefabs/Character Model"] = CharacterModel;
@@ -48,6 +48,13 @@ public static partial class Scenes
         {
             go.AddComponent(type);
         }
+        return go;
+    }
+
+    /// <summary>Gives the object's sprite renderer a blank sprite of that name.</summary>
+    static GameObject Sprited(GameObject go, string sprite)
+    {
+        go.GetComponent<SpriteRenderer>().sprite = new Sprite { name = sprite };
         return go;
     }
 

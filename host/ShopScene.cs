@@ -16,13 +16,7 @@ public static partial class Scenes
     {
         EngineHost.Scenes["CustomizationShop"] = CustomizationShop;
         EngineHost.Prefabs[ShopPrefabs + "ShopButton"] = ShopButtonPrefab;
-        EngineHost.Prefabs[ShopPrefabs + "Scrollbar"] = () => ShopSprite(Make("Scrollbar", typeof(SpriteRenderer), typeof(BoxCollider)), "Scrollbar");
-    }
-
-    static GameObject ShopSprite(GameObject go, string sprite)
-    {
-        go.GetComponent<SpriteRenderer>().sprite = new Sprite { name = sprite };
-        return go;
+        EngineHost.Prefabs[ShopPrefabs + "Scrollbar"] = () => Sprited(Make("Scrollbar", typeof(SpriteRenderer), typeof(BoxCollider)), "Scrollbar");
     }
 
     /// <summary>An edge mask: its pivot on its left edge, as the scroller places it by its width.</summary>
@@ -41,7 +35,7 @@ public static partial class Scenes
         ShopButton b = go.GetComponent<ShopButton>();
         b.ButtonStateSprites = Enum.GetNames(typeof(SpriteButton.EButtonState)).Select(n => new Sprite { name = "Button" + n }).ToArray();
         b.sRenderer.sprite = b.ButtonStateSprites[0];
-        Func<string, GameObject> icon = n => ShopSprite(Child(go, n, typeof(SpriteRenderer)), n);
+        Func<string, GameObject> icon = n => Sprited(Child(go, n, typeof(SpriteRenderer)), n);
         b.ItemSprite = icon("Item").GetComponent<SpriteRenderer>();
         b.TypeIcon = icon("TypeIcon").GetComponent<SpriteRenderer>();
         b.TypeIcons = Enum.GetNames(typeof(EClothingType)).Select(n => new Sprite { name = "Type" + n }).ToArray();
@@ -90,7 +84,7 @@ public static partial class Scenes
         // The shop's own button layer, apart from the items' so ShopUI leaves them alone.
         ShopUI ui = Make("ShopUI", typeof(ShopUI)).GetComponent<ShopUI>();
         ui.ButtonLayer = 1;
-        GameObject back = ShopSprite(Make("BackToMap", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ShopUIButton)), "BackToMap");
+        GameObject back = Sprited(Make("BackToMap", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ShopUIButton)), "BackToMap");
         back.transform.position = new Vector3(-2.3f, 4.4f, 0);
         ShopUIButton button = back.GetComponent<ShopUIButton>();
         button.ButtonLayer = 1;

@@ -53,7 +53,7 @@ public static partial class Scenes
         Child(go, "Back", typeof(SpriteRenderer)).transform.localPosition = new Vector3(0, 0, 0.1f);
         Child(go, "Front", typeof(SpriteRenderer)).transform.localPosition = new Vector3(0, 0, -0.1f);
         GameObject selected = Child(go, "Selected", typeof(SpriteRenderer));
-        selected.GetComponent<SpriteRenderer>().sprite = new Sprite { name = "Selected" };
+        Sprited(selected, "Selected");
         selected.SetActive(false);
         foreach (string text in new[] { "BackText", "MiddleText", "FrontText" })
         {

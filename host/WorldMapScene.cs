@@ -40,13 +40,13 @@ public static partial class Scenes
             GameObject s = Child(go, "Star" + i, typeof(SpriteRenderer), typeof(Animator));
             s.transform.localPosition = new Vector3(i * 0.3f - 0.3f, 0.5f, 0);
             s.transform.localScale = new Vector3(0.25f, 0.25f, 0.25f);
-            s.GetComponent<SpriteRenderer>().sprite = MapSprite("Star");
+            Sprited(s, "Star");
             s.GetComponent<Animator>().runtimeAnimatorController = star;
             s.SetActive(false);
             return s.GetComponent<Animator>();
         }).ToArray();
         b.ChallengeFlag = Child(go, "ChallengeFlag", typeof(SpriteRenderer));
-        b.ChallengeFlag.GetComponent<SpriteRenderer>().sprite = MapSprite("ChallengeFlag");
+        Sprited(b.ChallengeFlag, "ChallengeFlag");
         b.ChallengeFlag.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
         b.ChallengeFlag.SetActive(false);
         b.Friend = Child(go, "Friend", typeof(MeshRenderer));
@@ -144,7 +144,7 @@ public static partial class Scenes
             blocker.transform.position = at;
             blocker.transform.rotation = Quaternion.Euler(90, 0, 0);
             blocker.transform.localScale = new Vector3(1.5f, 1, 1);
-            blocker.GetComponent<SpriteRenderer>().sprite = MapSprite("Gate");
+            Sprited(blocker, "Gate");
             buttons.Blockers[g] = blocker.GetComponent<Blocker>();
             buttons.Blockers[g].ButtonStateSprites = new[] { MapSprite("Gate"), MapSprite("GateDown") };
             buttons.Blockers[g].StandingPoint = MapPoint("StandingPoint", at + new Vector3(0, 0, -0.6f), blocker);
@@ -175,7 +175,7 @@ public static partial class Scenes
         GameObject avatar = Make("Avatar", typeof(SpriteRenderer), typeof(Animator), typeof(GalsafenHelper), typeof(MapAvatar));
         avatar.transform.rotation = Quaternion.Euler(90, 0, 0);
         avatar.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
-        avatar.GetComponent<SpriteRenderer>().sprite = MapSprite("Heroine");
+        Sprited(avatar, "Heroine");
         avatar.GetComponent<Animator>().runtimeAnimatorController = Ctl((a, t) => t == "Walk" ? "Walk" : t == "Idle" ? "Idle" : t == "Yawn" || t == "Impatient" ? t : null,
             "Idle::1", "Walk::1", "Yawn::2", "Impatient::2");
         GalsafenHelper heroine = avatar.GetComponent<GalsafenHelper>();
