@@ -7,7 +7,8 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-    public static readonly string[] Names = { "MainMenu", "WorldMap", "MatchThree", "CustomizationShop", "EmptyScene", "Cinematic01", "Cinematic02" };
+    public static readonly string[] Names = { "MainMenu", "WorldMap", "MatchThree", "CustomizationShop", "EmptyScene", "Cinematic01", "Cinematic02",
+        "Cinematic03", "Cinematic04", "Cinematic05", "Cinematic06", "Cinematic07", "Cinematic08", "Cinematic09", "Cinematic10" };
 
     /// <summary>Fills the engine's scene and prefab tables and points it at the folders.</summary>
     public static void Register(string resourcesPath, string savePath)

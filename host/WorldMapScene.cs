@@ -42,7 +42,6 @@ public static partial class Scenes
             s.transform.localScale = new Vector3(0.25f, 0.25f, 0.25f);
             Sprited(s, "Star");
             s.GetComponent<Animator>().runtimeAnimatorController = star;
-            s.SetActive(false);
             return s.GetComponent<Animator>();
         }).ToArray();
         b.ChallengeFlag = Child(go, "ChallengeFlag", typeof(SpriteRenderer));

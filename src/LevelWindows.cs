@@ -371,7 +371,7 @@ public class LevelWindows : Scaleform.Movie, IScaleformCallInvoker
 		// The index is cast straight to BoosterType rather than passed through
 		// ConvertToBoosterType, so the movie must send a BoosterType value here.
 		BoosterInfo.BoosterType boosterU = (BoosterInfo.BoosterType)boosterIndex;
-		parent.SetPopupDetails(PopUps.Popup.None,Strings.BoosterIsLockedTitle,string.Format(Strings.BoosterIsLocked,BoosterInfo.GetDataForType(boosterU).boosterName) , boosterU.ToString());
+		parent.SetPopupDetails(PopUps.Popup.UnlockBoosters,Strings.BoosterIsLockedTitle,string.Format(Strings.BoosterIsLocked,BoosterInfo.GetDataForType(boosterU).boosterName) , boosterU.ToString());
 		parent.ShowPopup( PopUps.Popup.UnlockBoosters);
 		GameData.Instance.AudioClips.PlaySound(EAudioClips.Audio_Error);
 	}

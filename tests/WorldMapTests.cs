@@ -78,6 +78,8 @@ public class WorldMapTests
         Assert.Equal(BoosterInfo.BoosterType.Miner, GameData.Instance.pregameBoostersToUse[0]);
         run.Do("sf LevelWindows GetBoosterInfo 0", "frames 3");
         Assert.Contains("[PopUps] displayMenu(16)", run.Text);
+        run.Do("sf PopUps CloseMenu 0", "frames 20", "sf LevelWindows LockedBooster 3", "frames 3");
+        Assert.Contains("[PopUps] setIconPanelDetails(16, \"BoosterIsLockedTitle\"", run.Text);
         run.Do("sf PopUps CloseMenu 0", "sf LevelWindows GetLevelTypeInfo 0", "frames 3");
         Assert.Contains("[PopUps] displayMenu(15)", run.Text);
         run.Do("sf PopUps CloseMenu 0", "frames 20");
@@ -90,9 +92,14 @@ public class WorldMapTests
         Player().Lives = 5;
         run.Do("sf LevelWindows PlayLevel 0", "frames 40");
         Assert.Contains("[Application] LoadLevel MatchThree", run.Text);
-        // The level's intro message closes as the loading screen comes up.
+        // Won with three stars, as a win leaves it. The level's intro message closes as the loading screen comes up.
+        GameData.Instance.GetLevelInfo().SetLevelNumOfStarsEarned(3);
         run.Do("sf LevelWindows ReturnToMap 0", "frames 5", "sf PopUps CloseMenu 0", "frames 40");
         Assert.True(run.Text.LastIndexOf("LoadLevel WorldMap") > run.Text.LastIndexOf("LoadLevel MatchThree"), "back on the map");
+        // The won level's button blooms its stars one by one.
+        run.Do("wait 2");
+        Assert.All(GameObject.Find("LevelButton1").GetComponent<MapButton>().Stars,
+            s => Assert.True(s.gameObject.activeInHierarchy && EngineHost.AnimatorState(s).StartsWith("Bloomed ")));
         Assert.Equal(BoosterInfo.BoosterType._Count, GameData.Instance.pregameBoostersToUse[0]);
     }
 
