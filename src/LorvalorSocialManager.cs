@@ -919,7 +919,7 @@ public class LorvalorSocialManager : SocialManager
                     {
                         int localHighScore = GameData.Instance.GetLevelInfo().GetLevelHighscore(connectionCallback.intData);
                         int highestScore = Mathf.Max(rScore, localHighScore);
-                        GameData.Instance.GetLevelInfo().SetLevelHighscore(connectionCallback.intData, highestScore);
+                        GameData.Instance.GetLevelInfo().SetLevelHighscore(connectionCallback.intData, highestScore, false);
                         LorvalorSocialManager.HighScore highScore = new LorvalorSocialManager.HighScore(new SocialFriend(Strings.me, string.Empty, rId, string.Empty, string.Empty, userService.getUserImageUrl(), SocialServiceType.SocialServiceType_Facebook), highestScore);
                         bool inserted = false;
                         for (int j = 0; j < highScores.Count; ++j)

@@ -56,6 +56,17 @@ public class SocialTests : IDisposable
         Assert.Equal(0, GameData.Instance.GetMessageCenterData().getMessageCount());
     }
 
+    [Fact]
+    public void KeepingTheOwnScoreFromTheLeaderboardDoesNotUploadItAgain()
+    {
+        File.WriteAllLines(server, new[] { "score 1 FB_100000000000001 3000" });
+        var sam = SignedIn(Sam, Ava);
+        sam.Do("sf PopUps OnNextBtnClicked 0", "sf LevelWindows GetFriendHighScores 1", "wait 5");
+        Assert.Equal(3000, GameData.Instance.GetLevelInfo().GetLevelHighscore(0));
+        Assert.Single(GameServers.Requests, r => r.Contains("/getleaderboard.php"));
+        Assert.DoesNotContain(GameServers.Requests, r => r.Contains("/saveleaderboard.php"));
+    }
+
     /// <summary>Delivers an interaction from Ava as the gift server's polling does.</summary>
     static void Receive(LorvalorSocialManager.LorvalorInteractionTypes type, string data)
     {
