@@ -67,6 +67,25 @@ public class SocialTests : IDisposable
         Assert.DoesNotContain(GameServers.Requests, r => r.Contains("/saveleaderboard.php"));
     }
 
+    [Fact]
+    public void ASignInLastsToTheNextStartAndASignOutToo()
+    {
+        File.WriteAllLines(server, new[] { "score 1 FB_100000000000011 4200" });
+        var sam = SignedIn(Sam, Ava);
+        sam.Restart();
+        sam.Do(Launch);
+        sam.Do("sf PopUps OnNextBtnClicked 0", "sf LevelWindows GetFriendHighScores 1", "wait 3");
+        Assert.Contains(GameServers.Requests, r => r.Contains("/getgifts.php") && r.Contains("&id1=FB_100000000000001&"));
+        Assert.Contains("addHighScore(\"Ava S\", 1, 4200", sam.Text);
+
+        sam.Do(SignIn);   // signs out
+        sam.Restart();
+        sam.Do(Launch);
+        sam.Do("frames 10");
+        Assert.False(GameData.Instance.GetSocialManager().isLoggedIn());
+        Assert.Contains(GameServers.Requests, r => r.Contains("/getgifts.php") && r.Contains("&id1=&"));
+    }
+
     /// <summary>Delivers an interaction from Ava as the gift server's polling does.</summary>
     static void Receive(LorvalorSocialManager.LorvalorInteractionTypes type, string data)
     {

@@ -1,8 +1,9 @@
 // Stand-in for the Facebook Unity SDK: a local sign-in of one user. The account is a setting of the run:
 // the file facebook.txt in the saves folder, read at each sign-in, one person a line as
 // "id first-name last-name", the user first, then the friends. With no such file there is no account and
-// sign-in fails. Graph queries are answered from that account; requests and feed posts succeed and are
-// printed. Nothing leaves the process.
+// sign-in fails. As the SDK keeps its session, a sign-in is kept as the file facebook-session in the saves
+// folder until a sign-out, and FB.Init, answering in the next frame, signs in again with it. Graph queries
+// are answered from that account; requests and feed posts succeed and are printed. Nothing leaves the process.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -42,12 +43,19 @@ public class FB : ScriptableObject
 		UserId = FirstName = LastName = null;
 	}
 
+	static string Session { get { return Path.Combine(EngineHost.PersistentDataPath, "facebook-session"); } }
+
+	/// <summary>Answers in the next frame, signed in again when a session is kept from an earlier sign-in.</summary>
 	public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
 	{
-		if (onInitComplete != null) onInitComplete();
+		Engine.posted.Add((Time.time, () =>
+		{
+			if (File.Exists(Session)) Login();
+			if (onInitComplete != null) onInitComplete();
+		}));
 	}
 
-	/// <summary>Signs in with the account in the saves folder, read afresh each time.</summary>
+	/// <summary>Signs in with the account in the saves folder, read afresh each time, and keeps the session.</summary>
 	public static void Login(string scope = "", FacebookDelegate callback = null)
 	{
 		string file = Path.Combine(EngineHost.PersistentDataPath, "facebook.txt");
@@ -68,6 +76,7 @@ public class FB : ScriptableObject
 			return;
 		}
 		IsLoggedIn = true;
+		File.WriteAllText(Session, UserId);
 		Print("signed in as " + FirstName + " " + LastName);
 		Reply(callback, "{\"is_logged_in\":true,\"user_id\":" + Q(UserId) + ",\"access_token\":" + Q(AccessToken) + "}");
 	}
@@ -76,6 +85,7 @@ public class FB : ScriptableObject
 	{
 		if (IsLoggedIn) Print("signed out");
 		IsLoggedIn = false;
+		File.Delete(Session);
 	}
 
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, Dictionary<string, string> formData = null)
