@@ -839,6 +839,7 @@ public partial class MatchThreeGame : MonoBehaviour
 			// meantime.
 			moveTimeElapsed += Time.deltaTime;
 			if (moveTimeElapsed > moveTime * 3 || usedBlockClearBooster) {
+				UpdateObjectiveUI ();
 				prevState = moveState;
 				moveState = MatchThreeGameState.ClearMatches;
 			}
