@@ -676,10 +676,11 @@ public class TutorialDialog : MonoBehaviour
 					actualAnimator.Play(info.nameHash, -1, 0);
 				}
 				
-				MatchThreeBlock block = this.gameObject.GetComponent<MatchThreeBlock>();
+				MatchThreeBlock block = go.GetComponent<MatchThreeBlock>();
 				if (block != null)
 				{
 					MatchThreeBlock cloneBlock = gocClone.gameObject.GetComponent<MatchThreeBlock>();
+					cloneBlock.matchGame = block.matchGame;
 					cloneBlock.BlockType = block.BlockType;
 					cloneBlock.ColorType = block.ColorType;
 				}
