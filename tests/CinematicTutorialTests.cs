@@ -135,6 +135,9 @@ public class CinematicTutorialTests
         run.Do("click 10 1270", "frames 30");
         Assert.Contains("[Tutorial] showTutorial([\"Drag the glowing tile up", run.Text);
         Assert.Equal(3, Copies());
+        // The copies show the tiles they copy, the blue tiles of the match.
+        Assert.All(((MatchThreeBlock[])Object.FindObjectsOfType(typeof(MatchThreeBlock))).Where(b => b.name == "Block(Clone)(Clone)"),
+            c => Assert.Equal("Idle BlockType=1 ColorType=0 Number=0", EngineHost.AnimatorState(c.tile.GetComponent<Animator>())));
         Assert.NotNull(GameObject.Find("Finger Sprite(Clone)"));
         // Only the highlighted tiles move: a tap no longer dismisses, and other tiles stay put.
         run.Do("click 10 1270", "touch " + Tile(0, 0), "drag " + Tile(0, 1), "release " + Tile(0, 1), "frames 20");

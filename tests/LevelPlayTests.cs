@@ -37,12 +37,12 @@ public class LevelPlayTests
         for (int i = 0; i < 120 && game.moveState != MatchThreeGameState.None; i++) run.Do("frames 5");
     }
 
-    /// <summary>Drags the longest match that the game's own hint rule finds among tiles that can move.</summary>
-    static HintData SwapAMatch(GameRun run, MatchThreeGame game, int atLeast = 3, bool withALineTile = false)
+    /// <summary>Drags the longest match (up to atMost tiles) that the game's own hint rule finds among tiles that can move.</summary>
+    static HintData SwapAMatch(GameRun run, MatchThreeGame game, int atLeast = 3, bool withALineTile = false, int atMost = 5)
     {
-        System.Func<HintData, bool> fits = d => d != null && d.hintScore >= atLeast && (!withALineTile || d.blocks.Any(b => b.isPowerTile()));
+        System.Func<HintData, bool> fits = d => d != null && d.hintScore >= atLeast && d.hintScore <= atMost && (!withALineTile || d.blocks.Any(b => b.isPowerTile()));
         var grid = Field<MatchThreeBlock[,]>(game, "BlockGrid");
-        for (int n = 5; n >= atLeast; n--)
+        for (int n = atMost; n >= atLeast; n--)
             for (int x = 0; x < 9; x++)
                 for (int y = 0; y < 9; y++)
                 {
@@ -83,7 +83,7 @@ public class LevelPlayTests
         Assert.Contains("[LevelWindows] displayMenu(1, 3, false)", run.Text);
         Assert.Equal(5, Player.Lives);
         Assert.True(GameData.Instance.GetLevelInfo().IsLevelComplete(0));
-        Assert.DoesNotContain(run.Text.Split('\n'), l => l.StartsWith("[Exception]") && !l.Contains("MatchThreeBlock.Start()"));
+        Assert.DoesNotContain("[Exception]", run.Text);
         // Saved: the next start has the level done with its stars, and the life.
         run.Restart();
         Assert.True(GameData.Instance.GetLevelInfo().IsLevelComplete(0));
@@ -312,6 +312,44 @@ public class LevelPlayTests
         Assert.NotNull(fired);
         Assert.True(lineTiles() < made);
         Assert.True(Field<int>(game, "pointsTotal") - score >= 5 * game.GetComponent<ScoreData>().powerTileCasualtyValue);
+    }
+
+    [Fact]
+    public void PlainMatchesCountTheRubbleDownOnTheHudMoveByMove()
+    {
+        var run = new GameRun().Start();
+        var game = Level(run, 2);
+        System.Func<int> left = () => Field<int[]>(game, "blockTypeCount")[(int)EBlockType.Rubble];
+        Assert.Contains("[GameHUD] setObjectiveInfo(1, 6, 0, 0, 0, \"9\"", run.Text);
+        // Plain matches of three, till five rubble are broken: after each move the HUD shows how many are left.
+        for (int i = 0; i < 20 && left() > 4; i++)
+        {
+            Assert.NotNull(SwapAMatch(run, game, atMost: 3));
+            run.Do("frames 20");
+            Settle(run, game);
+            Assert.Contains("\"" + left() + "\"", run.Text.Split('\n').Last(l => l.Contains("ObjectiveInfo(")));
+        }
+        Assert.Equal(4, left());
+    }
+
+    [Fact]
+    public void AWonLevelEarnsCoinsFromYellowTilesAndKeepsThem()
+    {
+        var run = new GameRun().Start();
+        run.Do("sf PopUps ShowDeviceCompatibilityMessage 0");
+        var game = Level(run, 6);
+        for (int i = 0; i < 40 && !run.Text.Contains("[LevelWindows] displayMenu(1,"); i++)
+        {
+            if (game.moveState == MatchThreeGameState.None) SwapAMatch(run, game);
+            run.Do("frames 20");
+            Settle(run, game);
+        }
+        int coins = Player.TotalCoins;
+        Assert.True(coins > 0);
+        Assert.Contains("[GameHUD] addCoins(", run.Text);
+        Assert.Contains("\"Coins Earned\":\"" + coins + "\"", run.Text);
+        run.Restart();
+        Assert.Equal(coins, Player.TotalCoins);
     }
 
     [Fact]

@@ -50,8 +50,7 @@ public class MatchThreeTests
         Assert.Equal(20, scores.transform.childCount);
         Assert.Empty(scores.GetComponentsInChildren<ScoreDisplay>());
         Assert.Equal(MatchThreeGameState.None, game.moveState);
-        // The tutorial's highlight copies of tiles lack matchGame, which is [NonSerialized] and so not copied, and their Start throws (a game bug).
-        Assert.DoesNotContain(run.Text.Split('\n'), l => l.StartsWith("[Exception]") && !l.Contains("MatchThreeBlock.Start()"));
+        Assert.DoesNotContain("[Exception]", run.Text);
     }
 
     [Fact]
