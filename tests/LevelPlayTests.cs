@@ -37,6 +37,17 @@ public class LevelPlayTests
         for (int i = 0; i < 120 && game.moveState != MatchThreeGameState.None; i++) run.Do("frames 5");
     }
 
+    /// <summary>Plays the best match each turn, for at most 40 turns, until the output shows `shown`.</summary>
+    static void PlayUntil(GameRun run, MatchThreeGame game, string shown)
+    {
+        for (int i = 0; i < 40 && !run.Text.Contains(shown); i++)
+        {
+            if (game.moveState == MatchThreeGameState.None) SwapAMatch(run, game);
+            run.Do("frames 20");
+            Settle(run, game);
+        }
+    }
+
     /// <summary>Drags the longest match (up to atMost tiles) that the game's own hint rule finds among tiles that can move.</summary>
     static HintData SwapAMatch(GameRun run, MatchThreeGame game, int atLeast = 3, bool withALineTile = false, int atMost = 5)
     {
@@ -73,12 +84,7 @@ public class LevelPlayTests
         Drag(run, game, 0, 0, 3, 0);
         Settle(run, game);
         Assert.DoesNotContain("[GameHUD] updateLimitValue(18)", run.Text);
-        for (int i = 0; i < 40 && !run.Text.Contains("[LevelWindows] displayMenu(1,"); i++)
-        {
-            if (game.moveState == MatchThreeGameState.None) SwapAMatch(run, game);
-            run.Do("frames 20");
-            Settle(run, game);
-        }
+        PlayUntil(run, game, "[LevelWindows] displayMenu(1,");
         Assert.Contains("[GameHUD] updateLimitValue(0)", run.Text);
         Assert.Contains("[LevelWindows] displayMenu(1, 3, false)", run.Text);
         Assert.Equal(5, Player.Lives);
@@ -229,12 +235,7 @@ public class LevelPlayTests
         var game = Level(run, 2, unlockBoosters: true);
         // One move left, so the next match uses up the moves short of the level's score.
         typeof(MatchThreeGame).GetField("_remainingLimit", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, 1);
-        for (int i = 0; i < 40 && !run.Text.Contains("setEndGamePanelDetails(false, \"outOfMovesTitle\""); i++)
-        {
-            if (game.moveState == MatchThreeGameState.None) SwapAMatch(run, game);
-            run.Do("frames 20");
-            Settle(run, game);
-        }
+        PlayUntil(run, game, "setEndGamePanelDetails(false, \"outOfMovesTitle\"");
         run.Do("sf LevelWindows OnContinueGameBtnClicked 0", "frames 10");
         Assert.Equal(PopUps.Popup.ConfirmationDialog, UI.ActivePopup);
         run.Do("sf PopUps OnOKBtnClicked 0", "frames 5", "sf LevelWindows CloseLevelMenu 0", "sf PopUps CloseMenu 0", "frames 150");
@@ -338,12 +339,7 @@ public class LevelPlayTests
         var run = new GameRun().Start();
         run.Do("sf PopUps ShowDeviceCompatibilityMessage 0");
         var game = Level(run, 6);
-        for (int i = 0; i < 40 && !run.Text.Contains("[LevelWindows] displayMenu(1,"); i++)
-        {
-            if (game.moveState == MatchThreeGameState.None) SwapAMatch(run, game);
-            run.Do("frames 20");
-            Settle(run, game);
-        }
+        PlayUntil(run, game, "[LevelWindows] displayMenu(1,");
         int coins = Player.TotalCoins;
         Assert.True(coins > 0);
         Assert.Contains("[GameHUD] addCoins(", run.Text);
