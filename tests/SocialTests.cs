@@ -36,12 +36,12 @@ public class SocialTests : IDisposable
     [Fact]
     public void FriendsRowsShowAGiftedLifeReachesTheFriendsInboxAndASecondGiftIsRefused()
     {
-        File.WriteAllLines(server, new[] { "score 1 FB_100000000000011 4200", "score 1 FB_100000000000012 1500" });
+        File.WriteAllLines(server, new[] { "score 1 FB_100000000000001 1000", "score 1 FB_100000000000011 4200", "score 1 FB_100000000000012 1500" });
         var sam = SignedIn(Sam, Ava, Ben);
         sam.Do("sf PopUps OnNextBtnClicked 0", "sf LevelWindows GetFriendHighScores 1", "wait 3");
         Assert.Contains("addHighScore(\"Ava S\", 1, 4200, true, \"\", \"FB_100000000000011\")", sam.Text);
         Assert.Contains("addHighScore(\"Ben R\", 2, 1500, true", sam.Text);
-        Assert.Contains("addHighScore(\"me\", 3, 0, false", sam.Text);
+        Assert.Contains("addHighScore(\"me\", 3, 1000, false", sam.Text);
         sam.Do("sf LevelWindows SendLives FB_100000000000011", "frames 5", "sf LevelWindows SendLives FB_100000000000011", "frames 5");
         Assert.Single(GameServers.Requests, r => r.Contains("/givegift.php"));
         sam.Do("sf PopUps LaunchFacebook 0");

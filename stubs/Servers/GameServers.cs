@@ -137,14 +137,13 @@ public static class GameServers
 				return Text("OK");
 			case "getleaderboard.php":
 				JSONObject list = new JSONObject(JSONObject.Type.ARRAY);
-				foreach (string id in Get(query, "ids").Split(',').Distinct())
-					if (scores.ContainsKey(level + "/" + id))
-					{
-						JSONObject e = new JSONObject(JSONObject.Type.OBJECT);
-						e.AddField("id", id);
-						e.AddField("score", scores[level + "/" + id]);
-						list.Add(e);
-					}
+				foreach (string id in Get(query, "ids").Split(',').Distinct().Where(i => scores.ContainsKey(level + "/" + i)).OrderByDescending(i => scores[level + "/" + i]))	// ranked, highest first
+				{
+					JSONObject e = new JSONObject(JSONObject.Type.OBJECT);
+					e.AddField("id", id);
+					e.AddField("score", scores[level + "/" + id]);
+					list.Add(e);
+				}
 				JSONObject reply = new JSONObject(JSONObject.Type.OBJECT);
 				reply.AddField("scores", list);
 				return Text(reply.print());
