@@ -290,7 +290,8 @@ public class AnimationHelper : MonoBehaviour {
                 && currentSetup.TriggeredRareAnimations.Length > trigger.ToInt()
                 && currentSetup.TriggeredRareAnimations[trigger.ToInt()].anims.Length > 0)
             {
-                triggerCount[trigger.ToInt()] = Random.Range(currentSetup.TriggeredRareRange[trigger.ToInt()].min, currentSetup.TriggeredRareRange[trigger.ToInt()].max + 1);
+                if (currentSetup.TriggeredRareRange != null && currentSetup.TriggeredRareRange.Length > trigger.ToInt())
+                    triggerCount[trigger.ToInt()] = Random.Range(currentSetup.TriggeredRareRange[trigger.ToInt()].min, currentSetup.TriggeredRareRange[trigger.ToInt()].max + 1);
 
                 animMan.PlayAnimation(currentSetup.TriggeredRareAnimations[trigger.ToInt()].GetRandomAnim(), true, WrapMode.Once, interruptible);
             }
