@@ -79,7 +79,7 @@ public class AnimationManager : MonoBehaviour
     {
         // detect force to idle
         
-        if (animation.isPlaying && currAnimState == LorvalorAnimState.None)
+        if (animation != null && animation.isPlaying && currAnimState == LorvalorAnimState.None)
         {
             // Setting the current state to None stops whatever is playing.
             animation.Stop();
