@@ -45,6 +45,7 @@ public class BeamParticle : MonoBehaviour
             return;
         }
 
+        if (lifeTime == 0.0f) startY = transform.position.y;// take the height where this run begins
         lifeTime += Time.deltaTime;
         
         if(lifeTime > startLifeTime)
