@@ -209,8 +209,8 @@ public class BlockGenerator
         /// <param name="blockType">The PuzzleType to base the returned EColorType on.</param>
         public EColorType RandomColor( EBlockType blockType )
         {
-            //if the index is null, return None
-            if( colorTypes[ (int)blockType ] == null )
+            //if the index is null or empty, return None
+            if( colorTypes[ (int)blockType ] == null || colorTypes[ (int)blockType ].Count == 0 )
                 return EColorType.None;
 
             // Random.Range with int bounds excludes the upper bound, so each listed colour has an
