@@ -226,6 +226,10 @@ public class CList<T>
 	
 	public void Sort()
 	{
+		if( array == null )
+		{
+			return;
+		}
 		Array.Sort(array);
 	}
 	
