@@ -710,7 +710,7 @@ public class CinematicManager : UIButtonManager
 
 	private string InsertLineFeeds(string inputString)
 	{
-		byte[] bytes = Encoding.UTF8.GetBytes(inputString);
+		char[] bytes = inputString.ToCharArray();
 		int num = 0;
 		int num2 = 0;
 		int num3 = 0;
@@ -721,7 +721,7 @@ public class CinematicManager : UIButtonManager
 				char[] chars = inputString.ToCharArray();
 				if (i - num > lineWidth)
 				{
-					bytes[num2] = 10;
+					bytes[num2] = '\n';
 					num = num2;
 					num2 = i;
 				}
@@ -731,7 +731,7 @@ public class CinematicManager : UIButtonManager
 				}
 			}
 		}
-		inputString = Encoding.UTF8.GetString(bytes);
+		inputString = new string(bytes);
         return inputString;
 	}
 
@@ -824,6 +824,10 @@ public class CinematicManager : UIButtonManager
 			text4 = text2.Substring(num3 + 1, text2.Length - (num3 + 1));
 			Debug.Log("PLAY ANIM - The Object=" + text3 + " The Anim=" + text4);
 			GameObject gameObject = GameObject.Find(text3);
+			if (gameObject == null)
+			{
+				return;
+			}
             Animator animator = gameObject.GetComponent<Animator>();
 			gameObject.renderer.enabled = true;
             animator.SetTrigger(text4);
@@ -870,6 +874,10 @@ public class CinematicManager : UIButtonManager
 		Debug.Log("Process OtherObjects Command=" + objectCommand);
 		Debug.Log("Command=[" + text + "][" + text2 + "]");
 		GameObject gameObject = GameObject.Find(text2);
+		if (gameObject == null)
+		{
+			return;
+		}
 		Debug.LogError("<<<FOUND THE OTHER OBJECT>>>");
 		if (text.Equals("Play"))
 		{
