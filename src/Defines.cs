@@ -43,6 +43,8 @@ public struct GridProperties
     }
     public byte[] GetBytes()
     {        
+        if (gTypes == null)
+            return new byte[0];
         byte[] bytes = new byte[gTypes.Count];
         // Sorting first makes the output independent of the order in which types were added, so
         // the same set always produces the same bytes.
@@ -55,6 +57,8 @@ public struct GridProperties
     public JSONObject GetJSON()
     {
         JSONObject obj = new JSONObject(JSONObject.Type.ARRAY);
+        if (gTypes == null)
+            return obj;
         gTypes.Sort();
         for (int i = 0; i < gTypes.Count; i++)
         {
