@@ -327,8 +327,8 @@ public class EditablePuzzleBlock : MonoBehaviour
 			Bounds objectBounds;
 			MeshFilter filter;
 			filter = ItemMesh.GetComponent<MeshFilter>();
-			// Without a MeshFilter on the model's root, the bounds of all MeshFilters under this
-			// block are merged instead.
+			// Without a MeshFilter on the model's root, the bounds of all MeshFilters under the
+			// model are merged instead.
 			if(filter != null)
 			{
 				objectBounds = ItemMesh.GetComponent<MeshFilter>().mesh.bounds;
@@ -336,10 +336,17 @@ public class EditablePuzzleBlock : MonoBehaviour
 			else
 			{
 				objectBounds = new Bounds();
-				MeshFilter[] filters = GetComponentsInChildren<MeshFilter>();
+				MeshFilter[] filters = ItemMesh.GetComponentsInChildren<MeshFilter>();
 				for(int i = 0; i < filters.Length; i++)
 				{
-					objectBounds.Encapsulate(filters[i].mesh.bounds);
+					if(i == 0)
+					{
+						objectBounds = filters[i].mesh.bounds;
+					}
+					else
+					{
+						objectBounds.Encapsulate(filters[i].mesh.bounds);
+					}
 				}
 			}
 			
