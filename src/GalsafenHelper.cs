@@ -303,6 +303,7 @@ public class GalsafenHelper : MonoBehaviour
 			BodyPartMeshes[13].material = mat;
 			break;
 		case EClothingType.ShoesWithSocks:
+			CurrentOutfit[3] = index;
 			WardrobeData.Data prevData2 = WardrobeData.getData(CurrentOutfit[2]);
 			EClothingType prevType2 = (EClothingType)(int)System.Enum.Parse(typeof(EClothingType), prevData2.type.ToString());
 			// The leg parts take the sock material only when slot 2 is negative and the looked-up
