@@ -244,7 +244,7 @@ public class GameData : MonoBehaviour
 
         if (this.playerData != null
             && currZoneIndex >= 0
-            && currZoneIndex < MapZoneData.getDataCount()
+            && currZoneIndex < MapZoneData.getDataCount() - 1
             && currZoneIndex == episodeNumber
             && levelInfo.GetHighestLevelComplete() >= MapZoneData.getData(currZoneIndex + 1).levelStart - 2
             && playerData.numHammers < MapZoneData.getData(currZoneIndex).itemsRequired)
@@ -282,7 +282,7 @@ public class GameData : MonoBehaviour
 
         if (this.playerData != null
             && currZoneIndex >= 0
-            && currZoneIndex < MapZoneData.getDataCount()
+            && currZoneIndex < MapZoneData.getDataCount() - 1
             && levelInfo.GetHighestLevelComplete() >= MapZoneData.getData(currZoneIndex + 1).levelStart - 2
             && playerData.numHammers < MapZoneData.getData(currZoneIndex).itemsRequired)
         {
@@ -1079,7 +1079,7 @@ public class GameData : MonoBehaviour
             JSONObject mapZoneArray = save.GetField("mzu");
             if (mapZoneArray != null)
             {
-                for (int i = 0; i < mapZoneUnlocked.Length; i++)
+                for (int i = 0; i < mapZoneUnlocked.Length && i < mapZoneArray.list.Count; i++)
                 {
                     mapZoneUnlocked[i] = mapZoneArray[i].b;
                 }
@@ -1087,7 +1087,7 @@ public class GameData : MonoBehaviour
             mapZoneArray = save.GetField("mzi");
             if (mapZoneArray != null)
             {
-                for (int i = 0; i < mapZoneUnlockedViaIAP.Length; i++)
+                for (int i = 0; i < mapZoneUnlockedViaIAP.Length && i < mapZoneArray.list.Count; i++)
                 {
                     mapZoneUnlockedViaIAP[i] = mapZoneArray[i].b;
                 }
@@ -1174,7 +1174,7 @@ public class GameData : MonoBehaviour
             JSONObject mapZoneArray = node.GetField("mzu");
             if (mapZoneArray != null)
             {
-                for (int i = 0; i < mapZoneUnlocked.Length; i++)
+                for (int i = 0; i < mapZoneUnlocked.Length && i < mapZoneArray.list.Count; i++)
                 {
                     mapZoneUnlocked[i] = mapZoneArray[i].b || mapZoneUnlocked[i];
                 }
