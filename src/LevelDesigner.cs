@@ -886,6 +886,10 @@ public class LevelDesigner : MonoBehaviour
 				{
 					selectedIndex = -1;
 				}
+				else if (selectedIndex > i)
+				{
+					selectedIndex--;
+				}
 				// After RemoveAt the loop index steps back by one, so the row that slid into this
 				// position is not skipped.
 				currentLevel.rates.RemoveAt(i);
@@ -1012,6 +1016,10 @@ public class LevelDesigner : MonoBehaviour
 				if (selectedIndex == i)
 				{
 					selectedIndex = -1;
+				}
+				else if (selectedIndex > i)
+				{
+					selectedIndex--;
 				}
 				currentLevel.victoryConditions.RemoveAt(i);
 				i--;
