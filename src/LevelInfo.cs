@@ -326,9 +326,9 @@ public class LevelInfo
 			var levelPlays = node.GetField("ltp");
 			var levelCompletes = node.GetField("ltc");
 
-			// Reads by position for as many levels as exist now, so each saved array must hold at
-			// least that many entries. Extra saved entries are ignored.
-			for (int i = 0; i < levelScores.Length; i++)
+			// Reads by position for as many levels as both the save and the current list hold, so
+			// levels added since the save keep their defaults. Extra saved entries are ignored.
+			for (int i = 0; i < levelScores.Length && i < levelsScores.list.Count; i++)
 			{
 				levelScores[i] = (int)levelsScores[i].n;
 
@@ -362,7 +362,7 @@ public class LevelInfo
 
 			// Only scores, states and stars are merged; play and completion counts keep their
 			// local values.
-			for (int i = 0; i < levelScores.Length; i++)
+			for (int i = 0; i < levelScores.Length && i < levelsScores.list.Count; i++)
 			{
 				//	Use the HIGHEST score EVER.
 				levelScores[i] = Mathf.Max((int)levelsScores[i].n, levelScores[i]);
