@@ -115,7 +115,7 @@ public class LorvalorItemContainer : MonoBehaviour {
 		newScale.x = startScale;
 		newScale.y = startScale;
 		transform.localScale = newScale;
-		transform.position = startPosition;
+		transform.localPosition = startPosition;
 		finished = false;
 		currentEatStep = 0;
 		state = LorvalorItemState.Display;
