@@ -530,7 +530,10 @@ public class LorvalorSocialManager : SocialManager
                     this.giftItemToFriendUsers = new SocialFriend[1];
                     this.giftItemToFriendUsers[0] = friend;
 
-                    downloadAndSyncSave(this.giftItemDownloadAndSyncCallback, this);
+                    if (!downloadAndSyncSave(this.giftItemDownloadAndSyncCallback, this))
+                    {
+                        giftItemDownloadAndSyncCallback(this, false);
+                    }
                     GameAnalytics.GetInstance().RecordSocialItemGiftComplete(SocialServiceType.SocialServiceType_Facebook.ToString());
                 }
             }
