@@ -132,6 +132,8 @@ public class MapAvatar : MonoBehaviour {
                     if (transform.localScale.x < 0) {
                         transform.localScale = new Vector3(Mathf.Abs(transform.localScale.x), transform.localScale.y, transform.localScale.z);
                     }
+                } else if (moveVector.x > 0 && transform.localScale.x > 0) {
+                    transform.localScale = new Vector3(-Mathf.Abs(transform.localScale.x), transform.localScale.y, transform.localScale.z);
                 }
             }
         }//End if (isWalking)
