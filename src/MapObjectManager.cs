@@ -94,12 +94,12 @@ public class MapObjectManager : MonoBehaviour
 					if (SepiaInterval < SepiaMapSpriteNames.Length && mesh.material.name == SepiaMapSpriteNames[SepiaInterval])
 					{
 						mesh.material = Resources.Load<Material>("Materials/WorldMap/" +MapSpriteNames[SepiaInterval]);
-						mesh.gameObject.transform.localPosition = new Vector3(2.56f, 0, mesh.gameObject.transform.localPosition.z + 5.12f);
+						mesh.gameObject.transform.localPosition = new Vector3(2.56f, 0, mesh.gameObject.transform.localPosition.z);
 					}
 					else if (SepiaInterval+1 < SepiaMapSpriteNames.Length && mesh.material.name == SepiaMapSpriteNames[SepiaInterval+1])
 					{
 						mesh.material = Resources.Load<Material>("Materials/WorldMap/" +MapSpriteNames[SepiaInterval+1]);
-						mesh.gameObject.transform.localPosition = new Vector3(2.56f, 0, mesh.gameObject.transform.localPosition.z + 5.12f);
+						mesh.gameObject.transform.localPosition = new Vector3(2.56f, 0, mesh.gameObject.transform.localPosition.z);
 					}
 				}
 
@@ -133,9 +133,9 @@ public class MapObjectManager : MonoBehaviour
 		int currentInterval = (int)(MapCamera.transform.position.z/MapPieceSize.z);
 		if (currentInterval != interval)
 		{
-			if (currentInterval - interval > 1) // stepped far ahead
+			if (Mathf.Abs(currentInterval - interval) > 1) // stepped far ahead or back
 			{
-				// A forward jump of more than one tile, or the first frame, rebuilds the window by
+				// A jump of more than one tile either way, or the first frame, rebuilds the window by
 				// appending tiles from lowest to highest.
 				while (ActivePool.Count > 0)
 				{
