@@ -1316,7 +1316,7 @@ public class MatchThreeBlock : MonoBehaviour {
 		        || puzzlePiece.blockType == EBlockType.CropCarrot
 		        || puzzlePiece.blockType == EBlockType.CropPotato
 		        || puzzlePiece.blockType == EBlockType.Flood  
-		        || BlockType == EBlockType.Ants);
+		        || puzzlePiece.blockType == EBlockType.Ants);
 
 	}
 
@@ -1325,7 +1325,7 @@ public class MatchThreeBlock : MonoBehaviour {
 	{
 		return (puzzlePiece.blockType == EBlockType.Flytrap
 		        || puzzlePiece.blockType == EBlockType.Flood  
-		        || BlockType == EBlockType.Ants);
+		        || puzzlePiece.blockType == EBlockType.Ants);
 	}
 	
 	// this is used for rootMod
