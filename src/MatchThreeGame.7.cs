@@ -647,7 +647,7 @@ public partial class MatchThreeGame : MonoBehaviour
                             }
                         }
 
-                        if (newBlocks[i].piece.blockType == EBlockType.Hammer)
+                        if (piece.blockType == EBlockType.Hammer)
                         {
                             blockGenerator.RemoveRate(EBlockType.Hammer);
                             SetEnabledGridEffect(EGridType.Exit, true);
@@ -670,7 +670,7 @@ public partial class MatchThreeGame : MonoBehaviour
                 {
                     PuzzlePiece piece = blockGenerator.Generate();
 
-                    if (newBlocks[i].piece.blockType == EBlockType.Hammer)
+                    if (piece.blockType == EBlockType.Hammer)
                     {
                         blockGenerator.RemoveRate(EBlockType.Hammer);
                         SetEnabledGridEffect(EGridType.Exit, true);
