@@ -836,6 +836,7 @@ public partial class MatchThreeGame : MonoBehaviour {
 		for (int i = 0; i < powerTilesPendingRemoval.Count; i++ ) {
 			TriggerSpecialTile(powerTilesPendingRemoval[i].coords.x, powerTilesPendingRemoval[i].coords.y, powerTilesPendingRemoval[i].colorType, powerTilesPendingRemoval[i].delayTime);
 		}
+		powerTilesPendingRemoval.Clear();
 				
 		AddScoreGridToTotalScore();
 		AddCoinGridToTotalCoins();
