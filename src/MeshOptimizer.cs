@@ -10,23 +10,32 @@ using UnityEngine;
 
 public class MeshOptimizer : MonoBehaviour {
   public List<GameObject> optimizedChildren = null;
+  private List<GameObject> hiddenOriginals = new List<GameObject>();
   public void Start() {
     Optimize();
   }
 
   public void Optimize() {
+    List<GameObject> oldChildren = null;
     if(optimizedChildren != null) {
+      oldChildren = new List<GameObject>(optimizedChildren);
       ClearOptimizedChildren();
     } else {
       optimizedChildren = new List<GameObject>();
     }
+    for(int i = 0; i < hiddenOriginals.Count; ++i) {
+      if(hiddenOriginals[i] != null) {
+        hiddenOriginals[i].SetActive( true );
+      }
+    }
+    hiddenOriginals.Clear();
     
     
     MeshFilter[] meshFilters = GetComponentsInChildren<MeshFilter>();
     Dictionary<int, CombineInfoList> dict = new Dictionary<int, CombineInfoList>();
     for(int i = 0; i < meshFilters.Length; ++i) {
       // The object itself and untextured children are skipped and stay visible.
-      if(meshFilters[i].gameObject == this.gameObject) {
+      if(meshFilters[i].gameObject == this.gameObject || (oldChildren != null && oldChildren.Contains(meshFilters[i].gameObject))) {
         continue;
       }
       Material material = meshFilters[i].gameObject.renderer.material;
@@ -54,12 +63,14 @@ public class MeshOptimizer : MonoBehaviour {
       cinfo.meshIndex = i;
 
       meshFilters[i].gameObject.SetActive( false );
+      hiddenOriginals.Add( meshFilters[i].gameObject );
     }
 
     // If every filter got its own texture group nothing can be merged, so all are re-enabled and
     // the method stops.
     if(dict.Count == meshFilters.Length) {
       Debug.LogWarning("[MeshOptimizer] Not enough unique elements to combine!  Aborting.");
+      hiddenOriginals.Clear();
       for(int i = 0; i < meshFilters.Length; ++i) {
         meshFilters[i].gameObject.SetActive( true );
       }
@@ -71,6 +82,7 @@ public class MeshOptimizer : MonoBehaviour {
       if(cinfopair.Value.list.Count == 1) {//don't combine, just re-enable
 
         meshFilters[cinfopair.Value.meshIndex].gameObject.SetActive( true );
+        hiddenOriginals.Remove( meshFilters[cinfopair.Value.meshIndex].gameObject );
 
       } else {
         GameObject parent = new GameObject("OptimizedMesh" + index);
