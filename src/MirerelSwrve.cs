@@ -231,6 +231,7 @@ public class MirerelSwrve {
                                 
                                 // Delete
                                 getSubData.Invoke(null, new object[] { newIndex });
+                                appliedIndexes.Add(swrveIndex);
                                 Debug.Log("Deleted " + applyType + "[" + newIndex + "]");
                                 continue;
                             }
@@ -287,7 +288,7 @@ public class MirerelSwrve {
                 case "double":
                 case "Single":
                 case "Double":
-                    return Convert.ChangeType(Double.Parse(value), type);
+                    return Convert.ChangeType(Double.Parse(value, System.Globalization.CultureInfo.InvariantCulture), type);
                 
                 case "byte":
                 case "short":
