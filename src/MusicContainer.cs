@@ -41,5 +41,10 @@ public class MusicContainer : MonoBehaviour {
         targetVolume = tVolume;
         elapsedTime = 0.0f;
         totalTime = time;
+        if (time == 0)
+        {
+            currentVolume = tVolume;
+            source.volume = currentVolume;
+        }
     }
 }
