@@ -2825,19 +2825,22 @@ public class ScaleformUI : SFCamera
 		userInvokedIAP = userInvoked;
 		activePopup = PopUps.Popup.CurrencyShop;
 		// The type is set before CheckShopSetup lists the entries (it was set only after, so the list came in the previous shop's order).
-		popUps.currencyShopType = currencyType;
+		if (popUps != null)
+			popUps.currencyShopType = currencyType;
 		RefreshDLC ();
 		CheckShopSetup();
 		if(popUps == null || queuedCalls.Count > 0 || !popUps.isReady) {
 			queuedCalls.Add(new ScaleformCall(UIScreen.PopUps, ScaleformCall.MethodType.displayMenu, (int)PopUps.Popup.CurrencyShop));
-			popUps.currencyShopType = currencyType;
+			if (popUps != null)
+				popUps.currencyShopType = currencyType;
 		}
 		else
         {
 		 	popUps.CallScaleformMethod(ScaleformCall.MethodType.displayMenu.ToString(), (int)PopUps.Popup.CurrencyShop);
             popUps.currencyShopType = currencyType;
 		}
-        popUps.showingCurrencyShop = true;
+        if (popUps != null)
+            popUps.showingCurrencyShop = true;
 	}
 	
 	public void ShowExitButtonQuickNav(bool showExitBtn)
