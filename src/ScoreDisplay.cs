@@ -84,6 +84,8 @@ public class ScoreDisplay : MonoBehaviour {
 			temp %= 10;
 			size = Mathf.Max(size, 2);
 		}
+		digits[0] = temp;
+		size = Mathf.Max(size, 1);
 
 		for(int i = 0; i < size; i++)
 		{
