@@ -114,6 +114,12 @@ public class Scroller : MonoBehaviour
 			spacingY *= scale;
 			
 			buttonSize *= scale;
+			
+			foreach(SpriteButton poolButton in buttons)
+			{
+				if(poolButton != null)
+					poolButton.transform.localScale *= scale;
+			}
 		}
 		
 		transform.localPosition = new Vector3(minTouch.x+padding, transform.localPosition.y, transform.localPosition.z);
