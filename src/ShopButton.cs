@@ -232,6 +232,7 @@ public class ShopButton : SpriteButton
         CostText.renderer.sortingLayerName = renderer.sortingLayerName;
         SelectBox.renderer.sortingLayerName = renderer.sortingLayerName;
         CoinIcon.renderer.sortingLayerName = renderer.sortingLayerName;
+        StarIcon.renderer.sortingLayerName = renderer.sortingLayerName;
         LockIcon.renderer.sortingLayerName = renderer.sortingLayerName;
         CheckIcon.renderer.sortingLayerName = renderer.sortingLayerName;
         Overlay.renderer.sortingLayerName = renderer.sortingLayerName;
