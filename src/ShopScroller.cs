@@ -855,6 +855,7 @@ public class ShopScroller: Scroller
 				unequipTypes.Add(EClothingType.Pants);
 				break;
 			}
+			case EClothingType.Skirt:
 			case EClothingType.Pants: {
 				unequipTypes.Add(EClothingType.Dress);
 				unequipTypes.Add(EClothingType.Skirt);
