@@ -496,9 +496,24 @@ public class SocialFacebook : SocialService
 
     private void UserDataCallback(FBResult result)
     {
+        if (result.Error != null)
+        {
+            return;
+        }
+
         string fbResponse = result.Text;
 
+        if (fbResponse == null)
+        {
+            return;
+        }
+
         JSONNode fbDictionaryNode = JSONNode.Parse(fbResponse);
+
+        if (fbDictionaryNode == null)
+        {
+            return;
+        }
 
         firstName = (string)fbDictionaryNode["first_name"];
         lastName = (string)fbDictionaryNode["last_name"];
