@@ -1132,18 +1132,24 @@ public class SocialManager
 				continue;
 			
 			
-			long timestamp = long.Parse(dataSplit[dataSplit.Length-2]);
+			long timestamp;
+			if (!long.TryParse(dataSplit[dataSplit.Length-2], out timestamp))
+				continue;
 			string interactionId = hash;
 			string h = dataSplit[dataSplit.Length-3];
 			
 			
 			
 			string appVersion = dataSplit[dataSplit.Length-4];
-			int socialServiceType = int.Parse(dataSplit[dataSplit.Length-5]);
+			int socialServiceType;
+			if (!int.TryParse(dataSplit[dataSplit.Length-5], out socialServiceType))
+				continue;
 			string lastName = dataSplit[dataSplit.Length-6];
 			string firstName = dataSplit[dataSplit.Length-7];
 			string userId = dataSplit[dataSplit.Length-8];
-			int interactionType = int.Parse(dataSplit[dataSplit.Length-9]);
+			int interactionType;
+			if (!int.TryParse(dataSplit[dataSplit.Length-9], out interactionType))
+				continue;
 			
 			
 			string d1 = string.Empty;
