@@ -143,7 +143,7 @@ public class SpriteEffect : MonoBehaviour
 		translationTimeCurrent = transTime;
 		// The start is the current position, so the object must be placed before this call.
 		startPosition = new Vector3(transform.position.x, transform.position.y, transform.position.z);
-		deltaPosition = new Vector3(endX - startPosition.x, endY - startPosition.y, transform.position.z);
+		deltaPosition = new Vector3(endX - startPosition.x, endY - startPosition.y, 0.0f);
 		
 		SetSpriteEffectType(t);
 		
