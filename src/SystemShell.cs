@@ -82,6 +82,7 @@ public class SystemShell {
 			AndroidJavaClass jc = new AndroidJavaClass("com.capcommobile.plugin.MainActivity");
 			String locale =  jc.CallStatic<string>("getLocaleID");
 			Debug.Log("Locale"+locale);
+			return locale;
 		}
 		else
 			return null;
