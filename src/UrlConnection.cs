@@ -77,6 +77,7 @@ public class UrlConnection
         pwf.AddBinaryData("fnam", pPostData, "temp.bin", "form-data" );
         connection = new WWW( url, pwf );
         requestPending = true;
+        timeOut = 20f;
 
         return true;
     }
@@ -102,6 +103,7 @@ public class UrlConnection
         
         connection = new WWW( url, bytes);
         requestPending = true;
+        timeOut = 20f;
         
         return true;
     }
