@@ -55,13 +55,14 @@ public class WordWrapTextMesh : MonoBehaviour
 		string oldMessage = curTextMesh.text; //Save old message
 		curTextMesh.text = string.Empty; //Start with Empty string
 		
-		// Existing line breaks are kept; each line is wrapped on its own and followed by a
-		// newline.
+		// Existing line breaks are kept; each line is wrapped on its own and lines are
+		// separated by a newline.
 		string[] Lines = oldMessage.Split (new char[]{'\n'});
-		foreach(string dLines in Lines)
+		for(int l = 0; l < Lines.Length; l++)
 		{
-			curTextMesh.text += wrapLine(dLines, wantedWidth);
-			curTextMesh.text += "\n";
+			curTextMesh.text += wrapLine(Lines[l], wantedWidth);
+			if(l < Lines.Length - 1)
+				curTextMesh.text += "\n";
 		}
 	}
 	
