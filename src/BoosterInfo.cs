@@ -305,10 +305,9 @@ public class BoosterInfo
 			JSONObject boosters_is_locked = node.GetField("l");
 			JSONObject boosters_has_shown_popup = node.GetField("s");
 			
-			for (int i = 0; i < boosters.Length; i++ )
+			for (int i = 0; i < boosters.Length && i < boosters_count.list.Count; i++ )
 			{
-				// Each array needs at least one entry per BoosterType, because values are read by
-				// position.
+				// Values are read by position; boosters added since the save keep their defaults.
 				boosters[i].boosterCount = (int)boosters_count[i].n;
 				boosters[i].boosterTotalCount = (int)boosters_total_count[i].n;
 				boosters[i].isLocked = boosters_is_locked[i].b;
@@ -325,7 +324,7 @@ public class BoosterInfo
 			JSONObject boosters_is_locked = node.GetField("l");
 			JSONObject boosters_has_shown_popup = node.GetField("s");
 			
-			for (int i = 0; i < boosters.Length; i++ )
+			for (int i = 0; i < boosters.Length && i < boosters_is_locked.list.Count; i++ )
 			{
 				// stays locked only if locked in both, popup counts as shown if shown in either
 				boosters[i].isLocked = boosters[i].isLocked && boosters_is_locked[i].b;
