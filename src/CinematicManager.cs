@@ -255,7 +255,7 @@ public class CinematicManager : UIButtonManager
 		string value = CinematicInfo.getData(this.currentScene).TimeLimit;
 		if (value.Length > 0)
 		{
-			this.timeLimit = float.Parse(value);
+			this.timeLimit = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		this.userAbort = CinematicInfo.getData(this.currentScene).UserAbort;
         this.setupFade();
