@@ -280,6 +280,11 @@ public class LevelPlayTests
         Assert.Equal(a, grid[0, 8].ColorType);
         Assert.Equal(b, grid[1, 8].ColorType);
         Assert.Equal(0, Field<int>(game, "pointsTotal"));
+        // The hourglass's +5 seconds popup shows one digit, a 5.
+        game.CreateScoreDisplay(4, 6, Color.white, 5, true);
+        ScoreDisplay popup = GameObject.Find("ScoreParticles").GetComponentsInChildren<ScoreDisplay>().Single();
+        Assert.Equal(1, popup.animator.GetInteger("Digits"));
+        Assert.Equal(5, popup.Digits[0].GetComponent<Animator>().GetInteger("Number"));
         // A match clears, scores and the board is full again; four in a line make a line tile.
         Assert.NotNull(SwapAMatch(run, game));
         run.Do("frames 20");
