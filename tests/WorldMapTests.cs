@@ -168,6 +168,25 @@ public class WorldMapTests
         run.Do("sf PopUps OnNextBtnClicked 0", "frames 3");
         Assert.Equal(4, GameData.Instance.GetLevelInfo().GetSelectedLevelIndex());
         Assert.True(run.Text.LastIndexOf("[PopUps] hideMenuFromUnity()") > run.Text.LastIndexOf("[LevelWindows] displayMenu(0, 0"));
+
+        // With every gate open, a hammer won or gifted by customer service is let go and the gift leaves the inbox.
+        GameData.Instance.EarnHammer();
+        SocialFriend service = new SocialFriend("Customer", "Service", "CS_1", "", "", "", SocialServiceType.SocialServiceType_Facebook);
+        GameData.Instance.GetSocialManager().debugPushSocialInteraction(new SocialInteraction("cs1", service, (int)LorvalorSocialManager.LorvalorInteractionTypes.GiveItem, "cs1,0,1", "1.1.2", 0));
+        run.Do("sf PopUps CloseMenu 0", "sf LevelWindows CloseLevelMenu 0", "frames 20", "sf PopUps HandleMessage 0");
+        Assert.Equal(0, GameData.Instance.GetMessageCenterData().getMessageCount());
+        Assert.Equal(0, Player().numHammers);
+    }
+
+    [Fact]
+    public void AvatarBackFromALevelWalksToTheNextFacingIt()
+    {
+        GameRun run = Player(1);
+        GameData.Instance.lastLevelPlayed = 0;
+        EngineHost.LoadScene("WorldMap");
+        run.Do("frames 10");
+        // Level 2 lies to the right of level 1: she turns right (x scale flipped) on the way.
+        Assert.True(GameObject.Find("Avatar").transform.localScale.x < 0);
     }
 
     [Theory]
