@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 /// <summary>Social (J13) and save sync (J12): sign-in, leaderboards, gifts, the message center, the server copy of a save.</summary>
@@ -10,7 +11,7 @@ public class SocialTests : IDisposable
 
     /// <summary>The social server that the runs of a test share: a file of its own.</summary>
     public SocialTests() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", server); }
-    public void Dispose() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", null); File.Delete(server); }
+    public void Dispose() { Environment.SetEnvironmentVariable("GAME_SERVER_STATE", null); Environment.SetEnvironmentVariable("GAME_SERVERS_SILENT", null); File.Delete(server); }
 
     /// <summary>A device whose sign-in account is the first person given, with the others as friends.</summary>
     static GameRun Device(params string[] account)
@@ -46,6 +47,8 @@ public class SocialTests : IDisposable
         Assert.Single(GameServers.Requests, r => r.Contains("/givegift.php"));
         sam.Do("sf PopUps LaunchFacebook 0");
         Assert.Contains("[Facebook] signed out", sam.Text);
+        // A server line the app cannot read does not hold up the gift after it.
+        File.WriteAllText(server, "gift FB_100000000000011 1 7,1:x:FB_100000000000001:Sam:Player:0:1.1.2:h:123:\n" + File.ReadAllText(server));
 
         var ava = SignedIn(Ava, Sam);
         int lives = GameData.Instance.GetPlayerData().Lives = 3;
@@ -142,6 +145,16 @@ public class SocialTests : IDisposable
     }
 
     [Fact]
+    public void AnItemAskedForWhileTheSignInSyncIsPendingIsStillGiven()
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVERS_SILENT", "getgamestate.php");
+        var run = SignedIn(Sam, Ava);
+        Receive(LorvalorSocialManager.LorvalorInteractionTypes.RequestItem, "10,0");
+        run.Do("sf PopUps HandleAllMessages 0");
+        Assert.Contains(GameServers.Requests, r => r.Contains("/savegivestate.php") && r.Contains("userid=FB_100000000000011&data=1,0:3:"));
+    }
+
+    [Fact]
     public void GiftsToAFriendAreOneADayAndItemsFromAFriendOneAnEpisode()
     {
         new GameRun().Start();
@@ -193,8 +206,12 @@ public class SocialTests : IDisposable
         Assert.Equal(LevelInfo.LevelState.Complete, levels.GetLevelState(0));
         Assert.Equal(4, GameData.Instance.GetPlayerData().highestMapTutorialSeen);
         Assert.False(GameData.Instance.GetBoosterInfo().BoosterList[2].isLocked);
+        // An upload the server never answers times out, and the next pause uploads again.
+        Environment.SetEnvironmentVariable("GAME_SERVERS_SILENT", "savegamestate.php");
+        second.Do("pause on", "pause off", "wait 25");
+        Environment.SetEnvironmentVariable("GAME_SERVERS_SILENT", null);
         second.Do("pause on");
-        Assert.Contains(GameServers.Requests, r => r.Contains("/savegamestate.php"));
+        Assert.Equal(2, GameServers.Requests.Count(r => r.Contains("/savegamestate.php")));
     }
 
     [Fact]
