@@ -69,11 +69,14 @@ public class LevelDesignerTests
             Click(1, 1), "frames 1", "gui None", "gui Rubble", "gui-text 3", "gui None", "gui Green",
             Click(0, 8), "frames 1", "gui Wall", "gui Exit", "gui Add",
             "gui Tile", "gui Rates", "gui #2", "gui-text #3 = 5", "gui Apply",
+            // The picked last row (#5, as row 1 shows "->") stays picked when a row above it is removed.
+            "gui #5", "gui Remove", "gui-text #3 = 9", "gui Apply",
             "gui Rates", "gui VictoryCon", "gui-text #2 = 10", "gui Add", "gui Save Level", "gui VictoryCon", "gui Goal");
         string json = File.ReadAllText(Path.Combine(levels, "json", "Level9.json"));
         Assert.Contains("\"limit\":30", json);
         Assert.Contains("\"numValue\":10", json);
         Assert.Contains("\"rate\":5", json);
+        Assert.Contains("\"colorType\":\"Yellow\"},\"min\":0,\"max\":0,\"rate\":9", json);
         Assert.Contains("\"blockType\":\"Rubble\",\"number\":3", json);
         Assert.Contains("[\"Spawner\",\"Exit\"]", json);
 

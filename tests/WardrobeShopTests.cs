@@ -102,9 +102,18 @@ public class WardrobeShopTests
         Assert.Contains("[PopUps] setCurrencyPanelDetails(0, 1)", run.Text);
         Assert.False(Owned(9));
         Assert.Equal(5, Player.TotalPremiumCurrency);
+        run.Do("sf PopUps CloseMenu 0", "wait 1");
+
+        // With every unlocked item bought, the unlocked filter shows the empty-shop message as it is written.
+        Player.AddCoins(300);
+        Player.AddPremiumCurrency(5);
+        Tap(run, "IconStripedTop");
+        run.Do("sf DressHud BuyClothing 0", "frames 2");
+        Tap(run, "IconRedBoots");
+        run.Do("sf DressHud BuyClothing 0", "frames 2", "sf DressHud ShowNonPurchased 0", "frames 2", "look EmptyText");
+        Assert.Contains("EmptyText: text \"emptyShop\" at", run.Text);
 
         // The shop's back button goes to the map.
-        run.Do("sf PopUps CloseMenu 0", "wait 1");
         Vector3 back = Camera.main.WorldToScreenPoint(GameObject.Find("BackToMap").transform.position);
         run.Do(string.Format(CultureInfo.InvariantCulture, "click {0:0} {1:0}", back.x, back.y), "frames 30");
         Assert.Equal("WorldMap", Application.loadedLevelName);
