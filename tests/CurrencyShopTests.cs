@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The currency shop with real money (J10): billing answers unpaid unless the test marks a product paid.</summary>
+/// <summary>The currency shop with real money: billing answers unpaid unless the test marks a product paid.</summary>
 public class CurrencyShopTests
 {
     static GameRun ShopOpen(int type)

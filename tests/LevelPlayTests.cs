@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Playing a level: the board, the in-level boosters and premium purchases (J6, J7, J9).</summary>
+/// <summary>Playing a level: the board, the in-level boosters and premium purchases.</summary>
 public class LevelPlayTests
 {
     static ScaleformUI UI => GameData.Instance.GetComponent<ScaleformUI>();

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The launch, the main menu, the settings popup and the app's lifecycle (J1, J2, J3, J18).</summary>
+/// <summary>The launch, the main menu, the settings popup and the app's lifecycle.</summary>
 public class MenuTests
 {
     const string CloseNotice = "sf PopUps ShowDeviceCompatibilityMessage 0";

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Save and load (J12): what a session leaves comes back on the next start.</summary>
+/// <summary>Save and load: what a session leaves comes back on the next start.</summary>
 public class SaveTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Server time (J16) and analytics (J17), through the server, plug-in and Swrve stand-ins and
+/// <summary>Server time and analytics, through the server, plug-in and Swrve stand-ins and
 /// the run settings they read.</summary>
 public class ServerTimeAnalyticsTests : IDisposable
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>Social (J13) and save sync (J12): sign-in, leaderboards, gifts, the message center, the server copy of a save.</summary>
+/// <summary>Social and save sync: sign-in, leaderboards, gifts, the message center, the server copy of a save.</summary>
 public class SocialTests : IDisposable
 {
     const string Sam = "100000000000001 Sam Player", Ava = "100000000000011 Ava Stone", Ben = "100000000000012 Ben Rivers";

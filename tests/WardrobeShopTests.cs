@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The wardrobe shop (J11): ShopScroller's filters, previews, purchases and wear rules on both GalsafenHelper views.</summary>
+/// <summary>The wardrobe shop: ShopScroller's filters, previews, purchases and wear rules on both GalsafenHelper views.</summary>
 public class WardrobeShopTests
 {
     static ShopScroller Scroller => (ShopScroller)Object.FindObjectOfType(typeof(ShopScroller));
