@@ -487,12 +487,12 @@ public class CinematicManager : UIButtonManager
 	{
 		if (this.musicTracks.Length > 0 && this.backgroundMusic >= 0 && this.backgroundMusic < this.musicTracks.Length)
 		{
-			GameObject gameObject = this.musicTracks[this.backgroundMusic];
-			if (gameObject != null)
+			GameObject musicPrefab = this.musicTracks[this.backgroundMusic];
+			if (musicPrefab != null)
 			{
-				GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
-				AudioSource component = gameObject2.GetComponent<AudioSource>();
-                component.enabled = GameData.Instance.Prefs.IsMusicEnabled;
+				GameObject musicObject = (GameObject)UnityEngine.Object.Instantiate(musicPrefab);
+				AudioSource musicSource = musicObject.GetComponent<AudioSource>();
+                musicSource.enabled = GameData.Instance.Prefs.IsMusicEnabled;
                 musicContainer = this.GetComponent<MusicContainer>();
 				if (this.musicContainer != null)
 				{
@@ -501,7 +501,7 @@ public class CinematicManager : UIButtonManager
 						this.musicContainer.source.enabled = false;
 						UnityEngine.Object.Destroy(this.musicContainer.source.gameObject);
 					}
-					this.musicContainer.source = component;
+					this.musicContainer.source = musicSource;
 				}
 			}
 		}
@@ -515,7 +515,7 @@ public class CinematicManager : UIButtonManager
 			return;
 		}
 		Debug.Log("New Background=" + this.backgroundName);
-		GameObject gameObject = GameObject.FindGameObjectWithTag("Background");
+		GameObject background = GameObject.FindGameObjectWithTag("Background");
 
 		backgroundSprite = Resources.Load<Material>("Cinematics/Materials/" + this.backgroundName);
 		if (backgroundSprite == null)
@@ -524,9 +524,9 @@ public class CinematicManager : UIButtonManager
 			Application.Quit();
 		}
 		Debug.Log("got it");
-		if (gameObject != null)
+		if (background != null)
 		{
-			gameObject.renderer.material = backgroundSprite;
+			background.renderer.material = backgroundSprite;
 		}
 		else
 		{
@@ -534,18 +534,18 @@ public class CinematicManager : UIButtonManager
 			Application.Quit();
 		}
 
-		if (gameObject == null)
+		if (background == null)
 		{
 			return;
 		}
 
-		GameObject gameObject2 = GameObject.Find("MoveBackgroundObject");
-		Vector3 position = new Vector3(gameObject2.transform.position.x, gameObject2.transform.position.y, gameObject2.transform.position.z);
+		GameObject moveBackgroundObject = GameObject.Find("MoveBackgroundObject");
+		Vector3 position = new Vector3(moveBackgroundObject.transform.position.x, moveBackgroundObject.transform.position.y, moveBackgroundObject.transform.position.z);
 
-		if (gameObject2 != null)
+		if (moveBackgroundObject != null)
 		{
-            gameObject.transform.position = position;
-            gameObject.transform.localScale = gameObject2.transform.localScale;
+            background.transform.position = position;
+            background.transform.localScale = moveBackgroundObject.transform.localScale;
 		}
 		else
 		{
@@ -710,28 +710,26 @@ public class CinematicManager : UIButtonManager
 
 	private string InsertLineFeeds(string inputString)
 	{
-		char[] bytes = inputString.ToCharArray();
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
+		char[] chars = inputString.ToCharArray();
+		int lineStart = 0;
+		int lastSpace = 0;
 		for (int i = 0; i < inputString.Length; i++)
 		{
-			if (bytes[i] == 32 || i == inputString.Length - 1)
+			if (chars[i] == 32 || i == inputString.Length - 1)
 			{
-				char[] chars = inputString.ToCharArray();
-				if (i - num > lineWidth)
+				if (i - lineStart > lineWidth)
 				{
-					bytes[num2] = '\n';
-					num = num2;
-					num2 = i;
+					chars[lastSpace] = '\n';
+					lineStart = lastSpace;
+					lastSpace = i;
 				}
 				else
 				{
-					num2 = i;
+					lastSpace = i;
 				}
 			}
 		}
-		inputString = new string(bytes);
+		inputString = new string(chars);
         return inputString;
 	}
 
@@ -782,80 +780,79 @@ public class CinematicManager : UIButtonManager
 
 	private void ShowObjects()
 	{
-		string text = CinematicInfo.getData(this.currentScene).Object1;
-		if (text.Length > 0)
+		string command = CinematicInfo.getData(this.currentScene).Object1;
+		if (command.Length > 0)
 		{
-			this.processObject(text);
+			this.processObject(command);
 		}
-		text = CinematicInfo.getData(this.currentScene).Object2;
-		if (text.Length > 0)
+		command = CinematicInfo.getData(this.currentScene).Object2;
+		if (command.Length > 0)
 		{
-			this.processObject(text);
+			this.processObject(command);
 		}
-		text = CinematicInfo.getData(this.currentScene).Object3;
-		if (text.Length > 0)
+		command = CinematicInfo.getData(this.currentScene).Object3;
+		if (command.Length > 0)
 		{
-			this.processObject(text);
+			this.processObject(command);
 		}
-		text = CinematicInfo.getData(this.currentScene).Object4;
-		if (text.Length > 0)
+		command = CinematicInfo.getData(this.currentScene).Object4;
+		if (command.Length > 0)
 		{
-			this.processObject(text);
+			this.processObject(command);
 		}
-		text = CinematicInfo.getData(this.currentScene).ObjectsOther;
-		if (text.Length > 0)
+		command = CinematicInfo.getData(this.currentScene).ObjectsOther;
+		if (command.Length > 0)
 		{
-			this.processOtherObjects(text);
+			this.processOtherObjects(command);
 		}
 	}
 
 	private void processObject(string objectCommand)
 	{
-        string text, text2, text3, text4;
-		int num3 = objectCommand.IndexOf(' ', 0);
-		text = objectCommand.Substring(0, num3);
-		text2 = objectCommand.Substring(num3 + 1, objectCommand.Length - (num3 + 1));
+        string command, argument, objectName, trigger;
+		int space = objectCommand.IndexOf(' ', 0);
+		command = objectCommand.Substring(0, space);
+		argument = objectCommand.Substring(space + 1, objectCommand.Length - (space + 1));
 		Debug.Log("Process Object1 Command=" + objectCommand);
-		Debug.Log("Command=[" + text + "][" + text2 + "]");
-		if (text.Equals("Play"))
+		Debug.Log("Command=[" + command + "][" + argument + "]");
+		if (command.Equals("Play"))
 		{
-			num3 = text2.IndexOf(' ', 0);
-			text3 = text2.Substring(0, num3);
-			text4 = text2.Substring(num3 + 1, text2.Length - (num3 + 1));
-			Debug.Log("PLAY ANIM - The Object=" + text3 + " The Anim=" + text4);
-			GameObject gameObject = GameObject.Find(text3);
-			if (gameObject == null)
+			space = argument.IndexOf(' ', 0);
+			objectName = argument.Substring(0, space);
+			trigger = argument.Substring(space + 1, argument.Length - (space + 1));
+			Debug.Log("PLAY ANIM - The Object=" + objectName + " The Anim=" + trigger);
+			GameObject target = GameObject.Find(objectName);
+			if (target == null)
 			{
 				return;
 			}
-            Animator animator = gameObject.GetComponent<Animator>();
-			gameObject.renderer.enabled = true;
-            animator.SetTrigger(text4);
+            Animator animator = target.GetComponent<Animator>();
+			target.renderer.enabled = true;
+            animator.SetTrigger(trigger);
 		}
 		else
 		{
-			GameObject gameObject2 = GameObject.Find(text2);
-			if (gameObject2 == null)
+			GameObject target = GameObject.Find(argument);
+			if (target == null)
 			{
 				return;
 			}
-			Animator animation = gameObject2.GetComponent<Animator>();
 			Debug.Log("<<<FOUND THE OBJECT>>>");
-			if (text.Equals("Show"))
+			if (command.Equals("Show"))
 			{
 				Debug.Log("SHOW");
-				gameObject2.renderer.enabled = true;
+				target.renderer.enabled = true;
 			}
 			else
 			{
-				if (text.Equals("Hide"))
+				if (command.Equals("Hide"))
 				{
 					Debug.Log("HIDE");
-					gameObject2.renderer.enabled = false;
+					target.renderer.enabled = false;
 				}
 				else
 				{
-					if (text.Equals("Stop"))
+					if (command.Equals("Stop"))
 					{
 						Debug.Log("Stop");
 					}
@@ -866,35 +863,34 @@ public class CinematicManager : UIButtonManager
 
 	private void processOtherObjects(string objectCommand)
 	{
-        string text, text2;
-        Animation animation;
-		int num3 = objectCommand.IndexOf(' ', 0);
-		text = objectCommand.Substring(0, num3);
-		text2 = objectCommand.Substring(num3 + 1, objectCommand.Length - (num3 + 1));
+        string command, objectName;
+		int space = objectCommand.IndexOf(' ', 0);
+		command = objectCommand.Substring(0, space);
+		objectName = objectCommand.Substring(space + 1, objectCommand.Length - (space + 1));
 		Debug.Log("Process OtherObjects Command=" + objectCommand);
-		Debug.Log("Command=[" + text + "][" + text2 + "]");
-		GameObject gameObject = GameObject.Find(text2);
-		if (gameObject == null)
+		Debug.Log("Command=[" + command + "][" + objectName + "]");
+		GameObject target = GameObject.Find(objectName);
+		if (target == null)
 		{
 			return;
 		}
 		Debug.LogError("<<<FOUND THE OTHER OBJECT>>>");
-		if (text.Equals("Play"))
+		if (command.Equals("Play"))
 		{
 			Debug.LogError("PLAY ANIMATION");
-            gameObject.animation.Play();
+            target.animation.Play();
 			return;
 		}
-		if (text.Equals("Show"))
+		if (command.Equals("Show"))
 		{
 			Debug.Log("SHOW");
-			gameObject.SetActive(true);
+			target.SetActive(true);
 			return;
 		}
-		if (text.Equals("Hide"))
+		if (command.Equals("Hide"))
 		{
 			Debug.Log("HIDE");
-			gameObject.SetActive(false);
+			target.SetActive(false);
 		}
     }
 
