@@ -2824,7 +2824,7 @@ public class ScaleformUI : SFCamera
 	{
 		userInvokedIAP = userInvoked;
 		activePopup = PopUps.Popup.CurrencyShop;
-		// The type is set before CheckShopSetup lists the entries (it was set only after, so the list came in the previous shop's order).
+		// The type is set before CheckShopSetup lists the entries.
 		if (popUps != null)
 			popUps.currencyShopType = currencyType;
 		RefreshDLC ();

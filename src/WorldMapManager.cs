@@ -382,8 +382,7 @@ public class WorldMapManager : MonoBehaviour {
 			}
 		}
 
-		// Back from the currency shop, the purchase window it was opened for comes again, as in a level (the
-		// flag set below was read only in a level, whose start then showed the map's window).
+		// Back from the currency shop, the purchase window it was opened for comes again, as in a level.
 		if (sfUI.ShouldReturnToPurchaseWindow && data.ReturnToPurchaseID >= 0 && !sfUI.IsUIActive(ScaleformUI.UIScreen.PopUps))
 		{
 			PurchaseInfo.Data info = PurchaseInfo.getData(data.PendingPurchaseID = data.ReturnToPurchaseID);
