@@ -451,8 +451,8 @@ public partial class MatchThreeGame : MonoBehaviour
 		for (int tempRow = 0; tempRow < gridY; tempRow++) {
 			for (int tempCol = 0; tempCol < gridX; tempCol++) {
 			// Priority targets depend on the level type. On Mud levels they are tiles over Rubble;
-			// on Alchemy levels they are cells where VictoryConditionNum is not -1. On any other
-			// level type both lists stay empty and nothing is destroyed.
+			// on Alchemy levels they are cells where VictoryConditionNum is not -1. Any other
+			// level type has no priority targets.
 			switch (activeLevel.setting.levelType) {
 				case ELevelType.Mud:
 				if (!BlockGrid [tempRow, tempCol].cleared && BackGrid [tempRow, tempCol] != null) {
@@ -477,6 +477,9 @@ public partial class MatchThreeGame : MonoBehaviour
 					}
 					break;
 				default:
+					if (!BlockGrid [tempRow, tempCol].cleared && IsBlockDestroyableByPowerTile(tempRow,tempCol)) {
+						pieceList.Add (BlockGrid [tempRow, tempCol]);
+					}
 				break;
 				}
 			}

@@ -318,6 +318,13 @@ public class LevelPlayTests
         Assert.NotNull(fired);
         Assert.True(lineTiles() < made);
         Assert.True(Field<int>(game, "pointsTotal") - score >= 5 * game.GetComponent<ScoreData>().powerTileCasualtyValue);
+        // A matched TNT takes three more tiles with it, on this time-attack level too.
+        MatchThreeBlock tnt = grid.Cast<MatchThreeBlock>().Single(t => t.BlockType == EBlockType.TNT);
+        int tx = (int)tnt.position.x, ty = (int)tnt.position.y;
+        grid[tx + 1, ty].ColorType = grid[tx + 3, ty].ColorType = tnt.ColorType;
+        Drag(run, game, tx + 3, ty, tx + 2, ty);
+        run.Do("frames 8");
+        Assert.Equal(6, Field<bool[,]>(game, "BlockGridHitRecord").Cast<bool>().Count(h => h));
     }
 
     [Fact]
