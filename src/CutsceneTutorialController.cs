@@ -39,10 +39,11 @@ public class CutsceneTutorialController : MonoBehaviour
 		int cinematicId = 1;
 		string tutorialId = cinematicId.ToString();
 		// The variable is cleared right after it is read, so the next visit starts from "1" again;
-		// if either call throws, tutorialId keeps that default.
+		// if either call throws, tutorialId and cinematicId keep that default.
 		try {
 			tutorialId = GameData.Instance.GetPlayerData().GetTutorialVariable("cinematicId");
 			GameData.Instance.GetPlayerData().SetTutorialVariable("cinematicId", null);
+			cinematicId = int.Parse(tutorialId);
 		} catch (System.Exception) {			
 		}
 

@@ -186,6 +186,12 @@ public class CinematicTutorialTests
         run.Do("wait 0.3", "click " + Elsewhere, "frames 60");
         Assert.Equal("MatchThree", Application.loadedLevelName);
         Assert.Single(run.Text.Split('\n'), l => l.StartsWith("[Application] LoadLevel MatchThree"));
+        // A player variable picks another tutorial, and that one is recorded as the last cinematic loaded.
+        GameData.Instance.GetPlayerData().SetTutorialVariable("cinematicId", "2");
+        EngineHost.LoadScene("TutorialCutscene");
+        run.Do("frames 2");
+        Assert.Contains("No tutorial data for Cinematic2", run.Text);
+        Assert.Equal(2, GameData.Instance.lastLoadedCinematic.cinematicId);
     }
 
     [Fact]
