@@ -387,6 +387,10 @@ public class MirerelSaveManager
 
 	public static string Decrypt(byte[] encrypted, bool shouldDecryptAndCheckHash = false, byte[] saveKey = null, byte[] saveSalt = null)
 	{
+		if (!shouldDecryptAndCheckHash) {
+			return Encoding.Default.GetString (encrypted);
+		}
+
 		bool wasCompressed = false;
 
 		SaveCompressionHeader compHeader;
