@@ -39,7 +39,7 @@ public class CutsceneTutorialController : MonoBehaviour
 		int cinematicId = 1;
 		string tutorialId = cinematicId.ToString();
 		// The variable is cleared right after it is read, so the next visit starts from "1" again;
-		// if either call throws, tutorialId and cinematicId keep that default.
+		// if the read throws, tutorialId and cinematicId keep that default.
 		try {
 			tutorialId = GameData.Instance.GetPlayerData().GetTutorialVariable("cinematicId");
 			GameData.Instance.GetPlayerData().SetTutorialVariable("cinematicId", null);
